@@ -1,0 +1,23 @@
+namespace SelriRix.DesktopService
+{
+    using System.ComponentModel;
+    using System.Configuration.Install;
+    using System.ServiceProcess;
+
+    [RunInstaller(true)]
+    public class ProjectInstaller : System.Configuration.Install.Installer
+    {
+        public ProjectInstaller()
+        {
+            var serviceProcessInstaller = new System.ServiceProcess.ServiceProcessInstaller();
+            serviceProcessInstaller.Account = ServiceAccount.LocalSystem;
+            var serviceInstaller = new System.ServiceProcess.ServiceInstaller();
+            serviceInstaller.DisplayName = "UPM Desktop Service";
+            serviceInstaller.Description = "Fabrikam Utopia Power Manager. Desktop Service";
+            serviceInstaller.ServiceName = "UPM Service";
+            serviceInstaller.StartType = ServiceStartMode.Automatic;
+            this.Installers.Add(serviceProcessInstaller);
+            this.Installers.Add(serviceInstaller);
+        }
+    }
+}
