@@ -2,10 +2,11 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
+using System.Net.Mail;
 using Quavelix.Data;
 using Quavelix.Data.Entities;
 using Quavelix.Domain.Exceptions;
-using Quavelix.Domain.Tools.Messages.MessageManager;
+using static Quavelix.Domain.Tools.Messages.MessageManager;
 using GalaSoft.MvvmLight.Threading;
 using log4net;
 using System.Xml.Linq;
@@ -318,7 +319,7 @@ namespace Quavelix.Domain.Configuration
                     XDocument versionXml = null;
                     // This runs on the worker thread, so a slow or failed download never blocks
                     // startup. Any failure is only logged.
-                    versionXml = XDocument.Load("http://updates.example/version.xml");
+                    versionXml = XDocument.Load(System.Configuration.ConfigurationManager.AppSettings["VersionUrl"] ?? "http://updates.example/version.xml");
 
                     // Récupérer le numéro de version
                     string xmlVersion = versionXml.Root.Value.Trim();
@@ -390,6 +391,39 @@ namespace Quavelix.Domain.Configuration
             {
                 Log.Error("Erreur lors de la vérification de mise à jour", ex);
             }
+        }
+
+        /// <summary>
+        /// Envoie le fichier de log (quavelix-log.txt, dans le répertoire de l'application) au support
+        /// par mail, à appSettings["SupportMailAddress"] par le serveur appSettings["SmtpHost"] et
+        /// ["SmtpPort"]. Any failure (no log file, no server) reaches the caller.
+        /// </summary>
+        public void SendLogfileBySupport()
+        {
+            NameValueCollection appSettings = System.Configuration.ConfigurationManager.AppSettings;
+            string supportAddress = appSettings["SupportMailAddress"];
+            string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "quavelix-log.txt");
+
+            // The log file stays open for writing by log4net, so it is read with shared access.
+            MemoryStream logContent = new MemoryStream();
+            using (FileStream logStream = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                logStream.CopyTo(logContent);
+            }
+            logContent.Position = 0;
+
+            string sender = UserSettings != null && !string.IsNullOrEmpty(UserSettings.Email) ? UserSettings.Email : supportAddress;
+            using (MailMessage message = new MailMessage(sender, supportAddress))
+            using (SmtpClient client = new SmtpClient(appSettings["SmtpHost"], int.Parse(appSettings["SmtpPort"] ?? "25")))
+            {
+                message.Subject = string.Format("Quavelix {0} - fichier de log", CurrentVersion);
+                message.Body = string.Format("Système d'exploitation = {0}{1}Utilisateur = {2} {3}",
+                                             GetOsInfo(), Environment.NewLine,
+                                             UserSettings != null ? UserSettings.Prenom : null, UserSettings != null ? UserSettings.Nom : null);
+                message.Attachments.Add(new Attachment(logContent, "quavelix-log.txt"));
+                client.Send(message);
+            }
+            Log.Info("Fichier de log envoyé au support");
         }
         #endregion
     }

@@ -79,7 +79,7 @@ namespace Quavelix.Domain.Tools
             // not pass now.
             do
             {
-                tempDate = tempDate.AddMonths(1);
+                tempDate = dateNaissance.AddMonths(nbMois + 1);
 
                 if (tempDate <= now)
                 {
@@ -92,22 +92,9 @@ namespace Quavelix.Domain.Tools
             annees = nbMois / 12;
             mois = nbMois % 12;
 
-            DateTime prevDate = now.AddMonths(-1);
-            // The day is clamped to the previous month's length, e.g. a 31st birth day in a 30-day
-            // month becomes the 30th.
-            int day = Math.Min(dateNaissance.Day, DateTime.DaysInMonth(prevDate.Year, prevDate.Month));
-            DateTime dt = new DateTime(prevDate.Year, prevDate.Month, day);
-
-            jours = (now - dt).Days;
-
-            int diff = DateTime.DaysInMonth(prevDate.Year, prevDate.Month);
-
-            // More than 30 days means a full month has passed since that anniversary, so that
-            // month's length is subtracted to keep only the remainder.
-            if (jours > 30)
-            {
-                jours = jours - diff;
-            }
+            // Days since the last monthly anniversary (AddMonths clamps a 31st to a shorter month's
+            // last day).
+            jours = (now - dateNaissance.AddMonths(nbMois)).Days;
         }
 
         public static string GetSexe(SexeType sexeType)

@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Messaging;
 
 using Quavelix.Data;
 using Quavelix.Domain.Configuration;
-using Quavelix.Domain.Tools.Messages.MessageManager;
+using static Quavelix.Domain.Tools.Messages.MessageManager;
 
 namespace Quavelix.Domain.ViewModels
 {
@@ -12,7 +12,7 @@ namespace Quavelix.Domain.ViewModels
         /// <summary>
         /// Single override point for property notifications of every view model in this set.
         /// </summary>
-        protected override void RaisePropertyChanged(string propertyName)
+        public override void RaisePropertyChanged(string propertyName)
         {
             base.RaisePropertyChanged(propertyName);
         }

@@ -2,7 +2,7 @@ using System;
 
 using GalaSoft.MvvmLight.Command;
 
-using Quavelix.Domain.Tools.Messages.MessageManager;
+using static Quavelix.Domain.Tools.Messages.MessageManager;
 
 namespace Quavelix.Domain.ViewModels
 {

@@ -458,7 +458,7 @@ namespace Quavelix.Domain.ViewModels
         private void OnWordExportCommand(WordExportType exportType, string filenameSuffix)
         {
             // use controller
-            if (exportType == WordExportType.Undefined)
+            if (exportType == WordExportType.None)
             {
                 throw new ArgumentException("Type d'export word inconnu");
             }

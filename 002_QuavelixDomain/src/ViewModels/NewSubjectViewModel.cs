@@ -7,7 +7,7 @@ using Quavelix.Domain.Tools;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 
-using Quavelix.Domain.Tools.Messages.MessageManager;
+using static Quavelix.Domain.Tools.Messages.MessageManager;
 
 namespace Quavelix.Domain.ViewModels
 {

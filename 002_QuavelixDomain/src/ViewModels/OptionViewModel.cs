@@ -6,7 +6,7 @@ using Quavelix.Data;
 using Quavelix.Data.Entities;
 using Quavelix.Domain.Configuration;
 using Quavelix.Domain.Tools;
-using Quavelix.Domain.Tools.Messages.MessageManager;
+using static Quavelix.Domain.Tools.Messages.MessageManager;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using System.ComponentModel;
@@ -278,7 +278,7 @@ namespace Quavelix.Domain.ViewModels
         /// ArePropertiesValid flips. Validation alone can therefore set the dirty flag without any
         /// field being edited.
         /// </summary>
-        protected override void RaisePropertyChanged(string propertyName)
+        public override void RaisePropertyChanged(string propertyName)
         {
             base.RaisePropertyChanged(propertyName);
             _isDirty = true;

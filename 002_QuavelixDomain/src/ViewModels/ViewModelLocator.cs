@@ -1,7 +1,7 @@
 using Quavelix.Domain.Configuration;
 using Quavelix.Domain.Repositories;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Quavelix.Domain.ViewModels
 {

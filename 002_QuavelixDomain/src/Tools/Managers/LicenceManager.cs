@@ -55,6 +55,8 @@ namespace Quavelix.Domain.Tools.Managers
                 return false;
             }
 
+            // The quota comes from this key alone, not from keys validated before it.
+            AllowedSubjectsCount = 0;
             //Licence premium obtenue
             if (key.Features[0])
             {
