@@ -11,15 +11,6 @@ using SelriRix.Scheduler.Interfaces;
 namespace SelriRix.Scheduler
 {
     /// <summary>
-    /// Receives every task sharing the next due time so that they are fired together.
-    /// </summary>
-    public delegate void ScheduledTaskListHandler(List<Task> sevents);
-    /// <summary>
-    /// Receives the chosen wake-up task, or null when no wake-up should stay scheduled.
-    /// </summary>
-    public delegate void ScheduledTaskHandler(Task ssevents);
-
-    /// <summary>
     /// Holds every task for this client and derives three views from it: timed tasks due today,
     /// power-on (wake-up) tasks and performance-counter tasks. Two one-shot timers drive it, one
     /// for the next timed task and one for the refresh just after midnight.
@@ -663,8 +654,9 @@ namespace SelriRix.Scheduler
 
             if (_activeTask != null)
             {
-                // update so that it is not run again
-                _activeTask.HasRun = true;
+                // update so that none of them is run again
+                foreach (Task task in _activeTasks)
+                    task.HasRun = true;
 
                 // The timer can fire late, for example after the machine resumes, so the actual
                 // time is checked before anything runs.

@@ -17,6 +17,9 @@ namespace SelriRix.ApplicationService.Share.Scheduler.PerfCounters
         GreaterThan,
         [Description("Equal")]
         [EnumMember]
-        Equal
+        Equal,
+        [EnumMember]
+        [Description("Greater Than or Equal")]
+        GreaterThanEqual
     }
 }

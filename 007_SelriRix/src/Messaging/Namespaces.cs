@@ -1,0 +1,11 @@
+// Namespaces imported by callers that hold no types of their own; a type-less namespace of
+// a referenced assembly cannot be imported, so each holds one placeholder.
+namespace SelriRix.Messaging.Dispatching
+{
+    public static class NamespaceDoc { }
+}
+
+namespace SelriRix.Messaging.Responses
+{
+    public static class NamespaceDoc { }
+}
