@@ -8,6 +8,7 @@ using Task = SelriRix.Scheduler.Task;
 
 namespace SelriRix.Tests
 {
+    [Collection("PerfCounterManager")]
     public class PerfCounterTests
     {
         const string Cpu = "\\Processor(_Total)\\% Processor Time";
