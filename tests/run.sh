@@ -18,7 +18,12 @@ if [ -f "$SCHEMA" ]; then
 fi
 
 dotnet build SelriRix.sln -v q -nologo
+# One test project at a time: several share the database and the machine has two cores.
 status=0
-xvfb-run -a dotnet test SelriRix.sln --no-build -nologo 2>&1 | tee /tmp/selririx-test.log || status=$?
+: > /tmp/selririx-test.log
+for project in $(dotnet sln SelriRix.sln list | grep '^tests/.*\.csproj$'); do
+  xvfb-run -a dotnet test "$project" --no-build -nologo 2>&1 | tee -a /tmp/selririx-test.log || status=1
+done
+grep -q "Test Run Aborted" /tmp/selririx-test.log && status=1
 grep -E "^(Passed|Failed)!" /tmp/selririx-test.log | awk '{for(i=1;i<=NF;i++){if($i=="Failed:")f+=$(i+1)+0;if($i=="Passed:")p+=$(i+1)+0}} END{printf "%d passed, %d failed\n", p, f}'
 exit $status

@@ -23,7 +23,7 @@ namespace AdminClient
         private static SettingManager _settingManager;
         /// <summary>
         /// The statistics tables start empty rather than null, while the other reference fields
-        /// stay null until assigned.
+        /// stay null until assigned (except the heartbeat list, which broadcasts lock and add to).
         /// </summary>
         private static DataTable _intradayStats = new DataTable();
         private static DataTable _eodStats = new DataTable();
@@ -39,7 +39,7 @@ namespace AdminClient
         private static SavingCache _savingCache;
         private static ComputerList _computerList;
         private static ScriptList _scriptList;
-        private static HeartbeatList _heartbeatList;
+        private static HeartbeatList _heartbeatList = new HeartbeatList();
 
         public static Clients Clients
         {

@@ -101,11 +101,13 @@ namespace AdminClient
 
         public void Message(Message message)
         {
-            // Note: Calling a asynchoronous delegate like this will call the 'End' on a seperate
-            // thread. Hence a service callback will enter here, fire of an asynchronous thread to
-            // act on the command and return to the service. This stops the callback from blocked by
-            // any updates made back through the service connection.
-            ProcessCallback.BeginInvoke(message, null, null);
+            // Note: the command is acted on by a thread of its own. Hence a service callback will
+            // enter here, start that thread and return to the service. This stops the callback from
+            // being blocked by any updates made back through the service connection (under Mono an
+            // asynchronous delegate started here did not run until the channel closed).
+            Thread process = new Thread(() => ProcessCallback(message));
+            process.IsBackground = true;
+            process.Start();
         }
 
         private void CallbackProcessor(Message message)
@@ -116,18 +118,18 @@ namespace AdminClient
                     ProcessHeartbeatBroadcast(message);
                     break;
 
-                case RequestType.HourlyStatsBroadcast:
+                case RequestType.HourlyStats:
                     ProcessHourlyStatsBroadcast(message);
                     break;
 
-                case RequestType.EODStatsBroadcast:
+                case RequestType.EODStats:
                     ProcessEODStatsBroadcast(message);
                     break;
 
-                case RequestType.ProcessStatus:
+                case RequestType.Statistics:
                     break;
 
-                case RequestType.ServerMessage:
+                case RequestType.Announcement:
                     break;
             }
 
@@ -543,9 +545,12 @@ namespace AdminClient
                 netTcpBinding.ReceiveTimeout = new TimeSpan(0, 0, 30);
                 netTcpBinding.SendTimeout = new TimeSpan(0, 0, 30);
 
-                // Disable reliable session
-                netTcpBinding.ReliableSession.Enabled = false;
-                netTcpBinding.ReliableSession.InactivityTimeout = TimeSpan.MaxValue;
+                // Disable reliable session (Mono's NetTcpBinding has none)
+                if (netTcpBinding.ReliableSession != null)
+                {
+                    netTcpBinding.ReliableSession.Enabled = false;
+                    netTcpBinding.ReliableSession.InactivityTimeout = TimeSpan.MaxValue;
+                }
 
                 // Configure security
                 netTcpBinding.Security.Message.ClientCredentialType = MessageCredentialType.None;
@@ -560,7 +565,7 @@ namespace AdminClient
                 log.InfoFormat("MaxBufferPoolSize: {0}MB", (netTcpBinding.MaxBufferPoolSize / 1024 / 1024));
                 log.InfoFormat("ReceiveTimeout: {0}", netTcpBinding.ReceiveTimeout);
                 log.InfoFormat("SendTimeout: {0}", netTcpBinding.SendTimeout);
-                log.InfoFormat("ReliableSession: {0}", netTcpBinding.ReliableSession.Enabled);
+                log.InfoFormat("ReliableSession: {0}", netTcpBinding.ReliableSession?.Enabled);
 
                 MessageSecurityOverTcp messageSecurityOverTcp = netTcpBinding.Security.Message;
                 log.Info("NetTcpSecurity: MessageSecurityOverTcp");

@@ -8,9 +8,7 @@ using System.Xml;
 using log4net;
 
 using SelriRix.Messaging;
-using SelriRix.Messaging.Dispatching;
 using SelriRix.Messaging.Commands;
-using SelriRix.Messaging.Responses;
 
 using SelriRix.ApplicationService.Share;
 using SelriRix.Scheduler;
@@ -68,7 +66,7 @@ namespace DesktopClient
             _active = true;
 
             _configuration = Configuration.Instance();
-            _url = string.Format("net.pipe://localhost/{0}", _configuration.DesktopServiceRemotingName);
+            _url = string.Format("net.tcp://localhost:{0}/{1}", _configuration.DesktopServicePort, _configuration.DesktopServiceRemotingName);
             
             // Setup runs on a background thread because it can block indefinitely while the
             // service is unreachable. Being a background thread, it does not keep the process
@@ -225,9 +223,8 @@ namespace DesktopClient
         {
               try
               {
-                  // Named pipes are reachable only from the local machine, which is why the URL
-                  // uses localhost.
-                  NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+                  // TCP on localhost stands in for named pipes, which Mono has no duplex form of.
+                  NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
                   binding.MaxReceivedMessageSize = _configuration.MaxReceivedMessageSize;
                   binding.MaxConnections = _configuration.MaxConnections;
                   // Passing this makes the proxy the callback target, so server pushes arrive
@@ -262,7 +259,7 @@ namespace DesktopClient
 
                     _desktopServerConnected = true;
 
-                    // Queues a GetDesktopServerConfig request through the normal callback path, so
+                    // Queues a ConnectionEstablished message through the normal callback path, so
                     // OnServerMessage subscribers see it.
                     ConnectionEstablished();
 
@@ -307,7 +304,7 @@ namespace DesktopClient
 
         private void ConnectionEstablished()
         {
-            CommandBase command = new Command(RequestType.GetDesktopServerConfig);
+            CommandBase command = new Command(RequestType.ConnectionEstablished);
             Message message = new Message((Header)null, command);
 
             Message(message);
@@ -322,10 +319,10 @@ namespace DesktopClient
         private void CallbackProcessor(Message message)
         {
             // The settings manager is refreshed before the message is forwarded, so handlers of
-            // UpdateSettingsManager see the new settings.
+            // RefreshSettings see the new settings.
             switch (message.Command.Request)
             {
-                case RequestType.UpdateSettingsManager:
+                case RequestType.RefreshSettings:
                 {
                     GetSettingsManager();
                 }

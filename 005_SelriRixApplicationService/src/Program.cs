@@ -14,6 +14,7 @@ namespace SelriRix.ApplicationService
         /// </summary>
         private static void Main(string[] args)
         {
+            log4net.Config.XmlConfigurator.Configure();
             Service1Controller service = new Service1Controller();
             if (Environment.UserInteractive)
             {

@@ -637,7 +637,7 @@ namespace SelriRix.ApplicationService.Processing
                     // perform updated inserts
                     foreach (Group group in updatedGroupsToInsert)
                     {
-                        GroupClient gc = groupClients[group.GroupID];
+                        GroupClients gc = groupClients[group.GroupID];
 
                         if (notifyClients)
                         {
@@ -739,7 +739,7 @@ namespace SelriRix.ApplicationService.Processing
                     // perform updated inserts
                     foreach (Group group in updatedGroupsToInsert)
                     {
-                        GroupSchedule gc = groupSchedules[group.GroupID];
+                        GroupSchedules gc = groupSchedules[group.GroupID];
 
                         ApplicationStatic.DbAccess.GroupSchedules_Insert(gc);
                         ApplicationStatic.GroupSchedules.Add(gc);
@@ -863,7 +863,7 @@ namespace SelriRix.ApplicationService.Processing
                 List<string> informList = Utils.ListDistinct(clientsToInform);
 
                 Header h = new Header("AppServer", "*");
-                CommandBase rt = new Command(RequestType.RefreshScheduler);
+                CommandBase rt = new Command(RequestType.ScheduleUpdate);
                 log.DebugFormat("Informing desktop clients to refresh schedules following updates. No. updated: {0}", informList.Count);
                 foreach (string clientId in informList)
                 {
@@ -892,6 +892,9 @@ namespace SelriRix.ApplicationService.Processing
 
             System.ServiceModel.Channels.RemoteEndpointMessageProperty endpointProp =
                 messageProperties[System.ServiceModel.Channels.RemoteEndpointMessageProperty.Name] as System.ServiceModel.Channels.RemoteEndpointMessageProperty;
+
+            if (endpointProp == null) // Mono's net.tcp sets no remote endpoint: take the first IPv4 address the client sent
+                return clientNICList.Cast<NIC>().Select(n => n.IPAddress).FirstOrDefault(a => a != null && a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
 
             clientIPString = endpointProp.Address; //get IP e.g address = "192.168.0.203"
             int iPort = endpointProp.Port;

@@ -198,7 +198,7 @@ namespace SelriRix.ApplicationService.Processing
         {
             try
             {
-                if (client.Callback != null && client.Callback.State == System.ServiceModel.CommunicationState.Opened)
+                if (client.Callback != null && ((System.ServiceModel.ICommunicationObject)client.Callback).State == System.ServiceModel.CommunicationState.Opened)
                 {
                     client.Callback.Message(message);
                     return true;

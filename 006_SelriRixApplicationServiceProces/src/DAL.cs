@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
+using SqlConnection = Npgsql.NpgsqlConnection;
+using SqlCommand = Npgsql.NpgsqlCommand;
+using SqlDataReader = Npgsql.NpgsqlDataReader;
+using SqlDataAdapter = Npgsql.NpgsqlDataAdapter;
 using System.Net;
 using SelriRix.ApplicationService.Processing.Statistics;
 using SelriRix.ApplicationService.Share;
@@ -1456,6 +1459,7 @@ namespace SelriRix.ApplicationService.Processing
                 {
                     conn.Open();
                     SqlCommand comm = new SqlCommand(_groupSummary_select, conn);                    
+                    comm.CommandType = CommandType.StoredProcedure;
                     DataSet dataSet = new DataSet("Summary");
                     SqlDataAdapter dataAdapter = new SqlDataAdapter(comm);
                     dataAdapter.Fill(dataSet, "Summary");

@@ -69,9 +69,6 @@ namespace SelriRix.ApplicationService.Processing
         {
             _active = false;
             _areProcessEmail = new AutoResetEvent(false);
-            _processEmailThread = new Thread(ProcessEmailWorker);
-            _processEmailThread.IsBackground = true;
-            _processEmailThread.Name = "ProcessEmailThread";
 
             Start();
         }
@@ -106,6 +103,9 @@ namespace SelriRix.ApplicationService.Processing
             {
                 log.Info("EmailProcessor starting...");
                 _active = true;
+                _processEmailThread = new Thread(ProcessEmailWorker);
+                _processEmailThread.IsBackground = true;
+                _processEmailThread.Name = "ProcessEmailThread";
                 _processEmailThread.Start();
                 log.Info("EmailProcessor started");
             }
@@ -118,7 +118,7 @@ namespace SelriRix.ApplicationService.Processing
             int interval = Convert.ToInt32(checkFrequency.Value);
 
             _active = false;
-            _processEmailThread.Join(interval);
+            if (_processEmailThread != null) _processEmailThread.Join(interval);
 
             log.Info("EmailProcessor stopped");
         }
@@ -388,7 +388,7 @@ namespace SelriRix.ApplicationService.Processing
                 }
 
                 wolCommand.Port = port;
-                wolCommand.ExecutionTargetEnum = SelriRix.Messaging.ExecutionTargetEnum.All;
+                wolCommand.ExecutionTargetEnum = SelriRix.Messaging.ExecutionTargetEnum.Auto;
                 wolCommand.ClientsLoaded = true;
 
                 foreach (string computerName in computerList)

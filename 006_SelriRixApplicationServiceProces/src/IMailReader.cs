@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace SelriRix.ApplicationService.Processing
 {
-	interface IMailReader
+	public interface IMailReader
 	{
 		void Connect(string server, int port, bool useSSL);
 		void Login(string username, string password);

@@ -250,8 +250,11 @@ namespace SelriRix.ApplicationService.Processing {
             binding.MaxBufferPoolSize = ApplicationStatic.Configuration.MaxReceivedMessageSize;
             binding.ReceiveTimeout = TimeSpan.MaxValue;
             binding.SendTimeout = TimeSpan.MaxValue;
-            binding.ReliableSession.Enabled = false;
-            binding.ReliableSession.InactivityTimeout = TimeSpan.MaxValue;
+            if (binding.ReliableSession != null) // null under Mono
+            {
+                binding.ReliableSession.Enabled = false;
+                binding.ReliableSession.InactivityTimeout = TimeSpan.MaxValue;
+            }
             binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
             binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
             binding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.Sign;
@@ -271,7 +274,7 @@ namespace SelriRix.ApplicationService.Processing {
             log.InfoFormat("MaxBufferPoolSize: {0}MB", binding.MaxBufferPoolSize/1024/1024);
             log.InfoFormat("ReceiveTimeout: {0}", binding.ReceiveTimeout);
             log.InfoFormat("SendTimeout: {0}", binding.SendTimeout);
-            log.InfoFormat("ReliableSession: {0}", binding.ReliableSession.Enabled);
+            log.InfoFormat("ReliableSession: {0}", binding.ReliableSession != null && binding.ReliableSession.Enabled);
 
             messageSecurity = binding.Security.Message;
             log.Info("NetTcpSecurity: MessageSecurityOverTcp");

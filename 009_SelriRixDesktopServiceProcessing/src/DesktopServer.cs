@@ -126,7 +126,7 @@ namespace SelriRix.DesktopService.Processing
         {
             switch (command.Request)
             {
-                case RequestType.AdminWarningResponse:
+                case RequestType.WarningResponse:
                     TaskStateManager.Instane().ProcessWarningResponse(command);
                     break;
             }

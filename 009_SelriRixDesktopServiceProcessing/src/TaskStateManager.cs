@@ -6,6 +6,7 @@ using SelriRix.Scheduler;
 using SelriRix.Messaging.Commands;
 using SelriRix.Share;
 using SelriRix.Messaging;
+using SelriRix.ApplicationService.Share;
 using System.Timers;
 
 namespace SelriRix.DesktopService.Processing
@@ -87,7 +88,7 @@ namespace SelriRix.DesktopService.Processing
                 if (DesktopStatic.KeepActiveTime > DateTime.Now)
                 {
                     log.DebugFormat("Task will not run since Keep Active has been set, Task: {0}, {1}", task.ID, task.Command.ToString());
-                    UpdateTaskState(task.ID, TaskState.Stopped);
+                    UpdateTaskState(task.ID, TaskState.ExecutionStoppedByUser);
                     return;
                 }
 
@@ -110,8 +111,8 @@ namespace SelriRix.DesktopService.Processing
                 if (task.Command.ExecutionTargetEnum == ExecutionTargetEnum.Client && !DesktopStatic.DesktopClientConnected() && task.Skip)
                 {
                     Console.WriteLine("Task skipped because client is not running and Skip is enabled.: {0}", task.Command.ToString());
-                    log.InfoFormat("Task skipped because client is not running and Skip is enabled. Task: {0}, New state: {1}", task.ID, TaskState.Complete.ToString());
-                    UpdateTaskState(task.ID, TaskState.Complete);
+                    log.InfoFormat("Task skipped because client is not running and Skip is enabled. Task: {0}, New state: {1}", task.ID, TaskState.ExecutionCompleted.ToString());
+                    UpdateTaskState(task.ID, TaskState.ExecutionCompleted);
                     CheckWaitingForPreConditionTasks();
                     return;
                 }
@@ -119,8 +120,8 @@ namespace SelriRix.DesktopService.Processing
                 if (task.RunClientNotRunning && DesktopStatic.DesktopClientConnected())
                 {
                     Console.WriteLine("Task stopped because client is running and 'Run if not logged in' is checked: {0}", task.Command.ToString());
-                    log.InfoFormat("Task stopped because client is running and 'Run if not logged in' is checked. Task: {0}, New state: {1}", task.ID, TaskState.Stopped.ToString());
-                    UpdateTaskState(task.ID, TaskState.Stopped);
+                    log.InfoFormat("Task stopped because client is running and 'Run if not logged in' is checked. Task: {0}, New state: {1}", task.ID, TaskState.ExecutionStoppedByUser.ToString());
+                    UpdateTaskState(task.ID, TaskState.ExecutionStoppedByUser);
                     return;
                 }
 
@@ -165,7 +166,7 @@ namespace SelriRix.DesktopService.Processing
                    
                     // ExecuteTask leaves client-run program and script tasks in Executed. This
                     // response moves them to Complete and releases their dependents.
-                    case WarningResponseEnum.CommandExited:
+                    case WarningResponseEnum.ExecutionCompleted:
                         Command_Completed(responseCmd.ID);
                         break;
                }
@@ -302,7 +303,7 @@ namespace SelriRix.DesktopService.Processing
             log.DebugFormat("Warn client before executing: {0}", warningClient.ToString());
             DesktopStatic.SendMessageToClient(warningClient);
 
-            UpdateTaskState(task.ID, TaskState.Warning);
+            UpdateTaskState(task.ID, TaskState.WarningSentToClient);
 
             // Start the Warning Timer which will run the task once the warning period elapses
             StartWarningTimer(task);
@@ -339,7 +340,7 @@ namespace SelriRix.DesktopService.Processing
             // otherwise Postpone has been called, so stop the timer and display the warning
             RemoveWarningTimer(taskId);
 
-            if (_taskStates[taskId] == TaskState.Postpone)
+            if (_taskStates[taskId] == TaskState.ExecutionPostponed)
             {
                 Task task = _tasks[taskId];
                 WarnClient(task);
@@ -363,7 +364,7 @@ namespace SelriRix.DesktopService.Processing
 
             // Stop the warning timer and move the state to stopped.
             RemoveWarningTimer(responseCmd.ID);
-            UpdateTaskState(responseCmd.ID, TaskState.Stopped);
+            UpdateTaskState(responseCmd.ID, TaskState.ExecutionStoppedByUser);
         }
 
         private void PostponeTask(WarningResponseCommand responseCmd)
@@ -371,7 +372,7 @@ namespace SelriRix.DesktopService.Processing
             log.DebugFormat("TaskId postponed by user: {0}, Postpone: {1}", responseCmd.ID, responseCmd.PostponePeriod.ToString());
 
             // Move the state to postpone and restart the warning timer
-            UpdateTaskState(responseCmd.ID, TaskState.Postpone);
+            UpdateTaskState(responseCmd.ID, TaskState.ExecutionPostponed);
             // Restarts the existing timer with the postpone period. When it elapses, the Postpone
             // state makes the handler warn again instead of running the task.
             PostponeWarningTimer(responseCmd);
@@ -402,15 +403,15 @@ namespace SelriRix.DesktopService.Processing
                 // Executed is set before dispatch. Re-evaluation only picks up
                 // WaitingForPreConditions, so this task cannot be started twice, and it stays
                 // Executed if dispatch throws.
-                UpdateTaskState(task.ID, TaskState.Executed);
+                UpdateTaskState(task.ID, TaskState.ExecutionStarted);
 
                 ExecutionTargetEnum excecutionTarget;
                 // The command carries the task ID so its exit callback and the client's
                 // CommandExited response can be tied back to this task.
                 task.Command.TaskId = task.ID;
 
-                // Both means the client when one is connected, and the service otherwise.
-                if (task.Command.ExecutionTargetEnum == ExecutionTargetEnum.Both)
+                // Both and Auto mean the client when one is connected, and the service otherwise.
+                if (task.Command.ExecutionTargetEnum == ExecutionTargetEnum.Both || task.Command.ExecutionTargetEnum == ExecutionTargetEnum.Auto)
                 {
                     if (DesktopStatic.DesktopClientConnected())
                     {
@@ -433,7 +434,7 @@ namespace SelriRix.DesktopService.Processing
                     // commands count as complete once sent.
                     if (!(task.Command is RunProgramCommand || task.Command is ScriptCommand))
                     {
-                        UpdateTaskState(task.ID, TaskState.Complete);
+                        UpdateTaskState(task.ID, TaskState.ExecutionCompleted);
                         CheckWaitingForPreConditionTasks();
                     }
                 }
@@ -446,17 +447,17 @@ namespace SelriRix.DesktopService.Processing
                     {
                         // Wake-on-LAN runs synchronously here, so it is complete on return.
                         // Program and script tasks complete through their CommandExited callback.
-                        case RequestType.Wol:
+                        case RequestType.WakeOnLAN:
                             WakeOnLAN(task);
-                            UpdateTaskState(task.ID, TaskState.Complete);
+                            UpdateTaskState(task.ID, TaskState.ExecutionCompleted);
                             CheckWaitingForPreConditionTasks();
                             break;
 
-                        case RequestType.Run_Program:
+                        case RequestType.RunProgram:
                             RunProgram(task);
                             break;
 
-                        case RequestType.ScriptExec:
+                        case RequestType.Script:
                             RunScript(task);
                             break;
 
@@ -465,7 +466,7 @@ namespace SelriRix.DesktopService.Processing
                             // marked Complete, and dependents may start, before the command has
                             // finished.
                             StartCommand(task.Command);
-                            UpdateTaskState(task.ID, TaskState.Complete);
+                            UpdateTaskState(task.ID, TaskState.ExecutionCompleted);
                             CheckWaitingForPreConditionTasks();
                             break;
                     }
@@ -534,7 +535,7 @@ namespace SelriRix.DesktopService.Processing
         private void Command_Completed(string taskId)
         {
             log.DebugFormat("TaskId has exited: {0}", taskId);
-            UpdateTaskState(taskId, TaskState.Complete);
+            UpdateTaskState(taskId, TaskState.ExecutionCompleted);
             CheckWaitingForPreConditionTasks();
         }
 
