@@ -27,7 +27,8 @@ namespace PCScheduleDemo
         private AxSystemMonitor.AxSystemMonitor sysMon;
         private System.Windows.Forms.SplitContainer splitContainer1;
         private System.Windows.Forms.DataGridView dgvCounters;
-        private System.Windows.Forms.BindingSource bindingSource1 = new System.Windows.Forms.BindingSource();
+        // Typed from the start, so the grid's columns bind to CounterInfo before the first row (Mono binds them only then).
+        private System.Windows.Forms.BindingSource bindingSource1 = new System.Windows.Forms.BindingSource(typeof(CounterInfo), "");
         private System.ComponentModel.IContainer components = null;
         #endregion
 
@@ -55,7 +56,8 @@ namespace PCScheduleDemo
             {
                 log.ErrorFormat("Error resetting SysMon: {0}", ex.ToString());
             }
-            dgvCounters.Rows.Clear();
+            // Clears the bound list, as Rows.Clear does on Windows for a grid bound to it.
+            bindingSource1.Clear();
         }
         public void Close()
         {
@@ -245,12 +247,12 @@ namespace PCScheduleDemo
         {
             Counters counters = sysMon.Counters;
             // Update datagrid
-            dgvCounters.Rows.Clear();
+            bindingSource1.Clear();
             for (int i = 1; i <= counters.Count; i++)
             {
                 // New rows start at "greater than or equal to 50.0 for 5 seconds" unless the
                 // current schedule already holds settings for this path.
-                CounterInfo counter = new CounterInfo((counters[i] as DICounterItem).Path, Expression.greaterthanequal, 50.0, 5);
+                CounterInfo counter = new CounterInfo((counters[i] as DICounterItem).Path, Expression.GreaterThanEqual, 50.0, 5);
                 // The chart reports colour as an OLE colour; for example 0x0000FF converts to red.
                 System.Drawing.Color color = System.Drawing.ColorTranslator.FromOle((int)(counters[i] as DICounterItem).Color);
                 bindingSource1.Add(counter);

@@ -102,8 +102,8 @@ namespace SelriRix.SchedulerForms {
         private void SetUpGrid() {
             ugComputers.DisplayLayout.ViewStyleBand = ViewStyleBand.Vertical;
             ugComputers.DisplayLayout.Override.FilterUIType = FilterUIType.FilterRow;
-            ugComputers.DisplayLayout.Override.HeaderClickAction = HeaderClickAction.SortMultiColumn;
-            ugComputers.DisplayLayout.Override.FilterEvaluationTrigger = FilterEvaluationTrigger.OnCellKeyChange;
+            ugComputers.DisplayLayout.Override.HeaderClickAction = HeaderClickAction.SortMulti;
+            ugComputers.DisplayLayout.Override.FilterEvaluationTrigger = FilterEvaluationTrigger.OnCellValueChange;
             ugComputers.DisplayLayout.Override.CellClickAction = CellClickAction.RowSelect;
             ugComputers.DisplayLayout.AutoFitStyle = AutoFitStyle.ExtendLastColumn;
             ugComputers.DisplayLayout.ScrollBounds = ScrollBounds.ScrollToFill;

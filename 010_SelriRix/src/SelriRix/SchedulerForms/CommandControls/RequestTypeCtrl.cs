@@ -33,9 +33,15 @@ namespace SelriRix.SchedulerForms.CommandControls
         }
         private void InitializeRequestTypes()
         {
-            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.Alienware));
-            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.Dell));
-            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.Hp));
+            // The request types that carry a description.
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.PowerMangement));
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.MonitorMangement));
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.PowerOn));
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.RunProgram));
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.Announcement));
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.Script));
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.WakeOnLAN));
+            cmbRequestType.Items.Add(EnumUtils.GetDescription(RequestType.WOLListener));
         }
 
         private void UpdateRequestType()

@@ -577,6 +577,7 @@ namespace SelriRix.SchedulerForms.Controls
             // task here keeps both shrinking together.
             Scheduler.Task task = _scheduleData.Tasks[e.Row.Index];
             _scheduleData.Tasks.Remove(task);
+            _scheduleData.Modified = true;
         }
 
         #endregion

@@ -37,7 +37,7 @@ namespace SelriRix.SchedulerForms.PowerShell
                 {
                     // The whole Args string is passed as one positional value, not split into
                     // separate arguments.
-                    CommandParameter testParam = new CommandParameter(Args);
+                    CommandParameter testParam = new CommandParameter(null, Args);
                     myCommand.Parameters.Add(testParam);
                 }
                 pipeline.Commands.Add(myCommand);
