@@ -66,7 +66,7 @@ namespace DesktopClient
             _active = true;
 
             _configuration = Configuration.Instance();
-            _url = string.Format("net.tcp://localhost:{0}/{1}", _configuration.DesktopServicePort, _configuration.DesktopServiceRemotingName);
+            _url = string.Format("net.tcp://127.0.0.1:{0}/{1}", _configuration.DesktopServicePort, _configuration.DesktopServiceRemotingName);
             
             // Setup runs on a background thread because it can block indefinitely while the
             // service is unreachable. Being a background thread, it does not keep the process
@@ -223,7 +223,7 @@ namespace DesktopClient
         {
               try
               {
-                  // TCP on localhost stands in for named pipes, which Mono has no duplex form of.
+                  // TCP on the loopback address stands in for named pipes, which Mono has no duplex form of.
                   NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
                   binding.MaxReceivedMessageSize = _configuration.MaxReceivedMessageSize;
                   binding.MaxConnections = _configuration.MaxConnections;

@@ -54,8 +54,8 @@ namespace SelriRix.DesktopService.Processing
 
         private void InitialiseWCF()
         {
-            // TCP on localhost stands in for named pipes, which Mono has no duplex form of.
-            string url = string.Format("net.tcp://localhost:{0}/{1}", _configuration.DesktopServicePort, _configuration.DesktopServiceRemotingName);
+            // TCP on the loopback address stands in for named pipes, which Mono has no duplex form of.
+            string url = string.Format("net.tcp://127.0.0.1:{0}/{1}", _configuration.DesktopServicePort, _configuration.DesktopServiceRemotingName);
 
             _svh = new ServiceHost(typeof(DesktopServer));
 

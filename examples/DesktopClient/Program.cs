@@ -18,13 +18,24 @@ namespace DesktopClientExample
         {
             int seconds = args.Length > 0 ? Convert.ToInt32(args[0]) : 30;
 
+            // The proxy connects in the background and then sends ConnectionEstablished to its subscribers.
+            ManualResetEvent connected = new ManualResetEvent(false);
             DesktopServiceProxy proxy = DesktopServiceProxy.Instance();
             proxy.OnServerMessage += delegate (Message message)
             {
                 Console.WriteLine("Message: {0} {1}", message.Command.Request, message.Command);
+                if (message.Command.Request == RequestType.ConnectionEstablished)
+                {
+                    connected.Set();
+                }
             };
 
-            // Blocks until the desktop service answers.
+            if (!connected.WaitOne(seconds * 1000))
+            {
+                Console.WriteLine("The desktop service did not answer within {0} s", seconds);
+                Environment.Exit(1);
+            }
+
             string[] status = proxy.GetStatus();
             Console.WriteLine("Status:");
             foreach (string line in status ?? new string[0])

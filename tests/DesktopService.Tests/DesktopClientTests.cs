@@ -31,10 +31,10 @@ namespace DesktopService.Tests
 
         private static Task Touch(string file)
         {
-            return new Task { Command = new RunProgramCommand { Program = "touch", Arguments = file } };
+            return new Task { Command = new RunProgramCommand { Program = "touch", Arguments = file, ExecutionTargetEnum = ExecutionTargetEnum.Service } };
         }
 
-        [Fact(Skip = "Needs pwsh on PATH for the PowerShell stand-in; here the script task never reported its exit within 30 s")]
+        [Fact]
         public void DS4_ScriptTaskFinishesWithExitAnswer()
         {
             string written = NewFile("script"), after = NewFile("after");
@@ -66,7 +66,7 @@ namespace DesktopService.Tests
             Assert.Contains("SetThreadExecutionState", DesktopFixture.NativeRecord());
         }
 
-        [Fact(Skip = "Open: the performance-counter task is not raised within 20 s under Mono (see report)")]
+        [Fact]
         public void DS6_PerfCounterTaskRunsWhenConditionMet()
         {
             string file = NewFile("perf");

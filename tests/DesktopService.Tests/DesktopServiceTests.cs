@@ -69,8 +69,8 @@ namespace DesktopService.Tests
         [Fact]
         public void DS3_PowerAndMonitorCommandsFromServerReachNativeStandIn()
         {
-            DesktopFixture.SendFromServer(new PCPowerCommand { Type = PCPowerFunctionTypes.Reboot, Force = Force.No, ExecutionTargetEnum = ExecutionTargetEnum.Service });
-            Assert.True(DesktopFixture.WaitFor(() => DesktopFixture.NativeRecord().Contains("ExitWindowsEx"), 10), DesktopFixture.NativeRecord());
+            DesktopFixture.SendFromServer(new PCPowerCommand { Type = PCPowerFunctionTypes.Reboot, Force = Force.Force, ExecutionTargetEnum = ExecutionTargetEnum.Service });
+            Assert.True(DesktopFixture.WaitFor(() => DesktopFixture.NativeRecord().Contains("ExitWindowsEx 0x6 "), 10), DesktopFixture.NativeRecord());
             DesktopFixture.SendFromServer(new MonitorCommands { Type = MonitorFunctionTypes.MonitorPowerOff, ExecutionTargetEnum = ExecutionTargetEnum.Service });
             Assert.True(DesktopFixture.WaitFor(() => DesktopFixture.NativeRecord().Contains("SendMessage"), 10), DesktopFixture.NativeRecord());
         }
