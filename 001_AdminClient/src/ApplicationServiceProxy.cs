@@ -133,9 +133,11 @@ namespace AdminClient
                     break;
             }
 
+            // A task on a thread of its own, not an asynchronous delegate: under Mono the thread pool
+            // is held by the WCF channels and grows too slowly to run one in time.
             if (OnServerMessage != null)
             {
-                OnServerMessage.BeginInvoke(message, null, null);
+                System.Threading.Tasks.Task.Factory.StartNew(() => OnServerMessage(message), System.Threading.Tasks.TaskCreationOptions.LongRunning);
             }
         }
 
@@ -809,7 +811,7 @@ namespace AdminClient
 
                         if (ClientsStatsUpdate != null)
                         {
-                            ClientsStatsUpdate.BeginInvoke(heartbeatList, clients, null, null);
+                            System.Threading.Tasks.Task.Factory.StartNew(() => ClientsStatsUpdate(heartbeatList, clients), System.Threading.Tasks.TaskCreationOptions.LongRunning);
                         }
                     }
                 }

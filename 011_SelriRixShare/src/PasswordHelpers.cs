@@ -23,17 +23,6 @@ namespace SelriRix.Share
             }
         }
 
-        // Encrypt a password for storing (the admin side writes settings this way)
-        public string EncryptPassword(string plainText)
-        {
-            using (Aes aes = Aes.Create())
-            using (ICryptoTransform encryptor = aes.CreateEncryptor(_key, _iv))
-            {
-                byte[] plain = Encoding.UTF8.GetBytes(plainText);
-                return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
-            }
-        }
-
         // Decrypt a stored password
         public string DecryptPassword(string cipherText)
         {

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using SelriRix.ApplicationService.Processing;
+using SelriRix.ApplicationService.Processing.Statistics;
 using SelriRix.ApplicationService.Share;
 using SelriRix.ApplicationService.Share.Settings;
 using SelriRix.Messaging;
@@ -46,7 +48,7 @@ namespace AdminClient.Tests
             DateTime day = new DateTime(2001, 2, 3);
             Assert.Equal(0, proxy.GetIntradayStats(day, day.AddDays(1)).Rows.Count);
             Assert.Equal(0, proxy.GetEODStats(day, day.AddDays(1)).Rows.Count);
-            proxy.GetGroupSummary(); // null here: DAL runs GroupSummary_select as a bare-name text command, which PostgreSQL refuses
+            Assert.NotNull(proxy.GetGroupSummary()); // null when the select fails
             proxy.Getbenchmark(day, day.AddDays(1), 0, out decimal samples, out decimal kWh, out decimal cost);
             Assert.Equal(0m, samples);
             Assert.True(proxy.WriteEndOfDayStats(day));
@@ -74,14 +76,18 @@ namespace AdminClient.Tests
         public void BroadcastsFillHeartbeatsStatsAndSavings()
         {
             ApplicationServiceProxy proxy = _server.Proxy;
-            DateTime day = DateTime.Today.AddDays(-3);
+            DateTime day = DateTime.Today.AddDays(-3), today = DateTime.Today;
+            DAL.Instance().StatsEOD_Delete(today, today.AddDays(1));
             AdminClientStatic.IntradayStats = proxy.GetIntradayStats(day, day.AddDays(1));
-            AdminClientStatic.EodStats = proxy.GetEODStats(day, day.AddDays(1));
-            AdminClientStatic.EodStats.ImportRow(ToRow(new EODStatItem { CalcTime = day, GroupID = 9, TotalKwh = 99 }));
+            AdminClientStatic.EodStats = proxy.GetEODStats(today, today.AddDays(1));
+            AdminClientStatic.EodStats.ImportRow(ToRow(new EODStatItem { CalcTime = today, GroupID = 9, TotalKwh = 99 }));
             AdminClientStatic.SavingCache = new SavingCache(new DataTable(), 10m, 2m, 0.5m);
             foreach (string column in new[] { "Year", "Month", "TotalkWh", "TotalCost" }) AdminClientStatic.SavingCache.SavingsTable.Columns.Add(column);
             int graphs = 0;
             proxy.OnGraphStatsBroadcast += (s, e) => graphs++;
+            int serverMessages = 0, statsUpdates = 0;
+            proxy.OnServerMessage += m => serverMessages++;
+            proxy.ClientsStatsUpdate = (h, c) => statsUpdates++;
 
             proxy.SubscribeHeartbeatBroadcast();
             try
@@ -91,6 +97,7 @@ namespace AdminClient.Tests
                 {
                     lock (AdminClientStatic.HeartbeatList) return AdminClientStatic.HeartbeatList.Cast<Heartbeat>().Any(h => h.ClientID == _server.AdminId);
                 }), "heartbeat broadcast");
+                Assert.True(AdminServerFixture.WaitFor(() => serverMessages > 0 && statsUpdates > 0), "proxy events");
                 _server.Broadcaster.Stop();
 
                 ApplicationStatic.SendMessageToAdminClients(new Message(new Header("APP_SERVER", "ADMIN_CLIENTS"), new HourlyStatsCommand
@@ -100,19 +107,20 @@ namespace AdminClient.Tests
                 Assert.True(AdminServerFixture.WaitFor(() => graphs == 1));
                 Assert.Equal(1.5m, AdminClientStatic.IntradayStats.Rows.Cast<DataRow>().Single()["TotalKwh"]);
 
-                ApplicationStatic.SendMessageToAdminClients(new Message(new Header("APP_SERVER", "ADMIN_CLIENTS"), new EODStatsCommand
-                {
-                    EODStats = new List<EODStatItem> { new EODStatItem { CalcTime = day, GroupID = 0, ParentGroupID = -1, TotalKwh = 7m, TotalHours = 3 } },
-                    GroupSummary = new List<SummaryStatItem> { new SummaryStatItem { GroupID = 0, Year = 2024, Month = 2, TotalkWh = 250m, TotalCost = 50m } }
-                }));
+                // The end-of-day writer's broadcast: today's rows and the monthly group summary.
+                DAL.Instance().StatsEOD_Insert(today.AddHours(23), 0, -1, 1, 1, 1, 100, 250m, 50m, 7m, 1m, 3);
+                typeof(EODWriter).GetMethod("BroadcastStats", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(new EODWriter(new DateTime(2001, 1, 1), new StatisticsCache()), null);
                 Assert.True(AdminServerFixture.WaitFor(() => graphs == 2));
                 Assert.Equal(7m, AdminClientStatic.EodStats.Rows.Cast<DataRow>().Single()["TotalKwh"]); // the day's old row replaced
-                Assert.Equal(40m, AdminClientStatic.SavingCache.SavingsTable.Rows[0]["kWhSaved"]);
+                DataRow saving = AdminClientStatic.SavingCache.SavingsTable.Select("GroupID=0 AND Year=" + today.Year + " AND Month=" + today.Month).Single();
+                Assert.Equal(DateTime.DaysInMonth(today.Year, today.Month) * 10m - 250m, saving["kWhSaved"]);
             }
             finally
             {
                 _server.Broadcaster.Stop();
                 proxy.UnsubscribeHeartbeatBroadcast();
+                DAL.Instance().StatsEOD_Delete(today, today.AddDays(1));
             }
         }
 
@@ -151,6 +159,7 @@ namespace AdminClient.Tests
                 Assert.False(groups.Modified || groupClients.Modified || groupSchedules.Modified);
                 Assert.Same(groups, AdminClientStatic.GroupList);
                 Assert.True(AdminServerFixture.WaitFor(() => ApplicationStatic.GroupList[groupId] != null), "group on the server");
+                Assert.True(AdminServerFixture.WaitFor(() => ApplicationStatic.DbAccess.GroupList_Select()[groupId]?.GroupName == "AC3"), "group in the database");
                 Assert.True(AdminServerFixture.WaitFor(() => ApplicationStatic.GroupsClients.GetClients(groupId).Contains(_server.AdminId)), "group member on the server");
                 Assert.True(AdminServerFixture.WaitFor(() => ApplicationStatic.GroupSchedules.GetSchedules(groupId).Contains(scheduleId)), "group schedule on the server");
             }

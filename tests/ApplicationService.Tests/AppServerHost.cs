@@ -16,12 +16,16 @@ namespace ApplicationService.Tests
     /// Service1Controller.InitialiseApplicationStatic does, and opens the WCF host through the
     /// controller's own InitialiseWCF (its binding) on a loopback port. The central licence
     /// stand-in always refuses, so the tests begin behind the gate.
+    /// Each Open starts a fresh host on the next port: Mono's net.tcp listener keeps the channels of
+    /// aborted clients and silently drops a new connection from a client port one of them used
+    /// (loopback ports are reused at once), after which it waits forever for the next client's
+    /// preamble. A listener per test has no such stale channels.
     /// </summary>
     internal static class AppServerHost
     {
-        public const string Url = "net.tcp://127.0.0.1:18451/ApplicationService.rem";
-        private static readonly object _lock = new object();
-        private static Service1Controller _controller;
+        private static int _port = 18460;
+        public static string Url { get; private set; }
+        private static ServiceHost _host;
 
         public static void Fill()
         {
@@ -43,19 +47,17 @@ namespace ApplicationService.Tests
             ApplicationStatic.AuthorisationStatus = new AuthorisationStatus { Authorised = true, Company = "Test", LicensedClients = 100 };
         }
 
-        /// <summary>Fills ApplicationStatic and opens the host once (it stays open for the run).</summary>
+        /// <summary>Fills ApplicationStatic and opens a fresh host, aborting the previous one.</summary>
         public static void Open()
         {
             Fill();
-            lock (_lock)
-            {
-                if (_controller != null) return;
-                ApplicationStatic.Configuration.ApplicationServiceURL = Url;
-                var controller = new Service1Controller();
-                typeof(Service1Controller).GetMethod("InitialiseWCF", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(controller, null);
-                _controller = controller;
-            }
+            if (_host != null) _host.Abort();
+            Url = "net.tcp://127.0.0.1:" + _port++ + "/ApplicationService.rem";
+            ApplicationStatic.Configuration.ApplicationServiceURL = Url;
+            var controller = new Service1Controller();
+            typeof(Service1Controller).GetMethod("InitialiseWCF", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(controller, null);
+            _host = (ServiceHost)typeof(Service1Controller).GetField("_svh", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
         }
 
         public static IApplicationServer Connect(TestCallback callback)

@@ -25,14 +25,13 @@ namespace ApplicationService.Tests
 
         private static SettingManager Settings(FakeMailServer server, bool deleteProcessed)
         {
-            var pw = ApplicationStatic.PasswordHelper;
             var values = new Dictionary<string, string>
             {
                 { "ProcessEmails", "true" }, { "ProcessEmailInterval", "0" }, { "HeartbeatInterval", "30000" },
                 { "EmailProtocol", "POP3" }, { "POP3Server", "127.0.0.1" }, { "POP3Username", "upm" },
-                { "POP3Password", pw.EncryptPassword("pop-pw") }, { "POP3Port", server.Pop3Port.ToString() },
+                { "POP3Password", "6zxVDNIqUBH2m2PfDp+2nw==" /* pop-pw */ }, { "POP3Port", server.Pop3Port.ToString() },
                 { "POP3UseSSL", "false" }, { "POP3DeleteProcessed", deleteProcessed.ToString() },
-                { "SMTPServer", "127.0.0.1" }, { "SMTPUsername", "upm" }, { "SMTPPassword", pw.EncryptPassword("smtp-pw") },
+                { "SMTPServer", "127.0.0.1" }, { "SMTPUsername", "upm" }, { "SMTPPassword", "C+InUM1EC3q+1Ebot2keMQ==" /* smtp-pw */ },
                 { "SMTPPort", server.SmtpPort.ToString() }, { "SMTPUseSSL", "false" }, { "SMTPResponse", "true" },
                 { "SecureIDEnabled", "true" }, { "SecureID", "S3CRET" },
             };

@@ -75,6 +75,7 @@ namespace ApplicationService.Tests
                 Assert.Equal(0.1485m, eod.GroupCost);
                 Assert.Equal(3, eod.TotalHours);
                 Assert.Equal(new[] { 1m, 0.99m, 0.1485m }, server.Benchmark_Select(day, day.AddDays(1), 0));
+                Assert.Contains(server.GroupSummary(), g => g.GroupID == 0 && g.Year == 2001 && g.Month == 3 && g.TotalkWh == 0.99m && g.TotalCost == 0.1485m);
 
                 server.DeleteIntraDayStats(day, day.AddDays(1));
                 server.DeleteEndOfDayStats(day, day.AddDays(1));
