@@ -39,7 +39,6 @@ namespace DesktopClient
         public string DesktopServiceRemotingName
         {
             get { return _desktopServiceRemotingName; }
-            set { _desktopServiceRemotingName = value; }
         }
 
         /// <summary>
@@ -54,13 +53,11 @@ namespace DesktopClient
         public long MaxReceivedMessageSize
         {
             get { return _maxReceivedMessageSize; }
-            set { _maxReceivedMessageSize = value; }
         }
 
         public int MaxConnections
         {
             get { return _maxConnections; }
-            set { _maxConnections = value; }
         }
 
         /// <summary>
@@ -84,7 +81,6 @@ namespace DesktopClient
         public int DownloadInterval
         {
             get { return _downloadInterval; }
-            set { _downloadInterval = value; }
         }
 
         private void LoadConfiguration()

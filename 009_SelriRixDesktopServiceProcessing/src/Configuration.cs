@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.Reflection;
 using System.Configuration;
 using System.IO;
 using System.Xml.Serialization;
@@ -213,8 +212,6 @@ namespace SelriRix.DesktopService.Processing
 		private long _maxReceivedMessageSize = 10485760;
 		private string _manufacturer = "Unknown";
 		private string _model = "Unknown";
-
-		static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		#endregion
 	}

@@ -4,8 +4,3 @@ namespace SelriRix.Share.Network
 {
     public static class NamespaceDoc { }
 }
-
-namespace SelriRix.Share.Commands
-{
-    public static class NamespaceDoc { }
-}

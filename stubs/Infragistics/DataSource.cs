@@ -31,16 +31,6 @@ namespace Infragistics.Win.UltraWinDataSource
             return column;
         }
 
-        public int Count
-        {
-            get { return _columns.Count; }
-        }
-
-        public UltraDataColumn this[int index]
-        {
-            get { return _columns[index]; }
-        }
-
         public IEnumerator<UltraDataColumn> GetEnumerator()
         {
             return _columns.GetEnumerator();
@@ -81,11 +71,6 @@ namespace Infragistics.Win.UltraWinDataSource
         internal UltraDataRowsCollection(UltraDataSource owner)
         {
             _owner = owner;
-        }
-
-        public int Count
-        {
-            get { return _rows.Count; }
         }
 
         public UltraDataRow this[int index]

@@ -10,8 +10,8 @@ using Infragistics.UltraGauge.Resources;
 namespace Infragistics.UltraGauge.Resources
 {
     public enum Measure { Percent, Pixel }
-    public enum RadialLabelOrientation { Horizontal, Tangential, Radial }
-    public enum SegmentMode { Simple, Detailed }
+    public enum RadialLabelOrientation { Tangential }
+    public enum SegmentMode { Detailed }
 
     public class BrushElement
     {
@@ -97,18 +97,7 @@ namespace Infragistics.UltraGauge.Resources
     {
         public Margin(double left, double top, double right, double bottom, Measure measure)
         {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-            Measure = measure;
         }
-
-        public double Left { get; private set; }
-        public double Top { get; private set; }
-        public double Right { get; private set; }
-        public double Bottom { get; private set; }
-        public Measure Measure { get; private set; }
     }
 
     public class AnnotationLabel : Element

@@ -11,15 +11,15 @@ using Infragistics.Win.UltraWinDataSource;
 
 namespace Infragistics.Win.UltraWinGrid
 {
-    public enum ViewStyleBand { Vertical, Horizontal, OutlookGroupBy }
-    public enum FilterUIType { Default, HeaderIcons, FilterRow }
-    public enum HeaderClickAction { Default, Select, SortSingle, SortMulti, ExternalSortSingle, ExternalSortMulti }
-    public enum FilterEvaluationTrigger { Default, OnCellValueChange, OnCellValueChangeAsync, OnEnterKey, OnLeaveCell, OnLeaveRow, OnEnterKeyOrLeaveCell, OnEnterKeyOrLeaveRow }
-    public enum CellClickAction { Default, Edit, RowSelect, CellSelect, EditAndSelectText }
+    public enum ViewStyleBand { Vertical, OutlookGroupBy }
+    public enum FilterUIType { FilterRow }
+    public enum HeaderClickAction { SortMulti }
+    public enum FilterEvaluationTrigger { OnCellValueChange }
+    public enum CellClickAction { RowSelect }
     public enum AutoFitStyle { None, ResizeAllColumns, ExtendLastColumn }
     public enum ScrollBounds { ScrollToLastItem, ScrollToFill }
-    public enum ScrollStyle { Default, Deferred, Immediate }
-    public enum LoadStyle { PreloadRows, LoadOnDemand }
+    public enum ScrollStyle { Immediate }
+    public enum LoadStyle { PreloadRows }
 
     public class UltraGridOverride
     {

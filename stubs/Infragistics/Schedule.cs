@@ -14,11 +14,9 @@ namespace Infragistics.Win.UltraWinSchedule
         public Appointment(DateTime startDateTime, DateTime endDateTime)
         {
             StartDateTime = startDateTime;
-            EndDateTime = endDateTime;
         }
 
         public DateTime StartDateTime { get; private set; }
-        public DateTime EndDateTime { get; private set; }
         public string Subject { get; set; }
         public Color BarColor { get; set; }
     }
@@ -36,11 +34,6 @@ namespace Infragistics.Win.UltraWinSchedule
         public int Count
         {
             get { return _appointments.Count; }
-        }
-
-        public Appointment this[int index]
-        {
-            get { return _appointments[index]; }
         }
 
         public void Add(Appointment appointment)

@@ -19,18 +19,12 @@ namespace Infragistics.Win.UltraWinToolbars
 
     public enum RibbonToolSize
     {
-        Default,
         ImageOnly,
-        Normal,
         Large
     }
 
     public class ToolsCollection : List<ToolBase>
     {
-        public void AddRange(ToolBase[] tools)
-        {
-            base.AddRange(tools);
-        }
     }
 
     public class AppearanceHolder
@@ -93,10 +87,6 @@ namespace Infragistics.Win.UltraWinToolbars
 
     public class RibbonGroupsCollection : List<RibbonGroup>
     {
-        public void AddRange(RibbonGroup[] groups)
-        {
-            base.AddRange(groups);
-        }
     }
 
     public class RibbonTab
@@ -114,10 +104,6 @@ namespace Infragistics.Win.UltraWinToolbars
 
     public class RibbonTabsCollection : List<RibbonTab>
     {
-        public void AddRange(RibbonTab[] tabs)
-        {
-            base.AddRange(tabs);
-        }
     }
 
     public class ToolArea

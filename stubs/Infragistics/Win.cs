@@ -11,8 +11,6 @@ namespace Infragistics.Win
 
     public enum DefaultableBoolean
     {
-        Default,
-        True,
         False
     }
 }

@@ -60,21 +60,9 @@ namespace System.Management.Automation.Host
 
     public class FieldDescription
     {
-        public FieldDescription(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
     }
 
     public class ChoiceDescription
     {
-        public ChoiceDescription(string label)
-        {
-            Label = label;
-        }
-
-        public string Label { get; private set; }
     }
 }

@@ -33,7 +33,7 @@ namespace System.Management.Automation.Runspaces
         Closed
     }
 
-    public class Runspace : IDisposable
+    public class Runspace
     {
         internal Runspace(PSHost host)
         {
@@ -55,11 +55,6 @@ namespace System.Management.Automation.Runspaces
             RunspaceState = RunspaceState.Closed;
         }
 
-        public void Dispose()
-        {
-            Close();
-        }
-
         public Pipeline CreatePipeline()
         {
             if (RunspaceState != RunspaceState.Opened)
@@ -67,13 +62,6 @@ namespace System.Management.Automation.Runspaces
                 throw new InvalidOperationException("The runspace is not open.");
             }
             return new Pipeline(this);
-        }
-
-        public Pipeline CreatePipeline(string command)
-        {
-            Pipeline pipeline = CreatePipeline();
-            pipeline.Commands.AddScript(command);
-            return pipeline;
         }
     }
 
@@ -118,15 +106,6 @@ namespace System.Management.Automation.Runspaces
 
     public class CommandParameterCollection : Collection<CommandParameter>
     {
-        public void Add(string name)
-        {
-            Add(new CommandParameter(name));
-        }
-
-        public void Add(string name, object value)
-        {
-            Add(new CommandParameter(name, value));
-        }
     }
 
     public class CommandCollection : Collection<Command>
@@ -134,11 +113,6 @@ namespace System.Management.Automation.Runspaces
         public void Add(string command)
         {
             Add(new Command(command));
-        }
-
-        public void AddScript(string scriptContents)
-        {
-            Add(new Command(scriptContents, true));
         }
     }
 

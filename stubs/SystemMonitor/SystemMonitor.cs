@@ -57,22 +57,10 @@ namespace AxSystemMonitor
 {
     public class DISystemMonitorEvents_OnCounterAddedEvent
     {
-        public int index;
-
-        public DISystemMonitorEvents_OnCounterAddedEvent(int index)
-        {
-            this.index = index;
-        }
     }
 
     public class DISystemMonitorEvents_OnCounterDeletedEvent
     {
-        public int index;
-
-        public DISystemMonitorEvents_OnCounterDeletedEvent(int index)
-        {
-            this.index = index;
-        }
     }
 
     public delegate void DISystemMonitorEvents_OnCounterAddedEventHandler(object sender, DISystemMonitorEvents_OnCounterAddedEvent e);
@@ -116,7 +104,7 @@ namespace AxSystemMonitor
             DISystemMonitorEvents_OnCounterAddedEventHandler handler = OnCounterAdded;
             if (handler != null)
             {
-                handler(this, new DISystemMonitorEvents_OnCounterAddedEvent(Counters.Count));
+                handler(this, new DISystemMonitorEvents_OnCounterAddedEvent());
             }
         }
 
@@ -131,7 +119,7 @@ namespace AxSystemMonitor
                 DISystemMonitorEvents_OnCounterDeletedEventHandler handler = OnCounterDeleted;
                 if (handler != null)
                 {
-                    handler(this, new DISystemMonitorEvents_OnCounterDeletedEvent(i));
+                    handler(this, new DISystemMonitorEvents_OnCounterDeletedEvent());
                 }
             }
         }

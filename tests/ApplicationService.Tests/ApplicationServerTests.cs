@@ -232,7 +232,7 @@ namespace ApplicationService.Tests
                 Assert.NotNull(one.Next(m => m.Command.Request == RequestType.RefreshScripts));
                 Assert.NotNull(two.Next(m => m.Command.Request == RequestType.RefreshScripts));
 
-                s1.SendMessage(new Message(new Header("Admin", 911), new Command(RequestType.RefreshSettings)));
+                s1.SendMessage(new Message(new Header("Admin", null) { GroupId = 911 }, new Command(RequestType.RefreshSettings)));
                 Assert.NotNull(two.Next(m => m.Command.Request == RequestType.RefreshSettings));
                 Assert.Null(one.Next(m => m.Command.Request == RequestType.RefreshSettings, 500));
             }

@@ -16,12 +16,6 @@ namespace SelriRix.Messaging
             To = to;
         }
 
-        public Header(string from, int groupId)
-        {
-            From = from;
-            GroupId = groupId;
-        }
-
         [DataMember]
         public string From { get; set; }
 

@@ -79,7 +79,6 @@ namespace SelriRix.Commands.Management.Native
         public const int MONITOR_LOWPOWER = 1;
         public const int MONITOR_OFF = 2;
 
-        public const uint INFINITE = 0xFFFFFFFF;
         public const uint WAIT_OBJECT_0 = 0;
         #endregion
     }

@@ -8,10 +8,6 @@ namespace SelriRix.Share.Scripts
     [DataContract]
     public class Script : IEquatable<Script>
     {
-        public Script()
-        {
-        }
-
         public Script(int scriptID, string name, string description, string script, DateTime dateModified, int scriptType)
         {
             ScriptID = scriptID;

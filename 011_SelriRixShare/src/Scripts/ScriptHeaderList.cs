@@ -19,21 +19,6 @@ namespace SelriRix.Share.Scripts
 
         }
 
-        // Add or replace a header
-        public void Add(ScriptHeader header)
-        {
-            lock (_scriptHeaderList)
-            {
-                _scriptHeaderList[header.ScriptID] = header;
-            }
-        }
-
-        // return the count of headers in the collection
-        public int Count
-        {
-            get { return _scriptHeaderList.Count; }
-        }
-
         // Check if item exists in list, based on ScriptID
         public bool Contains(int scriptID)
         {
