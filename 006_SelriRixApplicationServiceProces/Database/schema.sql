@@ -141,6 +141,7 @@ $$;
 CREATE FUNCTION client_delete("ClientID" text)
 RETURNS void LANGUAGE sql AS $$
     DELETE FROM clients WHERE clientid = $1;
+    DELETE FROM groupclients WHERE clientid = $1;
 $$;
 
 -- Groups -------------------------------------------------------------------------------------

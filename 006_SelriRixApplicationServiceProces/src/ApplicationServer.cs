@@ -504,6 +504,7 @@ namespace SelriRix.ApplicationService.Processing
                 {
                     ApplicationStatic.Clients.Disconnect(clientId);
                     ApplicationStatic.Clients.Remove(clientId);
+                    ApplicationStatic.GroupsClients.Remove(clientId);
                     ApplicationStatic.DbAccess.Client_Delete(clientId);
                 }
             }

@@ -240,6 +240,26 @@ namespace ApplicationService.Tests
         }
 
         [Fact]
+        public void DeletedClientLeavesItsGroupsSoGroupMessagesReachTheOthers()
+        {
+            var gone = new TestCallback();
+            var kept = new TestCallback();
+            var s1 = Desktop("AST-PC13a", gone);
+            var s2 = Desktop("AST-PC13b", kept, false);
+            try
+            {
+                s1.UpdateGroupMembership("AST-PC13a", new List<int> { 913 });
+                s1.UpdateGroupMembership("AST-PC13b", new List<int> { 913 });
+                s2.SaveChanges(s2.GroupList, new GroupClients(), new GroupSchedules(), new Clients(), new List<string> { "AST-PC13a" }, true);
+
+                s2.SendMessage(new Message(new Header("Admin", null) { GroupId = 913 }, new Command(RequestType.RefreshSettings)));
+                Assert.NotNull(kept.Next(m => m.Command.Request == RequestType.RefreshSettings));
+                Assert.Empty(DAL.Instance().GroupClients_Select(null, null).GetGroups("AST-PC13a"));
+            }
+            finally { AppServerHost.Abort(s1); AppServerHost.Abort(s2); }
+        }
+
+        [Fact]
         public void ConfigurationIsReturned()
         {
             var server = Desktop("AST-PC12", new TestCallback());

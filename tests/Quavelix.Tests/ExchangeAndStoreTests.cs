@@ -43,6 +43,22 @@ namespace Quavelix.Tests
         }
 
         [Fact]
+        public void XmlStoreFileIsSavedAgainAfterItIsLoaded()
+        {
+            TestData.FreshStart();
+            DataFileManager.Instance.Initialize(true);
+            string file = DataFileManager.Instance.DatabaseFileFullName;
+            var stored = new ExchangeDataModel { ExchangeSubjects = new List<ExchangeSubject> { Subject("Durand", null) } };
+            stored.ExportDatabase(file, "1.0.0");
+
+            Assert.Equal("Durand", new ExchangeManager().ImportDatabase(file).Single().Nom);
+            stored.ExchangeSubjects[0].Nom = "Martin";
+            stored.ExportDatabase(file, "1.0.0");
+
+            Assert.Equal("Martin", new ExchangeManager().ImportDatabase(file).Single().Nom);
+        }
+
+        [Fact]
         public void DatabaseStoreSavesReplacesAndDeletesSubjects()
         {
             TestData.FreshStart();

@@ -139,6 +139,27 @@ namespace SchedulerForms.Tests
             Assert.Equal(0, listed.Items.Count);
         }
 
+        // SF5: the day view's menu switches between the logical day and the entire day.
+        [Fact]
+        public void DayViewMenuShowsTheLogicalOrTheEntireDay()
+        {
+            var view = new ScheduleDayViewCtrl();
+            Ui.Show(view);
+            var dayView = Ui.Find<UltraDayView>(view, "ultraDayView1");
+            ContextMenuStrip menu = dayView.ContextMenuStrip;
+            Assert.Equal(new[] { "Display entire day", "Display logical day" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+
+            Ui.Click(menu, "mnuDisplayLogicalDay");
+            int hour = DateTime.Now.Hour;
+            Assert.Equal(TimeSpan.FromHours(hour), dayView.CalendarInfo.LogicalDayOffset);
+            Assert.Equal(TimeSpan.FromHours(24 - hour), dayView.CalendarInfo.LogicalDayDuration);
+
+            Ui.Click(menu, "mnuEntireDay");
+            Assert.Equal(TimeSpan.Zero, dayView.CalendarInfo.LogicalDayOffset);
+            Assert.Equal(TimeSpan.FromHours(24), dayView.CalendarInfo.LogicalDayDuration);
+            Assert.True(((ToolStripMenuItem)menu.Items["mnuEntireDay"]).Checked);
+        }
+
         // SF6: the script selector's editor adds, orders and removes scripts, and returns them.
         [Fact]
         public void ScriptsAreChosenAndOrdered()

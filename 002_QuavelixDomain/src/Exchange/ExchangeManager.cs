@@ -85,11 +85,11 @@ namespace Quavelix.Domain.Exchange
             }
 
             var serializer = new XmlSerializer(typeof(ExchangeDataModel));
-            // The reader is not disposed here, so the import file stays open until the reader is
-            // collected.
-            XmlReader reader = XmlReader.Create(importFile);
-
-            var dataModel = (ExchangeDataModel)serializer.Deserialize(reader);
+            ExchangeDataModel dataModel;
+            using (XmlReader reader = XmlReader.Create(importFile))
+            {
+                dataModel = (ExchangeDataModel)serializer.Deserialize(reader);
+            }
 
             // Returns plain models, not view models; the caller decides how they are stored or
             // displayed.

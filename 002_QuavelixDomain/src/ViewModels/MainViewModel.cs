@@ -224,9 +224,9 @@ namespace Quavelix.Domain.ViewModels
             var newSubjectMessage = new NewSubjectMessage() { ActualSubjectsCount = Subjects.Count };
 
             // AvailableSubjectsCount is the licence maximum minus the current count; e.g. a limit
-            // of 50 with 48 subjects leaves 2. Zero flags a licence error, and a value up to
-            // LimitToShowWarning flags a warning.
-            if (AvailableSubjectsCount == 0)
+            // of 50 with 48 subjects leaves 2. Zero or less flags a licence error, and a value up
+            // to LimitToShowWarning flags a warning.
+            if (AvailableSubjectsCount <= 0)
             {
                 newSubjectMessage.ShowLicenceError = true;
             }

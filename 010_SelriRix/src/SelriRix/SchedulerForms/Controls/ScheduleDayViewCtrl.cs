@@ -216,6 +216,7 @@ namespace SelriRix.SchedulerForms.Controls
             // ultraDayView1
             // 
             this.ultraDayView1.AutoAppointmentDialog = false;
+            this.ultraDayView1.ContextMenuStrip = this.contextmnu;
             this.ultraDayView1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.ultraDayView1.Location = new System.Drawing.Point(0, 0);
             this.ultraDayView1.MaximumVisibleDays = 1;
