@@ -1,4 +1,5 @@
 using System;
+using Quavelix.Domain.Enums;
 using Quavelix.Domain.Models;
 using Quavelix.Domain.Tools;
 using Quavelix.Domain.Tools.Managers;
@@ -67,6 +68,16 @@ namespace Quavelix.Tests
             Assert.True(copy.HasSameNotes(subject));
             copy.NoteBarrage.Value = 4;
             Assert.False(copy.HasSameNotes(subject));
+        }
+
+        [Fact]
+        public void NoteStateChangeRefreshesItsStrongAndWeakFlags()
+        {
+            var note = new Note();
+            var raised = new System.Collections.Generic.List<string>();
+            note.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            note.State = NoteState.Strong;
+            Assert.Equal(new[] { "State", "IsStrongPoint", "IsWeakPoint" }, raised);
         }
 
         [Fact]

@@ -59,6 +59,8 @@ namespace Quavelix.Domain.Models
             { 
                 _state = value;
                 RaisePropertyChanged("State");
+                RaisePropertyChanged("IsStrongPoint");
+                RaisePropertyChanged("IsWeakPoint");
             }
         }
 
