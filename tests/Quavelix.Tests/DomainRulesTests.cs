@@ -35,6 +35,10 @@ namespace Quavelix.Tests
             Assert.False(outside.IsAvailable);
             Assert.Contains("Somme=60", outside.UnavailableToolTip);
 
+            // Filled again with a sum outside the table, a filled indice no longer counts as available.
+            AnnexeManager.Instance.InitializeIndice(icv, 60);
+            Assert.False(icv.IsAvailable);
+
             Assert.Throws<ApplicationException>(() => AnnexeManager.Instance.GetIndice(IndiceType.Qit, 0));
             Assert.Throws<NotSupportedException>(() => AnnexeManager.Instance.InitializeIndice(new Indice(), 10));
         }

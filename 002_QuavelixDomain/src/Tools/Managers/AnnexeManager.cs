@@ -42,8 +42,8 @@ namespace Quavelix.Domain.Tools.Managers
         }
 
         /// <summary>
-        /// Fills indice in place. Bad arguments throw. A failed lookup or parse is only logged and
-        /// stored in UnavailableToolTip, and IsAvailable keeps its previous value.
+        /// Fills indice in place. Bad arguments throw. A failed lookup or parse is logged and
+        /// stored in UnavailableToolTip, and the indice is marked unavailable.
         /// </summary>
         public void InitializeIndice(Indice indice, int somme)
         {
@@ -104,6 +104,7 @@ namespace Quavelix.Domain.Tools.Managers
                 var message = string.Format("Erreur lors de la récupération d'un indice. Type={0}, Somme={1}, Erreur={2}", indice.Type, somme, e);
                 Log.Error(message);
                 indice.UnavailableToolTip = message;
+                indice.IsAvailable = false;
             }
         }
 
