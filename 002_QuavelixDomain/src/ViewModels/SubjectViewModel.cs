@@ -732,9 +732,9 @@ namespace Quavelix.Domain.ViewModels
 				}
 			}
 
-			// Missing notes add nothing to the total but still count in the divisor. For example,
-			// 15 notes where 14 sum to 140 give 140 / 15 ≈ 9.33.
-			return total / allNotes.Count;
+			// Missing notes add nothing to the total and do not count in the divisor. For example,
+			// 15 notes where 14 sum to 140 give 140 / 14 = 10.
+			return total / allNotes.Count(note => note.Value.HasValue);
 		}
 
 		public double GetMoyenne10SubtestsNotes()
@@ -750,9 +750,9 @@ namespace Quavelix.Domain.ViewModels
 				}
 			}
 
-			// The same divisor rule applies: every note from Get10SubtestsNotes counts, whether it
-			// has a value or not.
-			return total / allNotes.Count;
+			// The same divisor rule applies: only the notes from Get10SubtestsNotes that have a
+			// value count.
+			return total / allNotes.Count(note => note.Value.HasValue);
 		}
 
 		public double GetMoyenneIpsative()
