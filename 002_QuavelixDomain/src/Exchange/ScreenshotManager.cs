@@ -128,6 +128,13 @@ namespace Quavelix.Domain.Exchange
                                                                             // The returned stream is positioned at 0, so WriteTo
                                                                             // in the caller copies the whole PNG.
                                                                             stream = GenerateImage(screenshotItem.Control, screenshotItem.Width, screenshotItem.Height);
+
+                                                                            if (screenshotItem.NeedSpecialGeneration)
+                                                                            {
+                                                                                // Once captured, the chart leaves the rendering window, which is closed.
+                                                                                ((ScrollViewer)_window.Content).Content = null;
+                                                                                _window.Close();
+                                                                            }
                                                                         }));
 
             return stream;
@@ -138,8 +145,8 @@ namespace Quavelix.Domain.Exchange
         /// </summary>
         public void ForceRender(FrameworkElement chart)
         {
-            // Hosting the chart in a real, nearly invisible window makes WPF render it fully; the
-            // window is never closed here and stays referenced by _window until the next call.
+            // Hosting the chart in a real, nearly invisible window makes WPF render it fully;
+            // TestGenerateAndAdaptImage takes the chart out and closes the window after the capture.
             ScrollViewer scroll = new ScrollViewer();
             // Setting Content reparents the chart; it must not already be the child of another
             // element, or WPF throws.
