@@ -499,6 +499,11 @@ namespace Quavelix.Domain.ViewModels
                                                            {
                                                                busyMessage.IsBeginning = false;
                                                                MessageManager.BusyMessageHelper.Send(busyMessage);
+
+                                                               if (ea.Error != null)
+                                                               {
+                                                                   MessageManager.ErrorMessageHelper.Send(ea.Error);
+                                                               }
                                                            };
 
                 // go
