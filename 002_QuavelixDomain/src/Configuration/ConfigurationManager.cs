@@ -200,7 +200,7 @@ namespace Quavelix.Domain.Configuration
                             operatingSystem = "95";
                             break;
                         case 10:
-                            if (version.Revision.ToString() == "2222A") operatingSystem = "98SE";
+                            if (version.Build == 2222) operatingSystem = "98SE";
                             else operatingSystem = "98";
                             break;
                         case 90:

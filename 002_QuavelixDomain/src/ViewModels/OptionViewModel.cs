@@ -264,19 +264,18 @@ namespace Quavelix.Domain.ViewModels
             get { return _arePropertiesValid; }
             set
             {
-                // Returning early on an unchanged value avoids a redundant notification. Each
-                // notification would also set the dirty flag again.
+                // Returning early on an unchanged value avoids a redundant notification. The
+                // notification goes through the base, so validation does not set the dirty flag.
                 if (_arePropertiesValid == value) return;
                 _arePropertiesValid = value;
-                RaisePropertyChanged("ArePropertiesValid");
+                base.RaisePropertyChanged("ArePropertiesValid");
             }
         }
 
         #endregion
         /// <summary>
-        /// Every change notification marks the screen dirty, including the one raised when
-        /// ArePropertiesValid flips. Validation alone can therefore set the dirty flag without any
-        /// field being edited.
+        /// Every change notification of a field marks the screen dirty. ArePropertiesValid
+        /// notifies through the base, so validation alone does not set the dirty flag.
         /// </summary>
         public override void RaisePropertyChanged(string propertyName)
         {
