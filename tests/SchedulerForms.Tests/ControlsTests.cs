@@ -65,6 +65,8 @@ namespace SchedulerForms.Tests
             grid.ContextMenuStrip.Items["mnuRemove"].PerformClick();
             Assert.Equal(new[] { 3, 8 }, form.GetComputerList().Select(c => c.ComputerId));
             Assert.Equal(2, Ui.Rows(grid).RowCount);
+            // The caller's list keeps its computers until it takes GetComputerList.
+            Assert.Equal(new[] { 3, 7 }, list.Select(c => c.ComputerId));
 
             form.SelectComputerOnly();
             Assert.False(grid.ContextMenuStrip.Items["mnuAdd"].Visible);
@@ -74,6 +76,17 @@ namespace SchedulerForms.Tests
             Assert.Equal(8, form.SelectedComputerId());
             Ui.Find<Button>(form, "btnOK").PerformClick();
             Assert.Equal(DialogResult.OK, form.DialogResult);
+
+            // Loaded with no list, a computer is added and removed.
+            var empty = new ComputerListForm();
+            empty.LoadComputerList(null);
+            Ui.Show(empty);
+            var emptyGrid = Ui.Find<UltraGrid>(empty, "ugComputers");
+            Ui.Answer<NewComputer>(f => Ui.Find<Button>(f, "btnOK").PerformClick());
+            emptyGrid.ContextMenuStrip.Items["mnuAdd"].PerformClick();
+            Ui.Select(emptyGrid, 0);
+            emptyGrid.ContextMenuStrip.Items["mnuRemove"].PerformClick();
+            Assert.Empty(empty.GetComputerList());
         }
 
         // SF4: each command control edits its command.

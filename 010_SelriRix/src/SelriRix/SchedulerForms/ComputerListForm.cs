@@ -203,9 +203,7 @@ namespace SelriRix.SchedulerForms {
 
         private void ultraDataSource1_RowDeleting(object sender, RowDeletingEventArgs e) {
             // Removing the entry at the row's own index keeps the remaining rows lined up with
-            // their entries.
-            Computer comp = (Computer)_computerDetails[e.Row.Index];
-            _computerList.Remove(comp.ComputerId);
+            // their entries. The caller's list is left as it was; GetComputerList returns the result.
             _computerDetails.RemoveAt(e.Row.Index);
         }
 
