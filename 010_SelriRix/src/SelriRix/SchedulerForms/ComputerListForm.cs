@@ -1,5 +1,6 @@
 namespace SelriRix.SchedulerForms {
     using System;
+    using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.ComponentModel;
     using System.Drawing;
@@ -164,10 +165,16 @@ namespace SelriRix.SchedulerForms {
         
         private void RemoveSelectedComputers() {
             ugComputers.BeginUpdate();
-            // Counting down keeps i - 1 inside the selection as removed rows leave it. Passing
-            // true raises RowDeleting, which drops the matching entry from _computerDetails.
-            for (int i = ugComputers.Selected.Rows.Count; i > 0; --i) {
-                ultraDataSource1.Rows.RemoveAt(ugComputers.Selected.Rows[i - 1].ListIndex, true);
+            // The selected rows' ListIndex values are sorted and removed from the highest down, so
+            // no removal shifts an index still to be removed. Passing true raises RowDeleting,
+            // which drops the matching entry from _computerDetails.
+            List<int> indexes = new List<int>();
+            foreach (UltraGridRow row in ugComputers.Selected.Rows) {
+                indexes.Add(row.ListIndex);
+            }
+            indexes.Sort();
+            for (int i = indexes.Count; i > 0; --i) {
+                ultraDataSource1.Rows.RemoveAt(indexes[i - 1], true);
             }
             ultraDataSource1.Rows.SetCount(_computerDetails.Count);
             ugComputers.EndUpdate();

@@ -175,13 +175,19 @@ namespace SelriRix.SchedulerForms.Controls
         private void RemoveSelectedTask()
         {
             ugDetails.BeginUpdate();
-            // Rows are removed from the last selected to the first so that earlier ListIndex
-            // values are not shifted by removals that have already happened.
-            for (int i = ugDetails.Selected.Rows.Count; i > 0; i--)
+            // The selected rows' ListIndex values are sorted and removed from the highest down,
+            // whatever the order of selection, so no removal shifts an index still to be removed.
+            var indexes = new List<int>();
+            foreach (UltraGridRow row in ugDetails.Selected.Rows)
+            {
+                indexes.Add(row.ListIndex);
+            }
+            indexes.Sort();
+            for (int i = indexes.Count; i > 0; i--)
             {
                 // RemoveAt raises RowDeleting, which removes the matching task from
                 // _scheduleData.Tasks; the two lists shrink in step.
-                ultraDataSource1.Rows.RemoveAt(ugDetails.Selected.Rows[i - 1].ListIndex, true);
+                ultraDataSource1.Rows.RemoveAt(indexes[i - 1], true);
             }
             ugDetails.EndUpdate(true);
         }
