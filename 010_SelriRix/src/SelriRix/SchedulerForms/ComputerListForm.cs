@@ -45,6 +45,7 @@ namespace SelriRix.SchedulerForms {
         public void LoadComputerList(ComputerList computerList) {
             ugComputers.BeginUpdate();
             ultraDataSource1.Rows.Clear();
+            _computerDetails.Clear();
             _computerList = computerList;
             if (_computerList == null || _computerList.Count <= 0)
             {
