@@ -24,10 +24,11 @@ namespace SelriRix.SchedulerForms.PowerShell
         #region Public methods
         public void RunScript()
         {
+            Runspace runspace = null;
             try
             {
                 _myHost = new MyHost(rtfOutput);
-                Runspace runspace = RunspaceFactory.CreateRunspace(_myHost);
+                runspace = RunspaceFactory.CreateRunspace(_myHost);
                 runspace.Open();
                 Pipeline pipeline = runspace.CreatePipeline();
                 // The second argument makes Script parsed as script text rather than looked up as
@@ -53,12 +54,17 @@ namespace SelriRix.SchedulerForms.PowerShell
                 {
                     AppendMessage(Color.DarkGray, Color.Black, result.ToString());
                 }
-                // Skipped when Invoke throws, and the error message is shown in red instead.
-                runspace.Close();
             }
             catch (Exception e)
             {
                 AppendMessage(Color.Red, Color.Black, e.Message);
+            }
+            finally
+            {
+                if (runspace != null)
+                {
+                    runspace.Close();
+                }
             }
         }
         public void AppendMessage(Color foregroundColor, Color backgroundColor, string message)
@@ -72,8 +78,9 @@ namespace SelriRix.SchedulerForms.PowerShell
             }
             else
             {
-                // Setting the selection colour before AppendText colours only the newly appended
-                // text.
+                // Setting the selection colour on an empty selection at the end before AppendText
+                // colours only the newly appended text.
+                rtfOutput.Select(rtfOutput.TextLength, 0);
                 rtfOutput.SelectionColor = foregroundColor;
                 rtfOutput.SelectionBackColor = backgroundColor;
                 rtfOutput.AppendText(message);

@@ -73,8 +73,7 @@ namespace SelriRix.SchedulerForms.PowerShell {
 
         public override string ReadLine()
         {
-            // Reads from the process console, not from the window.
-            return Console.ReadLine();
+            throw new NotSupportedException("The method or operation is not implemented.");
         }
 
         public override System.Security.SecureString ReadLineAsSecureString()
@@ -156,9 +155,10 @@ namespace SelriRix.SchedulerForms.PowerShell {
             }
             else
             {
-                // The colours are set on the empty selection before AppendText, so the appended
-                // text takes them. Setting them after appending would leave this message in the
-                // previous colours.
+                // The colours are set on an empty selection at the end before AppendText, so the
+                // appended text takes them and text the user selected keeps its colours. Setting
+                // them after appending would leave this message in the previous colours.
+                _rtfOutput.Select(_rtfOutput.TextLength, 0);
                 _rtfOutput.SelectionColor = foregroundColor;
                 _rtfOutput.SelectionBackColor = backgroundColor;
                 _rtfOutput.AppendText(message);
