@@ -292,10 +292,12 @@ namespace SelriRix.SchedulerForms.Controls
 
         private void mnuCut_Click(object sender, EventArgs e)
         {
-            // Cut copies first, then removes, so the tasks are on the clipboard before their rows
-            // and schedule entries are deleted.
-            CopyTasks();
-            RemoveSelectedTask();
+            // Cut copies first, then removes only if the copy succeeded, so the tasks are on the
+            // clipboard before their rows and schedule entries are deleted.
+            if (CopyTasks())
+            {
+                RemoveSelectedTask();
+            }
         }
 
         private void mnuCopy_Click(object sender, EventArgs e)
@@ -350,19 +352,21 @@ namespace SelriRix.SchedulerForms.Controls
             // The editor works on a deep copy so cancelling the dialog leaves the original task
             // untouched.
             Scheduler.Task newTask = Share.Copy.DeepCopyDataContract<Scheduler.Task>(task);
-            var scheduleEditorForm = new ScheduleEditorForm(_groupList, _scheduleDataList, _scriptList);
-            scheduleEditorForm.Task = newTask;
-            if (scheduleEditorForm.ShowDialog(this) == DialogResult.OK)
+            using (var scheduleEditorForm = new ScheduleEditorForm(_groupList, _scheduleDataList, _scriptList))
             {
-                Scheduler.Task editedTask = scheduleEditorForm.Task;
-                UpdateTask(editedTask);
-                return editedTask;
+                scheduleEditorForm.Task = newTask;
+                if (scheduleEditorForm.ShowDialog(this) == DialogResult.OK)
+                {
+                    Scheduler.Task editedTask = scheduleEditorForm.Task;
+                    UpdateTask(editedTask);
+                    return editedTask;
+                }
             }
             return null;
         }
 
 
-        private void CopyTasks()
+        private bool CopyTasks()
         {
             try
             {
@@ -375,10 +379,12 @@ namespace SelriRix.SchedulerForms.Controls
                     // same format name.
                     Clipboard.SetData("TASKLIST", taskArray);
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 log.ErrorFormat("Error copying Tasks to the clipboard: {0}", ex.ToString());
+                return false;
             }
         }
 
@@ -421,23 +427,25 @@ namespace SelriRix.SchedulerForms.Controls
         {
             try
             {
-                var fileDialog = new OpenFileDialog();
-                fileDialog.Filter = "Task TML File|*.tml";
-                fileDialog.Title = "Import an Task from File";
-                fileDialog.ShowDialog();
-                // A cancelled dialog leaves FileName empty, which is taken to mean nothing should
-                // be read.
-                if (fileDialog.FileName != "")
+                using (var fileDialog = new OpenFileDialog())
                 {
-                    var taskData = System.IO.File.ReadAllText(fileDialog.FileName);
-                    if (!string.IsNullOrEmpty(taskData))
+                    fileDialog.Filter = "Task TML File|*.tml";
+                    fileDialog.Title = "Import an Task from File";
+                    fileDialog.ShowDialog();
+                    // A cancelled dialog leaves FileName empty, which is taken to mean nothing should
+                    // be read.
+                    if (fileDialog.FileName != "")
                     {
-                        var task = Scheduler.Task.ImportXML(taskData);
-                        if (task != null)
+                        var taskData = System.IO.File.ReadAllText(fileDialog.FileName);
+                        if (!string.IsNullOrEmpty(taskData))
                         {
-                            // dont use the same ID for the imported Tasks
-                            task.ID = Guid.NewGuid().ToString();
-                            AddNewTask(task);
+                            var task = Scheduler.Task.ImportXML(taskData);
+                            if (task != null)
+                            {
+                                // dont use the same ID for the imported Tasks
+                                task.ID = Guid.NewGuid().ToString();
+                                AddNewTask(task);
+                            }
                         }
                     }
                 }
@@ -460,14 +468,16 @@ namespace SelriRix.SchedulerForms.Controls
                     var exportString = tasks[0].ExportXML();
                     if (!string.IsNullOrEmpty(exportString))
                     {
-                        var dialog = new SaveFileDialog();
-                        dialog.Filter = "Task TML File|*.tml";
-                        dialog.Title = "Save task to File";
-                        dialog.ShowDialog();
-                        // A cancelled dialog leaves FileName empty, so nothing is written.
-                        if (dialog.FileName != "")
+                        using (var dialog = new SaveFileDialog())
                         {
-                            System.IO.File.WriteAllText(dialog.FileName, exportString);
+                            dialog.Filter = "Task TML File|*.tml";
+                            dialog.Title = "Save task to File";
+                            dialog.ShowDialog();
+                            // A cancelled dialog leaves FileName empty, so nothing is written.
+                            if (dialog.FileName != "")
+                            {
+                                System.IO.File.WriteAllText(dialog.FileName, exportString);
+                            }
                         }
                     }
 
@@ -481,46 +491,56 @@ namespace SelriRix.SchedulerForms.Controls
         private void mnuAddScheduleTask_Click(object sender, EventArgs e)
         {
 
-            var form = new ScheduleEditorForm(_groupList, _scheduleDataList, _scriptList);
-            if (form.ShowDialog(this) == DialogResult.OK)
+            using (var form = new ScheduleEditorForm(_groupList, _scheduleDataList, _scriptList))
             {
-                AddNewTask(form.Task);
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    AddNewTask(form.Task);
+                }
             }
         }
 
         private void mnuAddOneTimeTask_Click(object sender, EventArgs e)
         {
-            var form = new OneTimeScheduleForm();
-            if (form.ShowDialog() == DialogResult.OK)
+            using (var form = new OneTimeScheduleForm())
             {
-                AddNewTask(form.Task);
+                if (form.ShowDialog() == DialogResult.OK)
+                {
+                    AddNewTask(form.Task);
+                }
             }
         }
         
         private void AddDaily()
         {
-            var form = new DailyScheduleForm();
-            if (form.ShowDialog() == DialogResult.OK)
+            using (var form = new DailyScheduleForm())
             {
-                AddNewTask(form.Task);
+                if (form.ShowDialog() == DialogResult.OK)
+                {
+                    AddNewTask(form.Task);
+                }
             }
         }
 
         private void AddWeekly()
         {
-            var form = new WeeklyScheduleForm();
-            if (form.ShowDialog() == DialogResult.OK)
+            using (var form = new WeeklyScheduleForm())
             {
-                AddNewTask(form.Task);
+                if (form.ShowDialog() == DialogResult.OK)
+                {
+                    AddNewTask(form.Task);
+                }
             }
         }
 
         private void mnuAddMonthlyTask_Click(object sender, EventArgs e)
         {
-            var form = new MontlyScheduleForm();
-            if (form.ShowDialog() == DialogResult.OK)
+            using (var form = new MontlyScheduleForm())
             {
-                AddNewTask(form.Task);
+                if (form.ShowDialog() == DialogResult.OK)
+                {
+                    AddNewTask(form.Task);
+                }
             }
         }
 

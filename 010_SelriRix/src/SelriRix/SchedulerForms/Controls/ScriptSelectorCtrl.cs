@@ -108,13 +108,15 @@ namespace SelriRix.SchedulerForms.Controls
         /// </summary>
         private void mnuEdit_Click(object sender, EventArgs e)
         {
-            var editor = new RunScriptEditorForm();
-            editor.ScriptList = _scriptList;
-            editor.RunScriptInfoList = _runScriptInfoList;
-            if (editor.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (var editor = new RunScriptEditorForm())
             {
-                _runScriptInfoList = editor.RunScriptInfoList;
-                LoadRunSciptList();
+                editor.ScriptList = _scriptList;
+                editor.RunScriptInfoList = _runScriptInfoList;
+                if (editor.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    _runScriptInfoList = editor.RunScriptInfoList;
+                    LoadRunSciptList();
+                }
             }
         }
     }
