@@ -125,6 +125,7 @@ namespace SelriRix.SchedulerForms {
                 comp.ComputerId = _idGenerator.GetNextId();
                 AddComputerRow(comp);
             }
+            newComputer.Dispose();
         }
 
         private void mnuEdit_Click(object sender, System.EventArgs e) {
@@ -159,6 +160,7 @@ namespace SelriRix.SchedulerForms {
                 comp.Description = current.Description;
                 comp.kWh = current.kWh;
             }
+            newComputer.Dispose();
             ugComputers.EndUpdate();
             // Resuming with true makes the grid re-read the edited cells.
             ultraDataSource1.ResumeBindingNotifications(true);            
