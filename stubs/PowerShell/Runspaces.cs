@@ -233,10 +233,15 @@ namespace System.Management.Automation.Runspaces
                     {
                         stage.Append(" -").Append(parameter.Name).Append(' ').Append(Quote(parameter.Value.ToString()));
                     }
+                    else if (parameter.Name != null)
+                    {
+                        // A parameter with only a name is a switch
+                        stage.Append(" -").Append(parameter.Name);
+                    }
                     else
                     {
-                        // A parameter with only a name or only a value is passed as one positional value
-                        stage.Append(' ').Append(Quote((parameter.Name ?? parameter.Value).ToString()));
+                        // A parameter with only a value is passed as one positional value
+                        stage.Append(' ').Append(Quote(parameter.Value.ToString()));
                     }
                 }
                 stages.Add(stage.ToString());

@@ -61,7 +61,7 @@ namespace SelriRix.Messaging.Commands
                 System.Management.Automation.Runspaces.Command command = new System.Management.Automation.Runspaces.Command(script.ScriptString, true);
                 if (args != null && args.Length > 0)
                 {
-                    command.Parameters.Add(new CommandParameter(args));
+                    command.Parameters.Add(new CommandParameter(null, args));
                 }
                 pipeline.Commands.Add(command);
                 pipeline.Commands.Add("Out-String");
