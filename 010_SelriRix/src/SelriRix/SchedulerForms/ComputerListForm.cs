@@ -1,5 +1,6 @@
 namespace SelriRix.SchedulerForms {
     using System;
+    using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.ComponentModel;
     using System.Drawing;
@@ -44,6 +45,7 @@ namespace SelriRix.SchedulerForms {
         public void LoadComputerList(ComputerList computerList) {
             ugComputers.BeginUpdate();
             ultraDataSource1.Rows.Clear();
+            _computerDetails.Clear();
             _computerList = computerList;
             if (_computerList == null || _computerList.Count <= 0)
             {
@@ -123,6 +125,7 @@ namespace SelriRix.SchedulerForms {
                 comp.ComputerId = _idGenerator.GetNextId();
                 AddComputerRow(comp);
             }
+            newComputer.Dispose();
         }
 
         private void mnuEdit_Click(object sender, System.EventArgs e) {
@@ -157,6 +160,7 @@ namespace SelriRix.SchedulerForms {
                 comp.Description = current.Description;
                 comp.kWh = current.kWh;
             }
+            newComputer.Dispose();
             ugComputers.EndUpdate();
             // Resuming with true makes the grid re-read the edited cells.
             ultraDataSource1.ResumeBindingNotifications(true);            
@@ -164,10 +168,16 @@ namespace SelriRix.SchedulerForms {
         
         private void RemoveSelectedComputers() {
             ugComputers.BeginUpdate();
-            // Counting down keeps i - 1 inside the selection as removed rows leave it. Passing
-            // true raises RowDeleting, which drops the matching entry from _computerDetails.
-            for (int i = ugComputers.Selected.Rows.Count; i > 0; --i) {
-                ultraDataSource1.Rows.RemoveAt(ugComputers.Selected.Rows[i - 1].ListIndex, true);
+            // The selected rows' ListIndex values are sorted and removed from the highest down, so
+            // no removal shifts an index still to be removed. Passing true raises RowDeleting,
+            // which drops the matching entry from _computerDetails.
+            List<int> indexes = new List<int>();
+            foreach (UltraGridRow row in ugComputers.Selected.Rows) {
+                indexes.Add(row.ListIndex);
+            }
+            indexes.Sort();
+            for (int i = indexes.Count; i > 0; --i) {
+                ultraDataSource1.Rows.RemoveAt(indexes[i - 1], true);
             }
             ultraDataSource1.Rows.SetCount(_computerDetails.Count);
             ugComputers.EndUpdate();
@@ -203,9 +213,7 @@ namespace SelriRix.SchedulerForms {
 
         private void ultraDataSource1_RowDeleting(object sender, RowDeletingEventArgs e) {
             // Removing the entry at the row's own index keeps the remaining rows lined up with
-            // their entries.
-            Computer comp = (Computer)_computerDetails[e.Row.Index];
-            _computerList.Remove(comp.ComputerId);
+            // their entries. The caller's list is left as it was; GetComputerList returns the result.
             _computerDetails.RemoveAt(e.Row.Index);
         }
 
