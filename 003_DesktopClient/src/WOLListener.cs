@@ -77,13 +77,14 @@ namespace DesktopClient
         {
             log.DebugFormat("Wake On LAN Listner started using port: {0}", _port);
 
-            // listen on port _port
-            _receivingUdpClient = new UdpClient(_port);
             // Placeholder only. Receive overwrites it with the sender's address and port.
             IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
             try
             {
+                // listen on port _port
+                _receivingUdpClient = new UdpClient(_port);
+
                 while (_active)
                 {
                     // Blocks until a message returns on this socket from a remote host.
@@ -97,7 +98,10 @@ namespace DesktopClient
             }
             finally
             {
-                _receivingUdpClient.Close();
+                if (_receivingUdpClient != null)
+                {
+                    _receivingUdpClient.Close();
+                }
             }
         }
 

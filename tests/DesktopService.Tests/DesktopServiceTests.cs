@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using DesktopClient;
 using SelriRix.ApplicationService.Processing;
 using SelriRix.ApplicationService.Share;
@@ -93,6 +94,15 @@ namespace DesktopService.Tests
             finally
             {
                 listener.Stop();
+            }
+
+            // A port another program holds: the listener thread's bind fails inside its try, so
+            // it ends without an unhandled exception (which would end the process).
+            using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                taken.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                taken.Bind(new IPEndPoint(IPAddress.Any, DesktopFixture.WolPort + 2));
+                DesktopFixture.Invoke(new WOLListener { Port = DesktopFixture.WolPort + 2 }, "Listen");
             }
         }
 
