@@ -49,6 +49,7 @@ namespace DesktopClient
 
         private DuplexChannelFactory<IDesktopService> _duplexChannelFactory;
         private IDesktopService _desktopServerProxy;
+        private readonly object _connectLock = new object();
         #endregion
 
         #region Constructor(s)...
@@ -112,16 +113,24 @@ namespace DesktopClient
             // current sleep.
             _active = false;
 
-            // Disconnect is sent only over an open channel. Abort is attempted in every state so
-            // the channel is released.
-            if (((ICommunicationObject)_desktopServerProxy).State == CommunicationState.Opened)
+            // Disconnect is sent only over an open channel. Abort is attempted in every state, also
+            // when Disconnect fails, so the channel is released; before the first connection there
+            // is none.
+            try
             {
-                _desktopServerProxy.Disconnect();
+                if (_desktopServerProxy != null && ((ICommunicationObject)_desktopServerProxy).State == CommunicationState.Opened)
+                {
+                    _desktopServerProxy.Disconnect();
+                }
+            }
+            catch (Exception cE)
+            {
+                log.ErrorFormat("Execption disconnecting: {0}", cE.ToString());
             }
 
             try
             {
-                ((ICommunicationObject)_desktopServerProxy).Abort();
+                ((ICommunicationObject)_desktopServerProxy)?.Abort();
             }
             catch (Exception cE)
             {
@@ -246,42 +255,47 @@ namespace DesktopClient
 
         private void EstablishDesktopServerConnection()
         {
-            // Retries until a connection is confirmed or Stop clears _active.
-            while (!_desktopServerConnected && _active)     // Keep trying until we start the client back up...
+            // Retries until a connection is confirmed or Stop clears _active. One thread at a
+            // time reconnects; the others wait and then find the connection made.
+            lock (_connectLock)
             {
-                try
+                while (!_desktopServerConnected && _active)     // Keep trying until we start the client back up...
                 {
-                    Connect();
+                    try
+                    {
+                        Connect();
 
-                    // A successful Ping is required before the connection is marked valid. A
-                    // channel that registered but cannot answer is retried.
-                    _desktopServerProxy.Ping();
+                        // A successful Ping is required before the connection is marked valid. A
+                        // channel that registered but cannot answer is retried.
+                        _desktopServerProxy.Ping();
 
-                    _desktopServerConnected = true;
+                        _desktopServerConnected = true;
 
-                    // Queues a ConnectionEstablished message through the normal callback path, so
-                    // OnServerMessage subscribers see it.
-                    ConnectionEstablished();
+                        // Queues a ConnectionEstablished message through the normal callback path, so
+                        // OnServerMessage subscribers see it.
+                        ConnectionEstablished();
 
-                    Console.WriteLine("Connection to Desktop Server is valid");
-                    log.Debug("Connection to Desktop Server is valid");
-                }
-                catch (Exception ex)
-                {
-                    _desktopServerConnected = false;
+                        Console.WriteLine("Connection to Desktop Server is valid");
+                        log.Debug("Connection to Desktop Server is valid");
+                    }
+                    catch (Exception ex)
+                    {
+                        ((ICommunicationObject)_desktopServerProxy)?.Abort();
+                        _desktopServerConnected = false;
 
-                    Console.WriteLine("Unable to establish connection to Desktop Server: {0}\nException: {1}", _url, ex.ToString());
-                    log.ErrorFormat("Unable to establish connection to Desktop Server: {0}\nException: {1}", _url, ex.ToString());
+                        Console.WriteLine("Unable to establish connection to Desktop Server: {0}\nException: {1}", _url, ex.ToString());
+                        log.ErrorFormat("Unable to establish connection to Desktop Server: {0}\nException: {1}", _url, ex.ToString());
 
-                    // Waits 5000 + 0..4999 ms, i.e. 5 to just under 10 seconds, between attempts.
-                    Thread.Sleep(5000 + _random.Next(5000));
+                        // Waits 5000 + 0..4999 ms, i.e. 5 to just under 10 seconds, between attempts.
+                        Thread.Sleep(5000 + _random.Next(5000));
+                    }
                 }
             }
         }
   
         /// <summary>
         /// On the first failure, this waits, rebuilds the channel factory and retries once. A
-        /// second failure propagates to the caller's retry loop.
+        /// second failure propagates to the caller's retry loop. A channel that failed is aborted.
         /// </summary>
         private void Connect()
         {
@@ -293,7 +307,7 @@ namespace DesktopClient
             }
             catch (Exception)
             {
-
+                ((ICommunicationObject)_desktopServerProxy)?.Abort();
                 Thread.Sleep(5000 + _random.Next(5000));
                 InitiateDesktopServiceChannel();
 
@@ -312,8 +326,19 @@ namespace DesktopClient
 
         public void Message(Message message)
         {
-            // Returns immediately. The message is processed on a thread-pool thread.
-            ProcessCallback.BeginInvoke(message, null, null);
+            // Returns immediately. The message is processed on a thread-pool thread; a failure
+            // there is logged when it ends.
+            ProcessCallback.BeginInvoke(message, result =>
+            {
+                try
+                {
+                    ProcessCallback.EndInvoke(result);
+                }
+                catch (Exception cE)
+                {
+                    log.ErrorFormat("Exception processing message: {0}", cE.ToString());
+                }
+            }, null);
         }
 
         private void CallbackProcessor(Message message)
@@ -358,7 +383,7 @@ namespace DesktopClient
                     // null and the resulting exception is logged below.
                     XmlNode xmlConfigNode = xmlConfigList.Item(0);
 
-                    foreach (XmlElement configElement in xmlConfigNode.ChildNodes)
+                    foreach (XmlNode configElement in xmlConfigNode.ChildNodes)
                     {
                         switch (configElement.Name)
                         {
@@ -397,6 +422,13 @@ namespace DesktopClient
             catch (Exception cE)
             {
                 log.ErrorFormat("Execption retrieving config from desktop server: {0}", cE.ToString());
+            }
+
+            // Given neither here nor by the desktop service: the desktop service's own default is
+            // taken, so the heartbeat does not run back to back.
+            if (_configuration.HeartBeatInterval == 0)
+            {
+                _configuration.HeartBeatInterval = 30000;
             }
         }
 

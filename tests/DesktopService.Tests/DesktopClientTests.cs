@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
+using System.Threading;
 using DesktopClient;
 using SelriRix.ApplicationService.Share.Scheduler.PerfCounters;
 using SelriRix.DesktopService.Processing;
@@ -118,6 +121,50 @@ namespace DesktopService.Tests
             Assert.True(DesktopFixture.WaitFor(() => DesktopStatic.KeepActiveTime == until, 5));
             c.KeepActive(DateTime.MinValue);
             Assert.True(DesktopFixture.WaitFor(() => DesktopStatic.KeepActiveTime == DateTime.MinValue, 5));
+        }
+
+        [Fact]
+        public void DC1_CallersOnALostChannelReconnectOnce()
+        {
+            DesktopServiceProxy c = _f.Client;
+            Func<int> established = () => _f.ClientMessages.Count(m => m.Command.Request == RequestType.ConnectionEstablished);
+            int before = established();
+            ((ICommunicationObject)typeof(DesktopServiceProxy).GetField("_desktopServerProxy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)).Abort();
+
+            Thread[] callers = Enumerable.Range(0, 4).Select(i => new Thread(() => c.GetStatus())).ToArray();
+            foreach (Thread caller in callers) caller.Start();
+            foreach (Thread caller in callers) caller.Join();
+            Assert.True(DesktopFixture.WaitFor(() => established() > before, 5));
+            DesktopFixture.WaitFor(() => false, 1);
+            Assert.Equal(before + 1, established());
+            Assert.Equal(3, c.GetStatus().Length);
+        }
+
+        [Fact]
+        public void DC1_HeartbeatIntervalSetNowhereAndStopBeforeConnecting()
+        {
+            DesktopClient.Configuration client = DesktopClient.Configuration.Instance();
+            SelriRix.DesktopService.Processing.Configuration service = SelriRix.DesktopService.Processing.Configuration.Instance();
+            int clientInterval = client.HeartBeatInterval, serviceInterval = service.HeartBeatInterval;
+
+            // Neither the client nor the desktop service gives a heartbeat interval.
+            client.HeartBeatInterval = service.HeartBeatInterval = 0;
+            try
+            {
+                DesktopFixture.Invoke(_f.Client, "LoadDesktopServerConfig");
+                Assert.True(client.HeartBeatInterval > 0, "heartbeat interval");
+            }
+            finally
+            {
+                client.HeartBeatInterval = clientInterval;
+                service.HeartBeatInterval = serviceInterval;
+            }
+
+            // A second proxy on a port where nothing listens, stopped before it connects.
+            client.DesktopServicePort = DesktopFixture.WolPort + 1;
+            DesktopServiceProxy unconnected = (DesktopServiceProxy)Activator.CreateInstance(typeof(DesktopServiceProxy), true);
+            client.DesktopServicePort = DesktopFixture.DesktopPort;
+            unconnected.Stop();
         }
     }
 }
