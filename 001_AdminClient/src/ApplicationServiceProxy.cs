@@ -43,6 +43,7 @@ namespace AdminClient
         private Configuration _configuration;
         private DuplexChannelFactory<IApplicationServer> _duplexChannelFactory;
         private IApplicationServer _applicationServerProxy;
+        private readonly object _connectLock = new object();
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         #region Messages from Application Server
@@ -155,9 +156,16 @@ namespace AdminClient
             _active = false;
             _initiated = false;
 
-            if (((ICommunicationObject)_applicationServerProxy).State == CommunicationState.Opened)
+            try
             {
-                _applicationServerProxy.DisconnectDesktopService(_adminClientName);
+                if (((ICommunicationObject)_applicationServerProxy).State == CommunicationState.Opened)
+                {
+                    _applicationServerProxy.DisconnectDesktopService(_adminClientName);
+                }
+            }
+            catch (Exception execption)
+            {
+                log.ErrorFormat("Execption disconnecting: {0}", execption.ToString());
             }
 
             try
@@ -598,21 +606,25 @@ namespace AdminClient
 
         private void EstablishApplicationServerConnection()
         {
-            while (!_appServerConnected && _initiated)
+            // One thread at a time reconnects; the others wait and then find the connection made.
+            lock (_connectLock)
             {
-                try
+                while (!_appServerConnected && _initiated)
                 {
-                    Connect();
-                    _applicationServerProxy.Ping();
-                    _appServerConnected = true;
-                    log.Debug("Connection to Application Server is valid");
-                }
-                catch (Exception exception)
-                {
-                    ((ICommunicationObject)_applicationServerProxy).Abort();
-                    _appServerConnected = false;
-                    log.DebugFormat("Unable to establish connection to Application Server: {0}\nException: {1}", _clientServiceURL, exception.ToString());
-                    Thread.Sleep(5000 + _random.Next(5000));
+                    try
+                    {
+                        Connect();
+                        _applicationServerProxy.Ping();
+                        _appServerConnected = true;
+                        log.Debug("Connection to Application Server is valid");
+                    }
+                    catch (Exception exception)
+                    {
+                        ((ICommunicationObject)_applicationServerProxy).Abort();
+                        _appServerConnected = false;
+                        log.DebugFormat("Unable to establish connection to Application Server: {0}\nException: {1}", _clientServiceURL, exception.ToString());
+                        Thread.Sleep(5000 + _random.Next(5000));
+                    }
                 }
             }
         }
