@@ -66,6 +66,12 @@ namespace SelriRix.WpfControls
             DataView dv = GetParentGroupIdView(parentGroupId);
             List<int> groupIds = GetGroupIds(dv);
 
+            // Rows left by a rollup of this parent that failed midway are dropped first.
+            foreach (DataRow stale in _cache.Select(string.Format("ParentGroupId={0}", parentGroupId)))
+            {
+                _cache.Rows.Remove(stale);
+            }
+
             string columnName = "TotalHours";
             // Where the stats carry a client count, that count is summed into TotalHours in its
             // place.
@@ -90,8 +96,6 @@ namespace SelriRix.WpfControls
                     totalCost += Convert.ToDecimal(groupView[i]["TotalCost"]);
                 }
 
-                // Calling this twice for one parent adds duplicate rows, so callers check
-                // IsParentGroupIdCalculated first.
                 DataRow row = _cache.NewRow();
                 row["GroupId"] = groupId;
                 row["ParentGroupId"] = parentGroupId;
@@ -101,12 +105,14 @@ namespace SelriRix.WpfControls
                 row["TotalCost"] = totalCost;
                 row["CO2"] = totalKwh * _co2PerkW;
                 _cache.Rows.Add(row);
-                // A parent with no child rows is never marked calculated, so it is retried on
-                // every lookup.
-                if (!_calculatedParentGroupIds.Contains(parentGroupId))
-                {
-                    _calculatedParentGroupIds.Add(parentGroupId);
-                }
+            }
+
+            // Marked only once every child is rolled up, so a rollup that fails midway is rebuilt
+            // on the next lookup. A parent with no child rows is never marked calculated, so it is
+            // retried on every lookup.
+            if (groupIds.Count > 0 && !_calculatedParentGroupIds.Contains(parentGroupId))
+            {
+                _calculatedParentGroupIds.Add(parentGroupId);
             }
         }
 
