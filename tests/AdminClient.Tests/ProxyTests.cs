@@ -85,8 +85,9 @@ namespace AdminClient.Tests
             foreach (string column in new[] { "Year", "Month", "TotalkWh", "TotalCost" }) AdminClientStatic.SavingCache.SavingsTable.Columns.Add(column);
             int graphs = 0;
             proxy.OnGraphStatsBroadcast += (s, e) => graphs++;
-            int serverMessages = 0, statsUpdates = 0;
+            int serverMessages = 0, secondHandler = 0, statsUpdates = 0;
             proxy.OnServerMessage += m => serverMessages++;
+            proxy.OnServerMessage += m => secondHandler++; // each of several handlers gets the message
             proxy.ClientsStatsUpdate = (h, c) => statsUpdates++;
 
             proxy.SubscribeHeartbeatBroadcast();
@@ -97,7 +98,7 @@ namespace AdminClient.Tests
                 {
                     lock (AdminClientStatic.HeartbeatList) return AdminClientStatic.HeartbeatList.Cast<Heartbeat>().Any(h => h.ClientID == _server.AdminId);
                 }), "heartbeat broadcast");
-                Assert.True(AdminServerFixture.WaitFor(() => serverMessages > 0 && statsUpdates > 0), "proxy events");
+                Assert.True(AdminServerFixture.WaitFor(() => serverMessages > 0 && secondHandler > 0 && statsUpdates > 0), "proxy events");
                 _server.Broadcaster.Stop();
 
                 ApplicationStatic.SendMessageToAdminClients(new Message(new Header("APP_SERVER", "ADMIN_CLIENTS"), new HourlyStatsCommand
