@@ -191,8 +191,8 @@ namespace SelriRix.ApplicationService.Processing
         private static SendMessageDelegate SendMesssageToDesktop = new SendMessageDelegate(SendMessageToClient);
         /// <summary>
         /// Returns true only when the callback channel exists, is Opened and the call did not throw
-        /// a CommunicationException. A closed or missing channel just returns false, and any other
-        /// exception type propagates to the caller.
+        /// a CommunicationException or time out. A closed or missing channel just returns false, and
+        /// any other exception type propagates to the caller.
         /// </summary>
         public static bool SendMessageToClient(Client client, Message message)
         {
@@ -204,7 +204,7 @@ namespace SelriRix.ApplicationService.Processing
                     return true;
                 }
             }
-            catch (System.ServiceModel.CommunicationException cex)
+            catch (Exception cex) when (cex is System.ServiceModel.CommunicationException || cex is TimeoutException)
             {
                 Console.WriteLine("Message not send to client: {0}", cex.ToString());
                 log.ErrorFormat("Message not send to client: {0}", cex.ToString());
@@ -263,14 +263,15 @@ namespace SelriRix.ApplicationService.Processing
 
                 foreach (String clientId in groupClients)
                 {
+                    if (!ApplicationStatic.Clients.Contains(clientId)) continue;
                     Client client = ApplicationStatic.Clients[clientId];
                     SendMesssageToDesktop.BeginInvoke(client, message, null, null);
                 }
             }
             catch (Exception e)
             {
-                // Any failure, such as a member ID with no connected client, stops the remaining
-                // sends in the loop.
+                // Any failure stops the remaining sends in the loop; a member ID with no client
+                // entry is skipped above.
                 log.ErrorFormat("Exception sending message to group: {0}", e.ToString());
             }
         }

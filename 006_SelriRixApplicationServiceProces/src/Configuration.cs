@@ -49,6 +49,7 @@ namespace SelriRix.ApplicationService.Processing
 			set{ _remotingPort = value; }
 		}
 
+		[XmlIgnore]
 		public string ConnectionString
 		{
 			get{ return _connectionString; }
@@ -61,6 +62,7 @@ namespace SelriRix.ApplicationService.Processing
 			set{ _selriRixAccount = value; }
 		}
 
+		[XmlIgnore]
 		public string SelriRixPassword
 		{
 			get{ return _selriRixPassword; }

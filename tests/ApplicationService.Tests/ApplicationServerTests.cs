@@ -224,6 +224,7 @@ namespace ApplicationService.Tests
             var s2 = Desktop("AST-PC11b", two, false);
             try
             {
+                ApplicationStatic.GroupsClients.Add(911, "AST-PC11-unknown"); // a member with no client entry
                 ApplicationStatic.GroupsClients.Add(911, "AST-PC11b");
                 s1.SendMessage(new Message(new Header("Admin", "AST-PC11a"), new Command(RequestType.Chat)));
                 Assert.NotNull(one.Next(m => m.Command.Request == RequestType.Chat));
@@ -237,6 +238,40 @@ namespace ApplicationService.Tests
                 Assert.Null(one.Next(m => m.Command.Request == RequestType.RefreshSettings, 500));
             }
             finally { AppServerHost.Abort(s1); AppServerHost.Abort(s2); }
+        }
+
+        /// <summary>An open admin callback channel whose sends time out, or are counted.</summary>
+        private class AdminChannel : System.ServiceModel.Channels.CommunicationObject, IApplicationServerCallback
+        {
+            private readonly bool _timesOut;
+            public int Received;
+            public AdminChannel(bool timesOut) { _timesOut = timesOut; Open(); }
+            public void Message(Message message) { if (_timesOut) throw new TimeoutException(); Received++; }
+            protected override TimeSpan DefaultCloseTimeout => TimeSpan.Zero;
+            protected override TimeSpan DefaultOpenTimeout => TimeSpan.Zero;
+            protected override void OnAbort() { }
+            protected override void OnClose(TimeSpan timeout) { }
+            protected override void OnOpen(TimeSpan timeout) { }
+            protected override IAsyncResult OnBeginClose(TimeSpan timeout, AsyncCallback callback, object state) => null;
+            protected override IAsyncResult OnBeginOpen(TimeSpan timeout, AsyncCallback callback, object state) => null;
+            protected override void OnEndClose(IAsyncResult result) { }
+            protected override void OnEndOpen(IAsyncResult result) { }
+        }
+
+        [Fact]
+        public void AdminBroadcastGoesOnPastACallbackThatTimesOut()
+        {
+            var slow = new AdminChannel(true);
+            var ok = new AdminChannel(false);
+            ApplicationStatic.AdminClients = new Clients();
+            ApplicationStatic.AdminClients.AddClientOnly(new Client("Admin_Slow", slow, PlatformID.Unix, new Version(6, 1), 0, false));
+            ApplicationStatic.AdminClients.AddClientOnly(new Client("Admin_Ok", ok, PlatformID.Unix, new Version(6, 1), 0, false));
+
+            ApplicationStatic.SendMessageToAdminClients(new Message(new Header("APP_SERVER", "ADMIN_CLIENTS"), new Command(RequestType.Chat)));
+
+            Assert.Equal(1, ok.Received);
+            Assert.False(ApplicationStatic.AdminClients.Contains("Admin_Slow"));
+            Assert.True(ApplicationStatic.AdminClients.Contains("Admin_Ok"));
         }
 
         [Fact]
@@ -267,8 +302,9 @@ namespace ApplicationService.Tests
             {
                 string xml = server.GetConfiguration();
                 Assert.Contains("<RemotingPort>18451</RemotingPort>", xml);
-                Assert.Contains("Database=selririx", xml);
-                Assert.Contains("<SelriRixPassword>selririx</SelriRixPassword>", xml);
+                Assert.Contains("<SelriRixAccount>selririx</SelriRixAccount>", xml);
+                Assert.DoesNotContain("ConnectionString", xml); // no secrets in the reply
+                Assert.DoesNotContain("SelriRixPassword", xml);
             }
             finally { AppServerHost.Abort(server); }
         }
