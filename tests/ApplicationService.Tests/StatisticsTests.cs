@@ -53,6 +53,28 @@ namespace ApplicationService.Tests
         }
 
         [Fact]
+        public void EndOfDayWriterKeepsADeletedGroupsRowsAndRunsAgain()
+        {
+            AppServerHost.Fill();
+            DateTime day = new DateTime(2001, 3, 5);
+            var cache = new StatisticsCache();
+            cache.LoadStatRow(day.AddHours(9), 932, 0, 1, 1, 100m, 1, 0.3m, 0.045m, 0.3m, 0.045m); // group 932 deleted since
+            cache.LoadStatRow(day.AddHours(9), 0, -1, 1, 1, 100m, 1, 0.3m, 0.045m, 0.3m, 0.045m);
+            var writer = new EODWriter("23:55", cache) { Active = true };
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(EODWriter).GetField("_nextRunTime", flags).SetValue(writer, day.AddHours(23));
+            try
+            {
+                // The writer's own timer handler, as the timer fires it.
+                typeof(EODWriter).GetMethod("StatWriterEvent", flags).Invoke(writer, new object[] { null, null });
+
+                Assert.True(((System.Timers.Timer)typeof(EODWriter).GetField("_statWriter", flags).GetValue(writer)).Enabled);
+                Assert.Equal(2, DAL.Instance().StatsEOD_Select(day, day.AddDays(1)).Rows.Count);
+            }
+            finally { writer.Stop(); DAL.Instance().StatsEOD_Delete(day, day.AddDays(1)); }
+        }
+
+        [Fact]
         public void EndOfDayStatsAreWrittenFromHourlyRowsQueriedAndDeleted()
         {
             DateTime day = new DateTime(2001, 3, 4);

@@ -112,8 +112,15 @@ namespace SelriRix.ApplicationService.Processing.Statistics
 
         private void StatWriterEvent(object source, System.Timers.ElapsedEventArgs e)
         {
-            CalcEODStats();
-            BroadcastStats();
+            try
+            {
+                CalcEODStats();
+                BroadcastStats();
+            }
+            catch (Exception ex)
+            {
+                log.ErrorFormat("Error writing EOD stats: {0}", ex.ToString());
+            }
             Start();
         }
 
@@ -165,7 +172,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
                                 gid, pgid, _nextRunTime, avgClientCount, avgTotalClientCount, groupClients, active, groupKwh, groupCost, totalKwh, totalCost, totalClientCount);
 
                 //Each EOD stat value is the avgClients[hourlyStats]
-                ApplicationStatic.DbAccess.StatsEOD_Insert(_nextRunTime, gid, currentGroup.ParentGroupID, avgClientCount, avgTotalClientCount, groupClients, active, groupKwh, groupCost, totalKwh, totalCost, totalClientCount);
+                ApplicationStatic.DbAccess.StatsEOD_Insert(_nextRunTime, gid, currentGroup != null ? currentGroup.ParentGroupID : pgid, avgClientCount, avgTotalClientCount, groupClients, active, groupKwh, groupCost, totalKwh, totalCost, totalClientCount);
             }
         }
 
