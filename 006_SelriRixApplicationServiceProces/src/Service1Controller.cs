@@ -73,7 +73,7 @@ namespace SelriRix.ApplicationService.Processing {
             log.Info("Stopping Service...");
             Console.WriteLine("Stopping Service...");
             
-            ApplicationStatic.EmailProcessor.Stop();
+            if (ApplicationStatic.EmailProcessor != null) ApplicationStatic.EmailProcessor.Stop();
             
             StopStatisticsManager();
             StopHeartbeatBroadcastManager();

@@ -45,6 +45,24 @@ namespace ApplicationService.Tests
         }
 
         [Fact]
+        public void StopAfterAStartThatFoundNoDatabase()
+        {
+            var dal = DAL.Instance();
+            ScheduleCache.Instance();
+            var field = typeof(DAL).GetField("_connectionString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            string connection = (string)field.GetValue(dal);
+            ApplicationStatic.EmailProcessor = null; // as in a fresh process
+            ApplicationStatic.CentralManager = null;
+            var service = new Service1Controller();
+            field.SetValue(dal, connection.Replace("Port=5432", "Port=1"));
+            try { Record.Exception(() => Run(() => service.Start(new string[0]))); }
+            finally { field.SetValue(dal, connection); }
+
+            Run(service.Stop);
+            Assert.False(service.Active);
+        }
+
+        [Fact]
         public void TypedCommands()
         {
             AppServerHost.Fill();
