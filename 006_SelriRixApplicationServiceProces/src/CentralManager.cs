@@ -114,13 +114,13 @@ namespace SelriRix.ApplicationService.Processing
             {
                 try
                 {
-                    // An exception skips the sleep, so a faulting check retries immediately.
                     CheckAuthorisation();
                     Thread.Sleep(_authorisationInterval);
                 }
                 catch (Exception e)
                 {
                     log.ErrorFormat("Exception requesting Authorisation: {0}", e.ToString());
+                    Thread.Sleep(_authorisationInterval);
                 }
             }
         }
@@ -221,6 +221,7 @@ namespace SelriRix.ApplicationService.Processing
                 catch (Exception e)
                 {
                     log.ErrorFormat("Exception requesting Authorisation: {0}", e.ToString());
+                    Thread.Sleep(_heartbeatInterval);
                 }
             }
         }

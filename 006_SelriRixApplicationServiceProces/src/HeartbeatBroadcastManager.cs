@@ -115,6 +115,7 @@ namespace SelriRix.ApplicationService.Processing
                 catch (Exception e)
                 {
                     log.ErrorFormat("Exception sending heartbeat broads to Admin clients: {0}", e.ToString());
+                    Thread.Sleep(_interval);
                 }
             }
         }
