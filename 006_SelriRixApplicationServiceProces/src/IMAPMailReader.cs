@@ -8,7 +8,7 @@ namespace SelriRix.ApplicationService.Processing
     public class IMAPMailReader : IMailReader
     {
         private Imap _imap;
-        private string _destinationFolder;
+        private string _destinationFolder = "Processed";
 
         public IMAPMailReader()
         {
@@ -53,7 +53,7 @@ namespace SelriRix.ApplicationService.Processing
         {
             long lid = Convert.ToInt64(ID);
 
-            _imap.MoveByUID(lid, "Processed");
+            _imap.MoveByUID(lid, _destinationFolder);
         }
 
         public void DeleteEmail(string ID)
