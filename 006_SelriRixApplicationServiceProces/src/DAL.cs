@@ -174,6 +174,8 @@ namespace SelriRix.ApplicationService.Processing
                         SubnetMask = reader["SubnetMask"].ToString();
                         Type = reader["Type"].ToString();
                         IPv6 = reader["IPv6"].ToString();
+                        platformId = PlatformID.Win32NT;
+                        osVersion = null;
 
                         // PlatformID is stored as the enum's int value (see Client_Insert), and
                         // Enum.Parse accepts that numeric text, so "2" gives PlatformID.Win32NT.
@@ -1107,7 +1109,7 @@ namespace SelriRix.ApplicationService.Processing
                 // The sample time is converted to UTC and sent as text, so 14:30:05 at +02:00 goes
                 // as 12:30:05 after the yyyyMMdd date part. SQL Server reads the unseparated
                 // yyyyMMdd form the same way under any language or date-format setting.
-                comm.Parameters.AddWithValue("@SampleTime", sampleTime.ToUniversalTime().ToString("yyyyMMdd HH:mm:ss"));
+                comm.Parameters.AddWithValue("@SampleTime", sampleTime.ToUniversalTime().ToString("yyyyMMdd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 comm.Parameters.AddWithValue("@CPU", cpu);
                 comm.Parameters.AddWithValue("@AvailableRAM", availRAM);
                 comm.ExecuteNonQuery();
