@@ -103,6 +103,7 @@ namespace SelriRix.ApplicationService.Processing
             catch (Exception ex)
             {
                 log.ErrorFormat("Exception whilst registering DesktopService: {0}. {1}", clientID, ex.ToString());
+                return false;
             }
 
             return true;
@@ -500,12 +501,15 @@ namespace SelriRix.ApplicationService.Processing
         {
             try
             {
-                foreach (string clientId in deleteClientIds)
+                lock (ApplicationStatic.Clients)
                 {
-                    ApplicationStatic.Clients.Disconnect(clientId);
-                    ApplicationStatic.Clients.Remove(clientId);
-                    ApplicationStatic.GroupsClients.Remove(clientId);
-                    ApplicationStatic.DbAccess.Client_Delete(clientId);
+                    foreach (string clientId in deleteClientIds)
+                    {
+                        ApplicationStatic.Clients.Disconnect(clientId);
+                        ApplicationStatic.Clients.Remove(clientId);
+                        ApplicationStatic.GroupsClients.Remove(clientId);
+                        ApplicationStatic.DbAccess.Client_Delete(clientId);
+                    }
                 }
             }
             catch (Exception ex)
