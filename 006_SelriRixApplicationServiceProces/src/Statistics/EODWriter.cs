@@ -121,7 +121,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             {
                 log.ErrorFormat("Error writing EOD stats: {0}", ex.ToString());
             }
-            Start();
+            if (_active) Start();
         }
 
         private void CalcEODStats()

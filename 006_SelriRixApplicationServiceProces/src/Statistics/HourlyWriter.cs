@@ -74,9 +74,9 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             {
                 _statWriter.Stop();
             }
-            // This always reschedules, whether or not the window matched. A late or early firing
-            // skips that hour instead of stopping the writer.
-            this.Start();
+            // While the writer is active this always reschedules, whether or not the window
+            // matched. A late or early firing skips that hour instead of stopping the writer.
+            if (_active) this.Start();
         }
 
         private void BroadcastStats()

@@ -94,7 +94,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
                         }
                     }
                     // if group is a zero count group and there were no children, this row is likely inactive
-                    if (groupKwh == 0 && groupCost == 0 && totalGroupKwh == 0 && totalGroupCost == 0)
+                    if (totalClientCount == 0 && groupKwh == 0 && groupCost == 0 && totalGroupKwh == 0 && totalGroupCost == 0)
                     {
                         return;
                     }
