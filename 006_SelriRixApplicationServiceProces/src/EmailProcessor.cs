@@ -118,7 +118,8 @@ namespace SelriRix.ApplicationService.Processing
             int interval = Convert.ToInt32(checkFrequency.Value);
 
             _active = false;
-            if (_processEmailThread != null) _processEmailThread.Join(interval);
+            _areProcessEmail.Set();
+            if (_processEmailThread != null) _processEmailThread.Join(interval * 60000);
 
             log.Info("EmailProcessor stopped");
         }
@@ -131,7 +132,7 @@ namespace SelriRix.ApplicationService.Processing
                 {
                     Setting checkFrequency = ApplicationStatic.SettingManager["ProcessEmailInterval"];
                     int interval = Convert.ToInt32(checkFrequency.Value);
-                    Thread.Sleep(interval * 60000);
+                    if (_areProcessEmail.WaitOne(interval * 60000)) continue; // woken by Stop
                     
                     log.Debug("Checking for Emails to Process...");
                     if (GetMailReader())
@@ -203,6 +204,7 @@ namespace SelriRix.ApplicationService.Processing
             catch (Exception e)
             {
                 log.DebugFormat("Unable to connect to the mail server: {0}", e.ToString());
+                CloseMailReader();
                 return false;
             }
 
@@ -232,6 +234,7 @@ namespace SelriRix.ApplicationService.Processing
             }
             catch (Exception e)
             {
+                _smtpSend.Close();
                 _smtpSend = null;
                 log.ErrorFormat("Unable to initalise SMTP Mail Sender: {0}", e.ToString());
                 return false;
@@ -515,11 +518,11 @@ namespace SelriRix.ApplicationService.Processing
         {
             try
             {
-                Match m1 = Regex.Match(subject, "(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9][0-9]|[0-9])");
+                Match m1 = Regex.Match(subject, "PORT *([0-9]+)", RegexOptions.IgnoreCase);
 
                 if (m1.Success)
                 {
-                    return Convert.ToInt32(m1.Value);
+                    return Convert.ToInt32(m1.Groups[1].Value);
                 }
                 else
                 {

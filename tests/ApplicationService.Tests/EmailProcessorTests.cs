@@ -20,7 +20,7 @@ namespace ApplicationService.Tests
     [Collection("ApplicationStatic")]
     public class EmailProcessorTests
     {
-        private const int WolPort = 247; // the port is the first 0-255 number of the subject
+        private const int WolPort = 247; // the port is the number after "Port" in the subject
         private const string PC1Mac = "001122AABBCC";
 
         private static SettingManager Settings(FakeMailServer server, bool deleteProcessed)
