@@ -63,6 +63,7 @@ namespace SelriRix.ApplicationService.Processing {
             {
                 log.ErrorFormat(ex.ToString());
                 Console.WriteLine(ex.ToString());
+                throw;
             }
         }
 
@@ -78,6 +79,8 @@ namespace SelriRix.ApplicationService.Processing {
             StopStatisticsManager();
             StopHeartbeatBroadcastManager();
             StopCentralManager();
+            if (_authorised) _svh.Close();
+            _authorised = false;
             _initiated = false;
             _active = false;
         }
