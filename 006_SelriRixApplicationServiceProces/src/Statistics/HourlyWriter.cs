@@ -229,7 +229,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
                 else
                 {
                     // A group with no active clients is still reported with zero usage.
-                    // AddGroupStats may still keep it if its children carry usage.
+                    // AddGroupStats may still keep it if its children carry clients or usage.
                     _statisticsCache.AddGroupStats(this._nextRunTime, group.GroupID, group.ParentGroupID,
                         0, ApplicationStatic.GroupsClients.Count(group.GroupID), 0, 0, 0);
                 }
