@@ -63,6 +63,7 @@ namespace SelriRix.ApplicationService.Processing {
             {
                 log.ErrorFormat(ex.ToString());
                 Console.WriteLine(ex.ToString());
+                throw;
             }
         }
 
@@ -73,11 +74,13 @@ namespace SelriRix.ApplicationService.Processing {
             log.Info("Stopping Service...");
             Console.WriteLine("Stopping Service...");
             
-            ApplicationStatic.EmailProcessor.Stop();
+            if (ApplicationStatic.EmailProcessor != null) ApplicationStatic.EmailProcessor.Stop();
             
             StopStatisticsManager();
             StopHeartbeatBroadcastManager();
             StopCentralManager();
+            if (_authorised) _svh.Close();
+            _authorised = false;
             _initiated = false;
             _active = false;
         }

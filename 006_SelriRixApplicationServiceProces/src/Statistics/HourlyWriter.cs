@@ -74,9 +74,9 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             {
                 _statWriter.Stop();
             }
-            // This always reschedules, whether or not the window matched. A late or early firing
-            // skips that hour instead of stopping the writer.
-            this.Start();
+            // While the writer is active this always reschedules, whether or not the window
+            // matched. A late or early firing skips that hour instead of stopping the writer.
+            if (_active) this.Start();
         }
 
         private void BroadcastStats()
@@ -229,7 +229,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
                 else
                 {
                     // A group with no active clients is still reported with zero usage.
-                    // AddGroupStats may still keep it if its children carry usage.
+                    // AddGroupStats may still keep it if its children carry clients or usage.
                     _statisticsCache.AddGroupStats(this._nextRunTime, group.GroupID, group.ParentGroupID,
                         0, ApplicationStatic.GroupsClients.Count(group.GroupID), 0, 0, 0);
                 }
