@@ -232,6 +232,7 @@ namespace SelriRix.DesktopService.Processing
             catch (Exception ex)
             {
                 log.ErrorFormat("Exception Updating Member Groups for client: {0}", ex.ToString());
+                throw;
             }
         }
 

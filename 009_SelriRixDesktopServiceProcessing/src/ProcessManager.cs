@@ -95,8 +95,9 @@ namespace SelriRix.DesktopService.Processing
                 Process[] procs = Process.GetProcessesByName(processName);
 
                 // A name already in the wait list is skipped, so each name has at most one watched
-                // process and AddWaitProcess never gets a duplicate key from this path.
-                if (procs != null && procs.Length > 0 && !_waitingProcesses.ContainsKey(processName))
+                // process and AddWaitProcess never gets a duplicate key from this path. The key is
+                // upper case, as _process_Exited removes it.
+                if (procs != null && procs.Length > 0 && !_waitingProcesses.ContainsKey(processName.ToUpper()))
                 {
                     foreach (Process p in procs)
                     {
@@ -109,7 +110,7 @@ namespace SelriRix.DesktopService.Processing
                             // Exited is raised only when EnableRaisingEvents is true.
                             p.EnableRaisingEvents = true;
                             p.Exited += new EventHandler(_process_Exited);
-                            AddWaitProcess(processName, p);
+                            AddWaitProcess(processName.ToUpper(), p);
                             break;
                         }
                         else

@@ -200,6 +200,11 @@ namespace SelriRix.DesktopService.Processing
 
                 lock (_warningTimers)
                 {
+                    // Pending timers are stopped, so none fires later for a cleared task.
+                    foreach (WarningTaskTimer warningTimer in _warningTimers.Values)
+                    {
+                        warningTimer.StopTimer();
+                    }
                     _warningTimers.Clear();
                 }
 
@@ -226,18 +231,22 @@ namespace SelriRix.DesktopService.Processing
                 return true;
             }
 
-            foreach (string taskConditionId in task.Conditions)
+            // Task conditions count only when present and enabled, as in the check above.
+            if (task.Conditions != null && task.Conditions.ConditionsEnabled)
             {
-                // Prerequisite states are compared with <, so the declaration order of TaskState
-                // decides when a condition is met. A prerequisite with no entry yet today counts
-                // as not met.
-                if (!_taskStates.ContainsKey(taskConditionId) || _taskStates[taskConditionId] < task.Conditions[taskConditionId])
+                foreach (string taskConditionId in task.Conditions)
                 {
-                    log.InfoFormat("Condition not met for: {0}, Task Id: {1}, Task Condition Id: {2} minimum required state: {3}"
-                                                , task.Command.ToString(), task.ID, taskConditionId, task.Conditions[taskConditionId].ToString());
+                    // Prerequisite states are compared with <, so the declaration order of TaskState
+                    // decides when a condition is met. A prerequisite with no entry yet today counts
+                    // as not met.
+                    if (!_taskStates.ContainsKey(taskConditionId) || _taskStates[taskConditionId] < task.Conditions[taskConditionId])
+                    {
+                        log.InfoFormat("Condition not met for: {0}, Task Id: {1}, Task Condition Id: {2} minimum required state: {3}"
+                                                    , task.Command.ToString(), task.ID, taskConditionId, task.Conditions[taskConditionId].ToString());
 
-                    UpdateTaskState(task.ID, TaskState.WaitingForPreConditions);
-                    return false;
+                        UpdateTaskState(task.ID, TaskState.WaitingForPreConditions);
+                        return false;
+                    }
                 }
             }
 
@@ -574,13 +583,17 @@ namespace SelriRix.DesktopService.Processing
         /// </summary>
         private void UpdateTaskState(string taskId, TaskState state)
         {
-           if (_taskStates.ContainsKey(taskId))
+            // Timer threads, command exits and client calls update the states concurrently.
+            lock (_taskStates)
             {
-                _taskStates[taskId] = state;
-            }
-            else
-            {
-                _taskStates.Add(taskId, state);
+                if (_taskStates.ContainsKey(taskId))
+                {
+                    _taskStates[taskId] = state;
+                }
+                else
+                {
+                    _taskStates.Add(taskId, state);
+                }
             }
         }
 
@@ -643,7 +656,9 @@ namespace SelriRix.DesktopService.Processing
 
             foreach (KeyValuePair<string, TaskState> keyValue in watingForPreConditionList)
             {
-                if (keyValue.Value == TaskState.WaitingForPreConditions)
+                // The current state is checked, not the snapshot's: a task run earlier in this
+                // loop can already have started this one.
+                if (_taskStates[keyValue.Key] == TaskState.WaitingForPreConditions)
                 {
                     // A task reaches WaitingForPreConditions only after AddTask has stored it, so
                     // this lookup has an entry.
@@ -660,11 +675,14 @@ namespace SelriRix.DesktopService.Processing
             // result.
             Dictionary<string, TaskState> filteredDictionary = new Dictionary<string, TaskState>();
 
-            foreach (KeyValuePair<string, TaskState> keyValue in _taskStates)
+            lock (_taskStates)
             {
-                if (keyValue.Value == state)
+                foreach (KeyValuePair<string, TaskState> keyValue in _taskStates)
                 {
-                    filteredDictionary.Add(keyValue.Key, keyValue.Value);
+                    if (keyValue.Value == state)
+                    {
+                        filteredDictionary.Add(keyValue.Key, keyValue.Value);
+                    }
                 }
             }
 

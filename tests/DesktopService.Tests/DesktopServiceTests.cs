@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using DesktopClient;
 using SelriRix.ApplicationService.Processing;
 using SelriRix.ApplicationService.Share;
@@ -152,15 +153,32 @@ namespace DesktopService.Tests
             File.Copy("/bin/sleep", probe, true);
             Process.Start("chmod", "+x " + probe).WaitForExit();
             Process running = Process.Start(probe, "2");
-            string file = Touch("p");
+            string file = Touch("p"), noConditions = Touch("n"), disabledConditions = Touch("d"), again = Touch("a");
             Task task = ProgramTask(file);
-            task.ProcessConditionsEnabled = true;
-            task.ProcessConditions = "dsprobe";
-
-            TaskStateManager.Instane().ProcessNewScheduleTask(task);
+            // Task conditions that are absent or not enabled do not hold the task.
+            Task withoutConditions = ProgramTask(noConditions);
+            withoutConditions.Conditions = null;
+            Task withDisabledConditions = ProgramTask(disabledConditions);
+            withDisabledConditions.Conditions.Add(Guid.NewGuid().ToString(), TaskState.ExecutionCompleted);
+            foreach (Task t in new[] { task, withoutConditions, withDisabledConditions })
+            {
+                t.ProcessConditionsEnabled = true;
+                t.ProcessConditions = "dsprobe";
+                TaskStateManager.Instane().ProcessNewScheduleTask(t);
+            }
             System.Threading.Thread.Sleep(1000);
             Assert.False(File.Exists(file));
             Assert.True(Exists(file, 8));
+            Assert.True(running.HasExited);
+            Assert.True(Exists(noConditions, 5) && Exists(disabledConditions, 5));
+
+            // Once the watched process has exited, a new one of the same name is watched too.
+            running = Process.Start(probe, "2");
+            Task next = ProgramTask(again);
+            next.ProcessConditionsEnabled = true;
+            next.ProcessConditions = "dsprobe";
+            TaskStateManager.Instane().ProcessNewScheduleTask(next);
+            Assert.True(Exists(again, 8));
             Assert.True(running.HasExited);
         }
 
@@ -192,20 +210,45 @@ namespace DesktopService.Tests
         [Fact]
         public void DS4_ClientTaskCompletesOnClientsExitAnswer()
         {
-            string after = Touch("c");
+            string after = Touch("c"), once = Touch("o");
             Task onClient = ProgramTask("/dev/null", ExecutionTargetEnum.Client);
             Task dependent = ProgramTask(after);
-            dependent.Conditions.ConditionsEnabled = true;
-            dependent.Conditions.Add(onClient.ID, TaskState.ExecutionCompleted);
+            // relay completes as soon as it is sent and so releases last while both are waiting
+            Task relay = new Task { Command = new AnnouncementCommand() };
+            Task last = new Task { Command = new RunProgramCommand { Program = "sh", Arguments = "-c \"echo x >> " + once + "\"", ExecutionTargetEnum = ExecutionTargetEnum.Service } };
+            foreach (Task[] pair in new[] { new[] { dependent, onClient }, new[] { relay, onClient }, new[] { last, relay } })
+            {
+                pair[0].Conditions.ConditionsEnabled = true;
+                pair[0].Conditions.Add(pair[1].ID, TaskState.ExecutionCompleted);
+            }
 
-            TaskStateManager.Instane().ProcessNewScheduleTask(onClient);
-            TaskStateManager.Instane().ProcessNewScheduleTask(dependent);
+            foreach (Task t in new[] { onClient, dependent, relay, last })
+                TaskStateManager.Instane().ProcessNewScheduleTask(t);
             Assert.NotNull(_f.WaitForClientMessage<RunProgramCommand>(c => c.TaskId == onClient.ID, 10));
             System.Threading.Thread.Sleep(500);
             Assert.False(File.Exists(after));
 
             _f.Client.SendCommandToDesktopServer(new WarningResponseCommand { ID = onClient.ID, WarningReponseType = WarningResponseEnum.ExecutionCompleted });
             Assert.True(Exists(after, 10));
+            Assert.True(Exists(once, 10));
+            System.Threading.Thread.Sleep(1000);
+            Assert.Single(File.ReadAllLines(once));
+        }
+
+        [Fact]
+        public void DS4_TaskStatesUpdatedWhileTheWaitingOnesAreListed()
+        {
+            TaskStateManager manager = TaskStateManager.Instane();
+            MethodInfo update = typeof(TaskStateManager).GetMethod("UpdateTaskState", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo withState = typeof(TaskStateManager).GetMethod("GetTasksWithState", BindingFlags.Instance | BindingFlags.NonPublic);
+            System.Threading.Thread updater = new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 5000; i++)
+                    update.Invoke(manager, new object[] { Guid.NewGuid().ToString(), TaskState.ExecutionStoppedByUser });
+            });
+            updater.Start();
+            while (updater.IsAlive)
+                withState.Invoke(manager, new object[] { TaskState.WaitingForPreConditions });
         }
 
         [Fact]
