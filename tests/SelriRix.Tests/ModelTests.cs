@@ -5,6 +5,7 @@ using System.Net;
 using System.ServiceModel;
 using SelriRix.ApplicationService.Share;
 using SelriRix.ApplicationService.Share.Settings;
+using SelriRix.ApplicationService.Share.Utils;
 using SelriRix.Messaging;
 using Xunit;
 
@@ -88,6 +89,25 @@ namespace SelriRix.Tests
             Assert.Null(copy["pc1"].Callback);
             Assert.Equal("10.0.0.1", copy["pc1"].ActiveNIC.IPAddress.ToString());
             Assert.Equal(new Version(11, 0), copy["pc1"].OSVersion);
+        }
+
+        [Fact]
+        public void ClientEqualityIsSymmetricAndKeepsHashCodes()
+        {
+            Client withOS = new Client("pc1", null, PlatformID.Win32NT, new Version(10, 0), 0, false);
+            Client withoutOS = new Client("pc1", null, PlatformID.Win32NT, null, 0, false);
+            Client same = new Client("pc1", null, PlatformID.Win32NT, new Version(10, 0), 3, true);
+
+            Assert.False(withOS.Equals(withoutOS));
+            Assert.False(withoutOS.Equals(withOS));
+            Assert.True(withOS.Equals(same));
+            Assert.Equal(withOS.GetHashCode(), same.GetHashCode());
+        }
+
+        [Fact]
+        public void OSStringNamesNT62()
+        {
+            Assert.Equal("Windows 8", Utils.GetOSString(new OperatingSystem(PlatformID.Win32NT, new Version(6, 2))));
         }
 
         [Fact]

@@ -100,6 +100,30 @@ namespace SelriRix.Tests
         }
 
         [Fact]
+        public void TasksAddedAndRemovedWhileResetsRebuildTheLists()
+        {
+            ScheduleController controller = new ScheduleController();
+            for (int i = 0; i < 1000; i++)
+                controller.AddTask(NewTask(new DailySchedule(DateTime.Now.AddHours(1)), new PCPowerCommand()));
+            Task extra = NewTask(new DailySchedule(DateTime.Now.AddHours(1)), new PCPowerCommand());
+            bool stop = false;
+            Thread other = new Thread(() => { while (!Volatile.Read(ref stop)) { controller.AddTask(extra); controller.RemoveTask(extra); } });
+            other.Start();
+            try
+            {
+                for (int i = 0; i < 100; i++)
+                    controller.Reset();
+            }
+            finally
+            {
+                Volatile.Write(ref stop, true);
+                other.Join();
+                controller.Stop();
+            }
+            Assert.Equal(1000, controller.Tasks.Count);
+        }
+
+        [Fact]
         public void MidnightRefreshRunsOnceTheDateHasChanged()
         {
             if (NearMidnight())

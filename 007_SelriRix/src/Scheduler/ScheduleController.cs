@@ -352,9 +352,12 @@ namespace SelriRix.Scheduler
 
         private void ResetActiveTasks()
         {
-            foreach (Task task in this._tasks)
+            lock (_tasks)
             {
-                task.HasRun = false;
+                foreach (Task task in this._tasks)
+                {
+                    task.HasRun = false;
+                }
             }
         }
 
@@ -445,48 +448,53 @@ namespace SelriRix.Scheduler
             // Two-minute margin: a wake-up due within two minutes is treated as past and moved to
             // its next occurrence.
             DateTime now = DateTime.Now.AddMinutes(2);
-            foreach(Task task in _tasks)
+            // AddTask and RemoveTask lock _tasks and may run on other threads while this
+            // rebuild runs on a timer thread.
+            lock (_tasks)
             {
-                // Get the next schedule for today
-                task.Schedule.CalculateNextActiveDate();
-
-                if (task.Enabled)
+                foreach(Task task in _tasks)
                 {
-                    // Take care of the Wakeup command
-                    if (task.Command is PowerOnCommand)
-                    {
-                        // A wake-up that already ran or falls inside the margin is pushed to its
-                        // following occurrence, which may be a later day.
-                        if (task.HasRun || task.Schedule.NextActiveDateTime <= now)
-                            task.Schedule.CalculateNextActiveDateForce();
+                    // Get the next schedule for today
+                    task.Schedule.CalculateNextActiveDate();
 
-                        // MaxValue means the schedule has no further occurrence.
-                        if (task.Schedule.NextActiveDateTime != DateTime.MaxValue)
+                    if (task.Enabled)
+                    {
+                        // Take care of the Wakeup command
+                        if (task.Command is PowerOnCommand)
                         {
-                            _powerOnTasksActiveToday.Add(task);
-                            ((PowerOnCommand) task.Command).WakeupTime = task.Schedule.NextActiveDateTime;
-                        }
-                        // Wake-up tasks are kept out of the timed list; they are handed off
-                        // through OnPowerOnTaskHandler instead.
-                        continue;
-                    }
+                            // A wake-up that already ran or falls inside the margin is pushed to its
+                            // following occurrence, which may be a later day.
+                            if (task.HasRun || task.Schedule.NextActiveDateTime <= now)
+                                task.Schedule.CalculateNextActiveDateForce();
 
-                    if (task.Schedule is PerfSchedule)
-                    {
-                        _perfCounterTasks.Add(task);
-                        continue;
-                    }
-                    // Only timed tasks falling on today's date are fired; others wait for a later
-                    // midnight rebuild.
-                    if (task.Schedule.NextActiveDateTime.Date == DateTime.Today.Date)
-                    { 
-                        _tasksActiveToday.Add(task);
+                            // MaxValue means the schedule has no further occurrence.
+                            if (task.Schedule.NextActiveDateTime != DateTime.MaxValue)
+                            {
+                                _powerOnTasksActiveToday.Add(task);
+                                ((PowerOnCommand) task.Command).WakeupTime = task.Schedule.NextActiveDateTime;
+                            }
+                            // Wake-up tasks are kept out of the timed list; they are handed off
+                            // through OnPowerOnTaskHandler instead.
+                            continue;
+                        }
+
+                        if (task.Schedule is PerfSchedule)
+                        {
+                            _perfCounterTasks.Add(task);
+                            continue;
+                        }
+                        // Only timed tasks falling on today's date are fired; others wait for a later
+                        // midnight rebuild.
+                        if (task.Schedule.NextActiveDateTime.Date == DateTime.Today.Date)
+                        { 
+                            _tasksActiveToday.Add(task);
+                        }
                     }
                 }
-            }
 
-            // Sort the tasks in Schedule
-            _tasks.Sort();
+                // Sort the tasks in Schedule
+                _tasks.Sort();
+            }
             _tasksActiveToday.Sort();
             _powerOnTasksActiveToday.Sort();
         }

@@ -197,14 +197,14 @@ namespace SelriRix.ApplicationService.Share
         public bool Equals(Client other)
         {
             // one object has an OS and the other doesn't return false
-            if (this.GetOS() == null && other.GetOS() != null)
+            if ((this.GetOS() == null) != (other.GetOS() == null))
                 return false;
 
             // string.Compare is case-sensitive and culture-sensitive. Two null IDs compare as
             // equal.
             if (string.Compare(this.ClientID, other.ClientID) == 0)
             {
-                // if one object has an OS and the other doesn't, skip the os equality check.
+                // if neither object has an OS, skip the os equality check.
                 if (this.GetOS() != null && other.GetOS() != null)
                 {
                     if (this.GetOS().VersionString.Equals(other.GetOS().VersionString) == false)

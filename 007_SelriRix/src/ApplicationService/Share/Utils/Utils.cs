@@ -221,7 +221,7 @@ namespace SelriRix.ApplicationService.Share.Utils
                                         formattedOSType = "Windows 7";
                                         break;
                                     case 2:
-                                        formattedOSType = "Windows 2008";
+                                        formattedOSType = "Windows 8";
                                         break;
                                 }
                                 break;
@@ -236,14 +236,14 @@ namespace SelriRix.ApplicationService.Share.Utils
                     break;
 
                 case PlatformID.Win32Windows:
-                    switch (osInfo.Version.Major)
+                    switch (osInfo.Version.Minor)
                     {
                         case 0:
                             formattedOSType = "Windows 95";
                             break;
                         case 10:
                             {
-                                if (osInfo.Version.Revision.ToString() == "2222A")
+                                if (osInfo.Version.Build == 2222)
                                     formattedOSType = "Windows 98 Second Edition";
                                 else
                                     formattedOSType = "Windows 98";
