@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Threading;
 using SelriRix.Commands.Management.Share;
 using SelriRix.Share;
 using SelriRix.Share.Scripts;
@@ -62,6 +64,26 @@ namespace SelriRix.Tests
             ScriptList changed = edited.Difference(current);
             Assert.Equal(1, changed.Count);
             Assert.True(changed.Contains(2));
+        }
+
+        [Fact]
+        public void ScriptList_RemoveWhileAnotherThreadAdds()
+        {
+            for (int round = 0; round < 10; round++)
+            {
+                ScriptList list = new ScriptList();
+                for (int i = 0; i < 2000; i++)
+                    list.Add(2 * i, "s", "", "", DateTime.Today, Share.Share.POWERSHELL_SCRIPT);
+                list.Remove(0);
+                Thread adder = new Thread(() => { for (int i = 0; i < 2000; i++) list.Add(2 * i + 1, "s", "", "", DateTime.Today, Share.Share.POWERSHELL_SCRIPT); });
+                adder.Start();
+                for (int i = 1; i < 2000; i++)
+                    list.Remove(2 * i);
+                adder.Join();
+
+                Assert.Equal(2000, list.Count);
+                Assert.Equal(Enumerable.Range(0, 2000).Select(i => 2 * i + 1), list.Select(s => s.ScriptID));
+            }
         }
 
         [Fact]

@@ -88,11 +88,14 @@ namespace SelriRix.Share.Scripts
         // Remove script by scriptID, doesn't throw exception when it doesn't exist
         public void Remove(int scriptID)
         {
-            // An unknown ID is a silent no-op.
-            if (_scriptList.ContainsKey(scriptID))
+            // An unknown ID is a silent no-op. Locked as Add is.
+            lock (_scriptList)
             {
-                _scriptList.Remove(scriptID);
-                Console.WriteLine("ScriptId={0} has been removed", scriptID);
+                if (_scriptList.ContainsKey(scriptID))
+                {
+                    _scriptList.Remove(scriptID);
+                    Console.WriteLine("ScriptId={0} has been removed", scriptID);
+                }
             }
            
         }
