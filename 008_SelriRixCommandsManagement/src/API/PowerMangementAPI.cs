@@ -6,7 +6,7 @@ namespace SelriRix.Commands.Management.API
 {
     /// <summary>
     /// Wraps Win32 calls that lock, end the session or change the power state of the local machine;
-    /// most methods return nothing, so a failed call goes unnoticed by the caller.
+    /// each method returns false when the call fails or is not allowed.
     /// </summary>
     public class PowerMangementAPI
     {
@@ -15,7 +15,7 @@ namespace SelriRix.Commands.Management.API
             return Win32.LockWorkStation();
         }
 
-        public void LogOff(Force force)
+        public bool LogOff(Force force)
         {
             // ExitWindowsEx needs SeShutdownPrivilege enabled on the process token; the result of
             // enabling it is ignored and the call is made anyway.
@@ -25,81 +25,81 @@ namespace SelriRix.Commands.Management.API
             {
                 // For LogOff, Force and ForceIfHung are passed alone, which requests a log off
                 // with that forcing behaviour.
-                Win32.ExitWindowsEx(ExitWindows.Force, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.Force, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                Win32.ExitWindowsEx(ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
-                Win32.ExitWindowsEx(ExitWindows.LogOff, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.LogOff, ShutdownReason.FlagPlanned);
             }
         }
 
-        public void Shutdown(Force force)
+        public bool Shutdown(Force force)
         {
             EnableShutdownPrivilage();
 
             if (force == Force.Force)
             {
-                Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.Force, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.Force, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
 
-                Win32.ExitWindowsEx(ExitWindows.ShutDown, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.ShutDown, ShutdownReason.FlagPlanned);
             }
         }
 
-        public void Reboot(Force force)
+        public bool Reboot(Force force)
         {
             EnableShutdownPrivilage();
 
             if (force == Force.Force)
             {
-                Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.Force, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.Force, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
-                Win32.ExitWindowsEx(ExitWindows.Reboot, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.Reboot, ShutdownReason.FlagPlanned);
             }
 
         }
 
 
-        public void PowerOff(Force force)
+        public bool PowerOff(Force force)
         {
             EnableShutdownPrivilage();
 
             if (force == Force.Force)
             {
-                Win32.ExitWindowsEx(ExitWindows.Force | ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.Force | ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                Win32.ExitWindowsEx(ExitWindows.PowerOff | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.PowerOff | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
-                Win32.ExitWindowsEx(ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
+                return Win32.ExitWindowsEx(ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
             }
         }
 
 
-        public void Suspend(Force force)
+        public bool Suspend(Force force)
         {
-            // When the system does not allow suspend, the method returns silently without trying.
+            // When the system does not allow suspend, the method returns false without trying.
             if (Win32.IsPwrSuspendAllowed() == false)
-                return;
+                return false;
 
             EnableShutdownPrivilage();
 
@@ -109,29 +109,29 @@ namespace SelriRix.Commands.Management.API
             {
                 // The first argument selects suspend (true) or hibernate (false); the second is
                 // the force flag.
-                Win32.SetSystemPowerState(true, true);
+                return Win32.SetSystemPowerState(true, true);
             }
             else
             {
-                Win32.SetSystemPowerState(true, false);
+                return Win32.SetSystemPowerState(true, false);
             }
         }
 
 
-        public void Hibernate(Force force)
+        public bool Hibernate(Force force)
         {
             if (Win32.IsPwrHibernateAllowed() == false)
-                return;
+                return false;
 
             EnableShutdownPrivilage();
 
             if (force != Force.No)
             {
-                Win32.SetSystemPowerState(false, true);
+                return Win32.SetSystemPowerState(false, true);
             }
             else
             {
-                Win32.SetSystemPowerState(false, false);
+                return Win32.SetSystemPowerState(false, false);
             }
         }
 
@@ -162,11 +162,16 @@ namespace SelriRix.Commands.Management.API
 
             retVal = Win32.LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tp.Luid);
             if (retVal == false)
+            {
+                Win32.CloseHandle(htok);
                 return false;
+            }
 
             // The previous state is not requested, so the privilege stays enabled for the life of
-            // the process.
-            return Win32.AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+            // the process; closing the token handle does not undo it.
+            retVal = Win32.AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+            Win32.CloseHandle(htok);
+            return retVal;
         }
         #endregion
     }
