@@ -6,7 +6,7 @@ namespace SelriRix.Commands.Management.API
 {
     /// <summary>
     /// Wraps Win32 calls that lock, end the session or change the power state of the local machine;
-    /// each method returns false when the call fails or is not allowed.
+    /// most methods return nothing, so a failed call goes unnoticed by the caller.
     /// </summary>
     public class PowerMangementAPI
     {
@@ -15,7 +15,7 @@ namespace SelriRix.Commands.Management.API
             return Win32.LockWorkStation();
         }
 
-        public bool LogOff(Force force)
+        public void LogOff(Force force)
         {
             // ExitWindowsEx needs SeShutdownPrivilege enabled on the process token; the result of
             // enabling it is ignored and the call is made anyway.
@@ -25,81 +25,81 @@ namespace SelriRix.Commands.Management.API
             {
                 // For LogOff, Force and ForceIfHung are passed alone, which requests a log off
                 // with that forcing behaviour.
-                return Win32.ExitWindowsEx(ExitWindows.Force, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.Force, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                return Win32.ExitWindowsEx(ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
-                return Win32.ExitWindowsEx(ExitWindows.LogOff, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.LogOff, ShutdownReason.FlagPlanned);
             }
         }
 
-        public bool Shutdown(Force force)
+        public void Shutdown(Force force)
         {
             EnableShutdownPrivilage();
 
             if (force == Force.Force)
             {
-                return Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.Force, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.Force, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                return Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.ShutDown | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
 
-                return Win32.ExitWindowsEx(ExitWindows.ShutDown, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.ShutDown, ShutdownReason.FlagPlanned);
             }
         }
 
-        public bool Reboot(Force force)
+        public void Reboot(Force force)
         {
             EnableShutdownPrivilage();
 
             if (force == Force.Force)
             {
-                return Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.Force, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.Force, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                return Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.Reboot | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
-                return Win32.ExitWindowsEx(ExitWindows.Reboot, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.Reboot, ShutdownReason.FlagPlanned);
             }
 
         }
 
 
-        public bool PowerOff(Force force)
+        public void PowerOff(Force force)
         {
             EnableShutdownPrivilage();
 
             if (force == Force.Force)
             {
-                return Win32.ExitWindowsEx(ExitWindows.Force | ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.Force | ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
             }
             else if (force == Force.ForceIfHung)
             {
-                return Win32.ExitWindowsEx(ExitWindows.PowerOff | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.PowerOff | ExitWindows.ForceIfHung, ShutdownReason.FlagPlanned);
             }
             else
             {
-                return Win32.ExitWindowsEx(ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
+                Win32.ExitWindowsEx(ExitWindows.PowerOff, ShutdownReason.FlagPlanned);
             }
         }
 
 
-        public bool Suspend(Force force)
+        public void Suspend(Force force)
         {
-            // When the system does not allow suspend, the method returns false without trying.
+            // When the system does not allow suspend, the method returns silently without trying.
             if (Win32.IsPwrSuspendAllowed() == false)
-                return false;
+                return;
 
             EnableShutdownPrivilage();
 
@@ -109,29 +109,29 @@ namespace SelriRix.Commands.Management.API
             {
                 // The first argument selects suspend (true) or hibernate (false); the second is
                 // the force flag.
-                return Win32.SetSystemPowerState(true, true);
+                Win32.SetSystemPowerState(true, true);
             }
             else
             {
-                return Win32.SetSystemPowerState(true, false);
+                Win32.SetSystemPowerState(true, false);
             }
         }
 
 
-        public bool Hibernate(Force force)
+        public void Hibernate(Force force)
         {
             if (Win32.IsPwrHibernateAllowed() == false)
-                return false;
+                return;
 
             EnableShutdownPrivilage();
 
             if (force != Force.No)
             {
-                return Win32.SetSystemPowerState(false, true);
+                Win32.SetSystemPowerState(false, true);
             }
             else
             {
-                return Win32.SetSystemPowerState(false, false);
+                Win32.SetSystemPowerState(false, false);
             }
         }
 
