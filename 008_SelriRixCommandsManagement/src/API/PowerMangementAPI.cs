@@ -162,11 +162,16 @@ namespace SelriRix.Commands.Management.API
 
             retVal = Win32.LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tp.Luid);
             if (retVal == false)
+            {
+                Win32.CloseHandle(htok);
                 return false;
+            }
 
             // The previous state is not requested, so the privilege stays enabled for the life of
-            // the process.
-            return Win32.AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+            // the process; closing the token handle does not undo it.
+            retVal = Win32.AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+            Win32.CloseHandle(htok);
+            return retVal;
         }
         #endregion
     }
