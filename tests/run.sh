@@ -6,7 +6,7 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all PATH="$PATH:$HOME/.dotnet/tools"
 
 # PostgreSQL on this machine, with the schema that ships with 006.
-SCHEMA=006_SelriRixApplicationServiceProces/Database/schema.sql
+SCHEMA=SelriRix.ApplicationService.Processing/Database/schema.sql
 if [ -f "$SCHEMA" ]; then
   PGVER=$(ls /usr/lib/postgresql | sort -n | tail -1)
   pg_lsclusters -h | grep -q "^$PGVER main" || pg_createcluster "$PGVER" main >/dev/null
