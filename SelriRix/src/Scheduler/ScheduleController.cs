@@ -203,7 +203,7 @@ namespace SelriRix.Scheduler
             this._tasktimer.Stop();
             StopPerfCounterTasks();
 
-            SelriRix.ApplicationService.Share.Scheduler.PerfCounters.PerfCounterManager.Instance().Clear();
+            PerfCounterManager.Instance().Clear();
 
             // The derived lists must be emptied first because CreateActiveTaskList only appends to
             // them.
@@ -263,7 +263,7 @@ namespace SelriRix.Scheduler
             lock (_perfCounterTasks)
             {
                 _perfCounterTasks.Clear();
-                SelriRix.ApplicationService.Share.Scheduler.PerfCounters.PerfCounterManager.Instance().Clear();
+                PerfCounterManager.Instance().Clear();
             }
         
         }
@@ -721,7 +721,7 @@ namespace SelriRix.Scheduler
                 {
                     // The manager is cleared in Reset and Clear before tasks are added again, so
                     // repeated starts do not add duplicates.
-                    SelriRix.ApplicationService.Share.Scheduler.PerfCounters.PerfCounterManager.Instance().AddPerfTask(task);
+                    PerfCounterManager.Instance().AddPerfTask(task);
                     sbStatus.AppendFormat("{0}, {1}", task.Command.ToString(), task.Schedule.ToString());
                 }
                 

@@ -23,7 +23,7 @@ namespace SelriRix.ApplicationService.Share
         private bool _isPrimary;
 
         // custom fields
-        private System.OperatingSystem _os;
+        private OperatingSystem _os;
 
         #endregion
 
@@ -118,7 +118,7 @@ namespace SelriRix.ApplicationService.Share
         /// <summary>
         /// Built once and cached. Returns null while OSVersion is null.
         /// </summary>
-        public System.OperatingSystem GetOS()
+        public OperatingSystem GetOS()
         {
             // if the OS object has not been instantiated, do it now.
             if (_os == null)
@@ -126,7 +126,7 @@ namespace SelriRix.ApplicationService.Share
                 // make sure we have something to pass in.
                 if (OSVersion != null)
                 {
-                    _os = new System.OperatingSystem(_platformID, OSVersion);
+                    _os = new OperatingSystem(_platformID, OSVersion);
                 }
             }
 
@@ -151,7 +151,7 @@ namespace SelriRix.ApplicationService.Share
             // ICommunicationObject, as WCF channel proxies do, and throws InvalidCastException if
             // it does not.
             if (Callback != null &&
-                ((ICommunicationObject)Callback).State == System.ServiceModel.CommunicationState.Opened == true)
+                ((ICommunicationObject)Callback).State == CommunicationState.Opened == true)
             {
                 return true;
             }
@@ -182,7 +182,7 @@ namespace SelriRix.ApplicationService.Share
         public override int GetHashCode()
         {
             int clientHash = ClientID == null ? 0 : ClientID.GetHashCode();
-            System.OperatingSystem os = GetOS();
+            OperatingSystem os = GetOS();
             int osHash = os == null ? 0 : os.VersionString.GetHashCode();
             return clientHash ^ osHash;
         }
