@@ -251,7 +251,6 @@ namespace SelriRix.ApplicationService.Share
         {
             List<string> searchClients = new List<string>();
             List<string> groupClients;
-            Clients clients = new Clients();
 
             foreach (Group group in searchGroups)
             {
