@@ -381,10 +381,10 @@ namespace SelriRix.Scheduler
 
             // Calculate due interval in TimeSpan
             TimeSpan dueInterval = this._midNight.Subtract(DateTime.Now);
-            // Despite the name this value is in milliseconds, as Timer.Interval expects. Started
+            // The value is in milliseconds, as Timer.Interval expects. Started
             // at 23:00:00, the interval is 3,605,000 ms (1 h 0 m 5 s).
-            double dueSeconds = dueInterval.TotalMilliseconds;  // Milli-seconds
-            _midNightRefreshTimer.Interval = dueSeconds;
+            double dueTime = dueInterval.TotalMilliseconds;  // Milli-seconds
+            _midNightRefreshTimer.Interval = dueTime;
             this._midNightRefreshTimer.Start();
 
             Console.WriteLine("MidNightRefresh scheduled for: {0}, event due in: {1:00}:{2:00}:{3:00}", _midNight.ToString(), dueInterval.Hours, dueInterval.Minutes, dueInterval.Seconds);

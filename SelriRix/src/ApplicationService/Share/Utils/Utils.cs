@@ -122,8 +122,8 @@ namespace SelriRix.ApplicationService.Share.Utils
                 if (second == null)
                     return listOfResults;
 
-                var exceptList = first.Intersect(second);
-                foreach (string ID in exceptList)
+                var intersectList = first.Intersect(second);
+                foreach (string ID in intersectList)
                 {
                     listOfResults.Add(ID);
                 }
