@@ -203,7 +203,7 @@ namespace SelriRix.Scheduler
             this._tasktimer.Stop();
             StopPerfCounterTasks();
 
-            SelriRix.ApplicationService.Share.Scheduler.PerfCounters.PerfCounterManager.Instance().Clear();
+            PerfCounterManager.Instance().Clear();
 
             // The derived lists must be emptied first because CreateActiveTaskList only appends to
             // them.
@@ -263,7 +263,7 @@ namespace SelriRix.Scheduler
             lock (_perfCounterTasks)
             {
                 _perfCounterTasks.Clear();
-                SelriRix.ApplicationService.Share.Scheduler.PerfCounters.PerfCounterManager.Instance().Clear();
+                PerfCounterManager.Instance().Clear();
             }
         
         }
@@ -381,10 +381,10 @@ namespace SelriRix.Scheduler
 
             // Calculate due interval in TimeSpan
             TimeSpan dueInterval = this._midNight.Subtract(DateTime.Now);
-            // Despite the name this value is in milliseconds, as Timer.Interval expects. Started
+            // The value is in milliseconds, as Timer.Interval expects. Started
             // at 23:00:00, the interval is 3,605,000 ms (1 h 0 m 5 s).
-            double dueSeconds = dueInterval.TotalMilliseconds;  // Milli-seconds
-            _midNightRefreshTimer.Interval = dueSeconds;
+            double dueTime = dueInterval.TotalMilliseconds;  // Milli-seconds
+            _midNightRefreshTimer.Interval = dueTime;
             this._midNightRefreshTimer.Start();
 
             Console.WriteLine("MidNightRefresh scheduled for: {0}, event due in: {1:00}:{2:00}:{3:00}", _midNight.ToString(), dueInterval.Hours, dueInterval.Minutes, dueInterval.Seconds);
@@ -721,7 +721,7 @@ namespace SelriRix.Scheduler
                 {
                     // The manager is cleared in Reset and Clear before tasks are added again, so
                     // repeated starts do not add duplicates.
-                    SelriRix.ApplicationService.Share.Scheduler.PerfCounters.PerfCounterManager.Instance().AddPerfTask(task);
+                    PerfCounterManager.Instance().AddPerfTask(task);
                     sbStatus.AppendFormat("{0}, {1}", task.Command.ToString(), task.Schedule.ToString());
                 }
                 
