@@ -269,7 +269,7 @@ namespace SelriRix.DesktopService.Processing
         /// </summary>
         private void ConnectionEstablished()
         {
-            Message(new Message((Header)null, new Command(RequestType.ConnectionEstablished)));
+            Message(new Message(null, new Command(RequestType.ConnectionEstablished)));
         }
 
         private IApplicationServer GetApplicationServer()

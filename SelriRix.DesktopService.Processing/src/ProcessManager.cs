@@ -12,49 +12,14 @@ namespace SelriRix.DesktopService.Processing
     /// </summary>
     public class ProcessManager
     {
-        private static readonly log4net.ILog log =
-                  log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILog log =
+                  LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private EventHandler ProcessCompletedEvent;
         /// <summary>
         /// Subscribers are added and removed without a lock: each accessor retries until its swap
         /// lands on an unchanged delegate.
         /// </summary>
-        public event EventHandler ProcessCompleted
-        {
-            add
-            {
-                EventHandler handler;
-                EventHandler newHandler;
-
-                do
-                {
-                    handler = ProcessCompletedEvent;
-                    newHandler = (EventHandler)Delegate.Combine(
-                                                             handler, value);
-                }
-                // CompareExchange returns the value it found in the field; if that differs from
-                // the one read, another thread changed the list in between, so the loop rebuilds
-                // from the fresh value.
-                while (System.Threading.Interlocked.CompareExchange(
-                    ref ProcessCompletedEvent, newHandler, handler) != handler);
-            }
-
-            remove
-            {
-                EventHandler handler;
-                EventHandler newHandler;
-
-                do
-                {
-                    handler = ProcessCompletedEvent;
-                    newHandler = (EventHandler)Delegate.Remove(
-                                                              handler, value);
-                }
-                while (System.Threading.Interlocked.CompareExchange(
-                    ref ProcessCompletedEvent, newHandler, handler) != handler);
-            }
-        }
+        public event EventHandler ProcessCompleted;
 
         private static ProcessManager _instance;
         private Dictionary<string, Process> _waitingProcesses;
@@ -155,11 +120,11 @@ namespace SelriRix.DesktopService.Processing
                 log.InfoFormat("Process has completed: {0}", p.ProcessName);
                 RemoveWaitProcess(processName);
 
-                if (ProcessCompletedEvent != null)
+                if (ProcessCompleted != null)
                 {
                     // The sender passed to subscribers is the upper-cased process name string, not
                     // the Process.
-                    ProcessCompletedEvent(processName, new EventArgs());
+                    ProcessCompleted(processName, new EventArgs());
                 }
             }
             catch (Exception ex)

@@ -498,7 +498,7 @@ namespace SelriRix.DesktopService.Processing
                 List<int> groupIdList = wakeOnLANCommand.GroupIdList;
                 Clients clients = ApplicationServiceProxy.Instance().GetClientsInGroups(groupIdList);
 
-                foreach (SelriRix.ApplicationService.Share.Client client in clients)
+                foreach (Client client in clients)
                 {
                     wakeOnLANCommand.AddClient(client.ActiveNIC.IPAddress, client.ActiveNIC.SubnetMask, client.ActiveNIC.MAC);
                 }

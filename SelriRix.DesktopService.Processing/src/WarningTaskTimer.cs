@@ -44,7 +44,7 @@ namespace SelriRix.DesktopService.Processing
             _warnPeriod = warnPeriod;
 
             // Initialise Timer object
-            _timer = new System.Timers.Timer();
+            _timer = new Timer();
             _timer.Elapsed += OnWarnElapsed;
             // One-shot: the timer fires once per start and stays stopped until StartTimer or
             // Restart runs again.
