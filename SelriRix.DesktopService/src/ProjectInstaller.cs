@@ -5,13 +5,13 @@ namespace SelriRix.DesktopService
     using System.ServiceProcess;
 
     [RunInstaller(true)]
-    public class ProjectInstaller : System.Configuration.Install.Installer
+    public class ProjectInstaller : Installer
     {
         public ProjectInstaller()
         {
-            var serviceProcessInstaller = new System.ServiceProcess.ServiceProcessInstaller();
+            var serviceProcessInstaller = new ServiceProcessInstaller();
             serviceProcessInstaller.Account = ServiceAccount.LocalSystem;
-            var serviceInstaller = new System.ServiceProcess.ServiceInstaller();
+            var serviceInstaller = new ServiceInstaller();
             serviceInstaller.DisplayName = "UPM Desktop Service";
             serviceInstaller.Description = "Fabrikam Utopia Power Manager. Desktop Service";
             serviceInstaller.ServiceName = "UPM Service";
