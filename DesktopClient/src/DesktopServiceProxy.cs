@@ -215,7 +215,7 @@ namespace DesktopClient
             return null;
         }
 
-        public void SendCommandToDesktopServer(SelriRix.Messaging.CommandBase command)
+        public void SendCommandToDesktopServer(CommandBase command)
         {
             try
             {
@@ -319,7 +319,7 @@ namespace DesktopClient
         private void ConnectionEstablished()
         {
             CommandBase command = new Command(RequestType.ConnectionEstablished);
-            Message message = new Message((Header)null, command);
+            Message message = new Message(null, command);
 
             Message(message);
         }
@@ -493,20 +493,20 @@ namespace DesktopClient
 
         public List<int> GetGroupsForClient()
         {
-            List<int> clients = null;
+            List<int> groupList = null;
 
             try
             {
                 IDesktopService server = GetDesktopServer();
                 // The machine name is the key the service uses for this client.
-                clients = server.GetGroupsForClient(Environment.MachineName);
+                groupList = server.GetGroupsForClient(Environment.MachineName);
             }
             catch (Exception cE)
             {
                 log.ErrorFormat("Exception retrieving groups for client from desktop server: {0}", cE.ToString());
             }
 
-            return clients;
+            return groupList;
         }
 
         public void UpdateGroupMembership(List<int> memberGroups)
