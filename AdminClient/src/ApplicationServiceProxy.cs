@@ -444,7 +444,7 @@ namespace AdminClient
                 log.Info(message.ToString());
 
                 IApplicationServer applicationServer = GetApplicationServer();
-                ((IMessage)applicationServer).SendMessage(message);
+                applicationServer.SendMessage(message);
             }
             catch (Exception e)
             {
@@ -469,7 +469,7 @@ namespace AdminClient
             return settingManager;
         }
 
-        public void UpdateSetting(SelriRix.ApplicationService.Share.Settings.Setting setting)
+        public void UpdateSetting(Setting setting)
         {
             try
             {
@@ -565,7 +565,7 @@ namespace AdminClient
                 // Configure security
                 netTcpBinding.Security.Message.ClientCredentialType = MessageCredentialType.None;
                 netTcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
-                netTcpBinding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.Sign;
+                netTcpBinding.Security.Transport.ProtectionLevel = ProtectionLevel.Sign;
             
                 // log properties...
                 log.Info("TCP Binding");
