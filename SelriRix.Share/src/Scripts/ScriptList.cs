@@ -10,7 +10,7 @@ namespace SelriRix.Share.Scripts
     // Class holds a list of scripts
     // Serializable to XML using DataContract
     [DataContract]
-    public class ScriptList : IEnumerable<Script>, SelriRix.Share.ISeed
+    public class ScriptList : IEnumerable<Script>, ISeed
     {
 
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
