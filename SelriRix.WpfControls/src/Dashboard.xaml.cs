@@ -29,7 +29,7 @@ namespace SelriRix.WpfControls
         TabItem _tpCurrent = null;
         EnergyConversion _energyConversion;
 
-        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// Both caches are created here so the cache properties are never null, even before

@@ -25,7 +25,7 @@ namespace SelriRix.WpfControls
             _calculatedParentGroupIds = new List<int>();    
         }
 
-        public void InitalizeCache(GroupList groupList, System.Data.DataTable stats, decimal co2PerkW)
+        public void InitalizeCache(GroupList groupList, DataTable stats, decimal co2PerkW)
         {
             // Rows of the previous stats table are cleared only when a different table is passed,
             // so passing the same table again keeps its data.
