@@ -66,14 +66,14 @@ namespace SelriRix.WpfControls
             // without a duplicate-column error.
             if (_savingsTable.Columns.Contains("kWhSaved"))
             {
-                _savingsTable.Columns.Remove(("kWhSaved"));
+                _savingsTable.Columns.Remove("kWhSaved");
             }
-            if (_savingsTable.Columns.Contains(("MoneySaved")))
+            if (_savingsTable.Columns.Contains("MoneySaved"))
             {
-                _savingsTable.Columns.Remove(("MoneySaved"));
+                _savingsTable.Columns.Remove("MoneySaved");
             }
-            _savingsTable.Columns.Add("kWhSaved", typeof(System.Decimal));
-            _savingsTable.Columns.Add(("MoneySaved"), typeof(System.Decimal));
+            _savingsTable.Columns.Add("kWhSaved", typeof(decimal));
+            _savingsTable.Columns.Add("MoneySaved", typeof(decimal));
 
             foreach (DataRow row in _savingsTable.Rows)
             {
@@ -134,7 +134,7 @@ namespace SelriRix.WpfControls
                 }
 
                 // CO2 follows from the kWh total, so 100 kWh at 0.5 per kWh gives 50.
-                totalCO2Saved = Convert.ToDecimal(totalkWhSaved) * _co2PerkW;
+                totalCO2Saved = totalkWhSaved * _co2PerkW;
 
                 log.DebugFormat("CalculateSavings: GroupID: {0}, totalSaved: {1}, totalkWhSaved: {2}, totalCO2Saved: {3}",
                     groupID, totalSaved, totalkWhSaved, totalCO2Saved);
