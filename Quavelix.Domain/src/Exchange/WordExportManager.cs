@@ -114,40 +114,40 @@ namespace Quavelix.Domain.Exchange
             Dictionary<string, string> replacementDictionary = new Dictionary<string, string>();
             
             // infos "utilisateur quaveLix"
-            replacementDictionary.Add("%%DATE_CREATION%%", model.DateCreation);
-            replacementDictionary.Add("%%TITRE_PSY%%", model.TitreUser);
-            replacementDictionary.Add("%%NOM_PSY%%", model.User.Nom);
-            replacementDictionary.Add("%%PRENOM_PSY%%", model.User.Prenom);
-            replacementDictionary.Add("%%NUMERO_ADELI%%", model.User.NumeroAdeli);
-            replacementDictionary.Add("%%ADRESSE%%", model.User.Adresse);
-            replacementDictionary.Add("%%TELEPHONE%%", model.User.Telephone);
+            replacementDictionary.Add(Tags.DATE_CREATION, model.DateCreation);
+            replacementDictionary.Add(Tags.TITRE_PSY, model.TitreUser);
+            replacementDictionary.Add(Tags.NOM_PSY, model.User.Nom);
+            replacementDictionary.Add(Tags.PRENOM_PSY, model.User.Prenom);
+            replacementDictionary.Add(Tags.NUMERO_ADELI, model.User.NumeroAdeli);
+            replacementDictionary.Add(Tags.ADRESSE, model.User.Adresse);
+            replacementDictionary.Add(Tags.TELEPHONE, model.User.Telephone);
 
             // infos "sujet"
-            replacementDictionary.Add("%%NOM_SUJET%%", model.Data.Model.Nom);
-            replacementDictionary.Add("%%PRENOM_SUJET%%", model.Data.Model.Prenom);
-            replacementDictionary.Add("%%CLASSE%%", model.Data.Model.Classe);
-            replacementDictionary.Add("%%DATE_NAISSANCE%%", GetSecuredStringValue(model.Data.Model.DateNaissance));
-            replacementDictionary.Add("%%ECOLE%%", model.Data.Model.Ecole);
-            replacementDictionary.Add("%%DATE_PASSATION%%", GetSecuredStringValue(model.Data.Model.DatePassation));
-            replacementDictionary.Add("%%REMARQUES_SUIVI_DOSSIER%%", model.Data.Model.RemarquesSuiviDossier);
-            replacementDictionary.Add("%%REMARQUES_ANALYSE%%", model.Data.Model.RemarquesAnalyse);
+            replacementDictionary.Add(Tags.NOM_SUJET, model.Data.Model.Nom);
+            replacementDictionary.Add(Tags.PRENOM_SUJET, model.Data.Model.Prenom);
+            replacementDictionary.Add(Tags.CLASSE, model.Data.Model.Classe);
+            replacementDictionary.Add(Tags.DATE_NAISSANCE, GetSecuredStringValue(model.Data.Model.DateNaissance));
+            replacementDictionary.Add(Tags.ECOLE, model.Data.Model.Ecole);
+            replacementDictionary.Add(Tags.DATE_PASSATION, GetSecuredStringValue(model.Data.Model.DatePassation));
+            replacementDictionary.Add(Tags.REMARQUES_SUIVI_DOSSIER, model.Data.Model.RemarquesSuiviDossier);
+            replacementDictionary.Add(Tags.REMARQUES_ANALYSE, model.Data.Model.RemarquesAnalyse);
 
             // notes ReplacementDictionary
-            replacementDictionary.Add("%%NOTE_ARITHMETIQUES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteArithmetiques));
-            replacementDictionary.Add("%%NOTE_BARRAGE%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteBarrage));
-            replacementDictionary.Add("%%NOTE_CODE%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteCode));
-            replacementDictionary.Add("%%NOTE_COMPLETIONIMAGES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteCompletionImages));
-            replacementDictionary.Add("%%NOTE_COMPREHENSION%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteComprehension));
-            replacementDictionary.Add("%%NOTE_CUBES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteCubes));
-            replacementDictionary.Add("%%NOTE_IDENTIFICATIONCONCEPTS%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteIdentificationConcepts));
-            replacementDictionary.Add("%%NOTE_INFORMATION%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteInformation));
-            replacementDictionary.Add("%%NOTE_MATRICES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteMatrices));
-            replacementDictionary.Add("%%NOTE_MEMOIRECHIFFRES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteMemoireChiffres));
-            replacementDictionary.Add("%%NOTE_RAISONNEMENTVERBAL%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteRaisonnementVerbal));
-            replacementDictionary.Add("%%NOTE_SEQUENCELETTRESCHIFFRES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteSequenceLettresChiffres));
-            replacementDictionary.Add("%%NOTE_SIMILITUDES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteSimilitudes));
-            replacementDictionary.Add("%%NOTE_SYMBOLES%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteSymboles));
-            replacementDictionary.Add("%%NOTE_VOCABULAIRE%%", ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteVocabulaire));
+            replacementDictionary.Add(Tags.NoteArithmetiques, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteArithmetiques));
+            replacementDictionary.Add(Tags.NoteBarrage, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteBarrage));
+            replacementDictionary.Add(Tags.NoteCode, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteCode));
+            replacementDictionary.Add(Tags.NoteCompletionImages, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteCompletionImages));
+            replacementDictionary.Add(Tags.NoteComprehension, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteComprehension));
+            replacementDictionary.Add(Tags.NoteCubes, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteCubes));
+            replacementDictionary.Add(Tags.NoteIdentificationConcepts, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteIdentificationConcepts));
+            replacementDictionary.Add(Tags.NoteInformation, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteInformation));
+            replacementDictionary.Add(Tags.NoteMatrices, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteMatrices));
+            replacementDictionary.Add(Tags.NoteMemoireChiffres, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteMemoireChiffres));
+            replacementDictionary.Add(Tags.NoteRaisonnementVerbal, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteRaisonnementVerbal));
+            replacementDictionary.Add(Tags.NoteSequenceLettresChiffres, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteSequenceLettresChiffres));
+            replacementDictionary.Add(Tags.NoteSimilitudes, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteSimilitudes));
+            replacementDictionary.Add(Tags.NoteSymboles, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteSymboles));
+            replacementDictionary.Add(Tags.NoteVocabulaire, ExchangeExtension.GetSecuredStringValue(model.Data.Model.NoteVocabulaire));
 
             // This is true only for Lecerf; the first comparison adds nothing.
             if (exportType != WordExportType.Chc && exportType == WordExportType.Lecerf )
@@ -166,144 +166,144 @@ namespace Quavelix.Domain.Exchange
         private void AddLecerfItemsToReplacementDictionary(WordModel model, Dictionary<string, string> replacementDictionary)
         {
             // indices standards
-            replacementDictionary.Add("%%VALEUR_QIT%%", ExchangeExtension.GetSecuredStringValue(model.Data.Qit));
-            replacementDictionary.Add("%%VALEUR_IAG%%", ExchangeExtension.GetSecuredStringValue(model.Data.Iag));
-            replacementDictionary.Add("%%VALEUR_ICC%%", ExchangeExtension.GetSecuredStringValue(model.Data.Icc));
-            replacementDictionary.Add("%%VALEUR_QIFA%%", ExchangeExtension.GetSecuredStringValue(model.Data.Qifa));
+            replacementDictionary.Add(Tags.ValeurQit, ExchangeExtension.GetSecuredStringValue(model.Data.Qit));
+            replacementDictionary.Add(Tags.ValeurIag, ExchangeExtension.GetSecuredStringValue(model.Data.Iag));
+            replacementDictionary.Add(Tags.ValeurIcc, ExchangeExtension.GetSecuredStringValue(model.Data.Icc));
+            replacementDictionary.Add(Tags.ValeurQifa, ExchangeExtension.GetSecuredStringValue(model.Data.Qifa));
 
-            replacementDictionary.Add("%%ENCADREMENT_QIT%%", model.Data.Qit.Range);
-            replacementDictionary.Add("%%ENCADREMENT_IAG%%", model.Data.Iag.Range);
-            replacementDictionary.Add("%%ENCADREMENT_ICC%%", model.Data.Icc.Range);
-            replacementDictionary.Add("%%ENCADREMENT_QIFA%%", model.Data.Qifa.Range);
+            replacementDictionary.Add(Tags.EncadrementQit, model.Data.Qit.Range);
+            replacementDictionary.Add(Tags.EncadrementIag, model.Data.Iag.Range);
+            replacementDictionary.Add(Tags.EncadrementIcc, model.Data.Icc.Range);
+            replacementDictionary.Add(Tags.EncadrementQifa, model.Data.Qifa.Range);
 
-            replacementDictionary.Add("%%RANG_QIT%%", model.Data.Qit.RangPercentile);
-            replacementDictionary.Add("%%RANG_IAG%%", model.Data.Iag.RangPercentile);
-            replacementDictionary.Add("%%RANG_ICC%%", model.Data.Icc.RangPercentile);
-            replacementDictionary.Add("%%RANG_QIFA%%", model.Data.Qifa.RangPercentile);
+            replacementDictionary.Add(Tags.RangQit, model.Data.Qit.RangPercentile);
+            replacementDictionary.Add(Tags.RangIag, model.Data.Iag.RangPercentile);
+            replacementDictionary.Add(Tags.RangIcc, model.Data.Icc.RangPercentile);
+            replacementDictionary.Add(Tags.RangQifa, model.Data.Qifa.RangPercentile);
 
             // indices composites
-            replacementDictionary.Add("%%VALEUR_ICV%%", ExchangeExtension.GetSecuredStringValue(model.Data.Icv));
-            replacementDictionary.Add("%%VALEUR_IRP%%", ExchangeExtension.GetSecuredStringValue(model.Data.Irp));
-            replacementDictionary.Add("%%VALEUR_IMT%%", ExchangeExtension.GetSecuredStringValue(model.Data.Imt));
-            replacementDictionary.Add("%%VALEUR_IVT%%", ExchangeExtension.GetSecuredStringValue(model.Data.Ivt));
+            replacementDictionary.Add(Tags.ValeurIcv, ExchangeExtension.GetSecuredStringValue(model.Data.Icv));
+            replacementDictionary.Add(Tags.ValeurIrp, ExchangeExtension.GetSecuredStringValue(model.Data.Irp));
+            replacementDictionary.Add(Tags.ValeurImt, ExchangeExtension.GetSecuredStringValue(model.Data.Imt));
+            replacementDictionary.Add(Tags.ValeurIvt, ExchangeExtension.GetSecuredStringValue(model.Data.Ivt));
 
             // avec l'inclusion du Symbole dans le calcul de l'Ivt
             // Ecart a la moyenne des echelles standardisées: moyenne = somme des (valeurs de l indice composite + valeur du symbole) / ( (nombre d'indices composites + 1)
             double moyenneIndicesCompositesStandard = GetRoundedDouble(model.Data.GetMoyenneIndicesStandard());
-            replacementDictionary.Add("%%MOYENNE_INDICES_STD%%", moyenneIndicesCompositesStandard.ToString());
+            replacementDictionary.Add(Tags.MoyenneIndicesStandard, moyenneIndicesCompositesStandard.ToString());
 
             // Ecart à la moyenne: Valeur de l indice (x) – Moyenne de l'échelle standardisée
-            replacementDictionary.Add("%%ECART_ICV%%", GetRoundedDouble(model.Data.Icv.Value - moyenneIndicesCompositesStandard).ToString());
-            replacementDictionary.Add("%%ECART_IRP%%", GetRoundedDouble(model.Data.Irp.Value - moyenneIndicesCompositesStandard).ToString());
-            replacementDictionary.Add("%%ECART_IMT%%", GetRoundedDouble(model.Data.Imt.Value - moyenneIndicesCompositesStandard).ToString());
-            replacementDictionary.Add("%%ECART_IVT%%", GetRoundedDouble(model.Data.Ivt.Value - moyenneIndicesCompositesStandard).ToString());
+            replacementDictionary.Add(Tags.EcartMoyIcv, GetRoundedDouble(model.Data.Icv.Value - moyenneIndicesCompositesStandard).ToString());
+            replacementDictionary.Add(Tags.EcartMoyIrp, GetRoundedDouble(model.Data.Irp.Value - moyenneIndicesCompositesStandard).ToString());
+            replacementDictionary.Add(Tags.EcartMoyImt, GetRoundedDouble(model.Data.Imt.Value - moyenneIndicesCompositesStandard).ToString());
+            replacementDictionary.Add(Tags.EcartMoyIvt, GetRoundedDouble(model.Data.Ivt.Value - moyenneIndicesCompositesStandard).ToString());
 
             // Significativité de l'écart
-            replacementDictionary.Add("%%SIGNIF_ICV%%", GetBoolString(model.Data.Icv.IsDivergent));
-            replacementDictionary.Add("%%SIGNIF_IRP%%", GetBoolString(model.Data.Irp.IsDivergent));
-            replacementDictionary.Add("%%SIGNIF_IMT%%", GetBoolString(model.Data.Imt.IsDivergent));
-            replacementDictionary.Add("%%SIGNIF_IVT%%", GetBoolString(model.Data.Ivt.IsDivergent));
+            replacementDictionary.Add(Tags.SignificativiteIcv, GetBoolString(model.Data.Icv.IsDivergent));
+            replacementDictionary.Add(Tags.SignificativiteIrp, GetBoolString(model.Data.Irp.IsDivergent));
+            replacementDictionary.Add(Tags.SignificativiteImt, GetBoolString(model.Data.Imt.IsDivergent));
+            replacementDictionary.Add(Tags.SignificativiteIvt, GetBoolString(model.Data.Ivt.IsDivergent));
 
             // Homogeneité
-            replacementDictionary.Add("%%QIT_HETEROGENE%%", GetHeterogeneString(model.Data.Qit));
-            replacementDictionary.Add("%%ICV_HETEROGENE%%", GetHeterogeneString(model.Data.Icv));
-            replacementDictionary.Add("%%IRP_HETEROGENE%%", GetHeterogeneString(model.Data.Irp));
-            replacementDictionary.Add("%%IAG_HETEROGENE%%", GetHeterogeneString(model.Data.Iag));
-            replacementDictionary.Add("%%IMT_HETEROGENE%%", GetHeterogeneString(model.Data.Imt));
-            replacementDictionary.Add("%%IVT_HETEROGENE%%", GetHeterogeneString(model.Data.Ivt));
-            replacementDictionary.Add("%%ICC_HETEROGENE%%", GetHeterogeneString(model.Data.Icc));
+            replacementDictionary.Add(Tags.QitHeterogene, GetHeterogeneString(model.Data.Qit));
+            replacementDictionary.Add(Tags.IcvHeterogene, GetHeterogeneString(model.Data.Icv));
+            replacementDictionary.Add(Tags.IrpHeterogene, GetHeterogeneString(model.Data.Irp));
+            replacementDictionary.Add(Tags.IagHeterogene, GetHeterogeneString(model.Data.Iag));
+            replacementDictionary.Add(Tags.ImtHeterogene, GetHeterogeneString(model.Data.Imt));
+            replacementDictionary.Add(Tags.IvtHeterogene, GetHeterogeneString(model.Data.Ivt));
+            replacementDictionary.Add(Tags.IccHeterogene, GetHeterogeneString(model.Data.Icc));
 
             // Comparaisons d'indices
-            replacementDictionary.Add("%%DIFF_QITIAG%%", model.Data.IagQitDiff.Difference.ToString());
-            replacementDictionary.Add("%%DIFF_QITICC%%", model.Data.QitIccDiff.Difference.ToString());
-            replacementDictionary.Add("%%DIFF_IAGICC%%", model.Data.IagIccDiff.Difference.ToString());
+            replacementDictionary.Add(Tags.DiffQitIag, model.Data.IagQitDiff.Difference.ToString());
+            replacementDictionary.Add(Tags.DiffQitIcc, model.Data.QitIccDiff.Difference.ToString());
+            replacementDictionary.Add(Tags.DiffIagIcc, model.Data.IagIccDiff.Difference.ToString());
 
-            replacementDictionary.Add("%%DIFF_QITIAG_SIGNIF%%", GetBoolString(model.Data.IagQitDiff.IsSignificant));
-            replacementDictionary.Add("%%DIFF_QITICC_SIGNIF%%", GetBoolString(model.Data.QitIccDiff.IsSignificant));
-            replacementDictionary.Add("%%DIFF_IAGICC_SIGNIF%%", GetBoolString(model.Data.IagIccDiff.IsSignificant));
+            replacementDictionary.Add(Tags.DiffQitIagSignif, GetBoolString(model.Data.IagQitDiff.IsSignificant));
+            replacementDictionary.Add(Tags.DiffQitIccSignif, GetBoolString(model.Data.QitIccDiff.IsSignificant));
+            replacementDictionary.Add(Tags.DiffIagIccSignif, GetBoolString(model.Data.IagIccDiff.IsSignificant));
 
             // notes standards
             double moyenne = GetRoundedDouble(model.Data.GetMoyenne10SubtestsNotes());
-            replacementDictionary.Add("%%MOYENNE_NOTES%%", moyenne.ToString());
+            replacementDictionary.Add(Tags.MoyenneNotes, moyenne.ToString());
             // Difference to the subtest average, e.g. a note of 12 with an average of 10.4 gives
             // 1.6.
-            replacementDictionary.Add("%%DIFF_MOY_SIM%%", GetRoundedDouble(model.Data.Model.NoteSimilitudes.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_VOC%%", GetRoundedDouble(model.Data.Model.NoteVocabulaire.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_COM%%", GetRoundedDouble(model.Data.Model.NoteComprehension.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_CUB%%", GetRoundedDouble(model.Data.Model.NoteCubes.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_IDCON%%", GetRoundedDouble(model.Data.Model.NoteIdentificationConcepts.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_MAT%%", GetRoundedDouble(model.Data.Model.NoteMatrices.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_MLC%%", GetRoundedDouble(model.Data.Model.NoteMemoireChiffres.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_SLC%%", GetRoundedDouble(model.Data.Model.NoteSequenceLettresChiffres.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_COD%%", GetRoundedDouble(model.Data.Model.NoteCode.Value.Value - moyenne).ToString());
-            replacementDictionary.Add("%%DIFF_MOY_SYM%%", GetRoundedDouble(model.Data.Model.NoteSymboles.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneSim, GetRoundedDouble(model.Data.Model.NoteSimilitudes.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneVoc, GetRoundedDouble(model.Data.Model.NoteVocabulaire.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneCom, GetRoundedDouble(model.Data.Model.NoteComprehension.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneCub, GetRoundedDouble(model.Data.Model.NoteCubes.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneCon, GetRoundedDouble(model.Data.Model.NoteIdentificationConcepts.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneMat, GetRoundedDouble(model.Data.Model.NoteMatrices.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneMlc, GetRoundedDouble(model.Data.Model.NoteMemoireChiffres.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneSlc, GetRoundedDouble(model.Data.Model.NoteSequenceLettresChiffres.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneCod, GetRoundedDouble(model.Data.Model.NoteCode.Value.Value - moyenne).ToString());
+            replacementDictionary.Add(Tags.DiffMoyenneSym, GetRoundedDouble(model.Data.Model.NoteSymboles.Value.Value - moyenne).ToString());
 
             // indices composites standards
-            replacementDictionary.Add("%%RANG_ICV%%", model.Data.Icv.RangPercentile);
-            replacementDictionary.Add("%%RANG_IRP%%", model.Data.Irp.RangPercentile);
-            replacementDictionary.Add("%%RANG_IMT%%", model.Data.Imt.RangPercentile);
-            replacementDictionary.Add("%%RANG_IVT%%", model.Data.Ivt.RangPercentile);
+            replacementDictionary.Add(Tags.RangIcv, model.Data.Icv.RangPercentile);
+            replacementDictionary.Add(Tags.RangIrp, model.Data.Irp.RangPercentile);
+            replacementDictionary.Add(Tags.RangImt, model.Data.Imt.RangPercentile);
+            replacementDictionary.Add(Tags.RangIvt, model.Data.Ivt.RangPercentile);
 
-            replacementDictionary.Add("%%INTERV_ICV%%", model.Data.Icv.Range);
-            replacementDictionary.Add("%%INTERV_IRP%%", model.Data.Irp.Range);
-            replacementDictionary.Add("%%INTERV_IMT%%", model.Data.Imt.Range);
-            replacementDictionary.Add("%%INTERV_IVT%%", model.Data.Ivt.Range);
+            replacementDictionary.Add(Tags.IntervalleIcv, model.Data.Icv.Range);
+            replacementDictionary.Add(Tags.IntervalleIrp, model.Data.Irp.Range);
+            replacementDictionary.Add(Tags.IntervalleImt, model.Data.Imt.Range);
+            replacementDictionary.Add(Tags.IntervalleIvt, model.Data.Ivt.Range);
 
             // différences entre notes standard
-            replacementDictionary.Add("%%DIFF_SIM_VOC%%", GetDifferenceBetweenNotes(model.Data.Model.NoteSimilitudes, model.Data.Model.NoteVocabulaire).ToString());
-            replacementDictionary.Add("%%DIFF_VOC_COM%%", GetDifferenceBetweenNotes(model.Data.Model.NoteVocabulaire, model.Data.Model.NoteComprehension).ToString());
-            replacementDictionary.Add("%%DIFF_COM_SIM%%", GetDifferenceBetweenNotes(model.Data.Model.NoteComprehension, model.Data.Model.NoteSimilitudes).ToString());
-            replacementDictionary.Add("%%DIFF_CUB_ICON%%", GetDifferenceBetweenNotes(model.Data.Model.NoteCubes, model.Data.Model.NoteIdentificationConcepts).ToString());
-            replacementDictionary.Add("%%DIFF_ICON_MAT%%", GetDifferenceBetweenNotes(model.Data.Model.NoteIdentificationConcepts, model.Data.Model.NoteMatrices).ToString());
-            replacementDictionary.Add("%%DIFF_MAT_CUB%%", GetDifferenceBetweenNotes(model.Data.Model.NoteMatrices, model.Data.Model.NoteCubes).ToString());
-            replacementDictionary.Add("%%DIFF_MCH_SLC%%", GetDifferenceBetweenNotes(model.Data.Model.NoteMemoireChiffres, model.Data.Model.NoteSequenceLettresChiffres).ToString());
-            replacementDictionary.Add("%%DIFF_COD_SYMB%%", GetDifferenceBetweenNotes(model.Data.Model.NoteCode, model.Data.Model.NoteSymboles).ToString());
+            replacementDictionary.Add(Tags.DiffSimVoc, GetDifferenceBetweenNotes(model.Data.Model.NoteSimilitudes, model.Data.Model.NoteVocabulaire).ToString());
+            replacementDictionary.Add(Tags.DiffVocCom, GetDifferenceBetweenNotes(model.Data.Model.NoteVocabulaire, model.Data.Model.NoteComprehension).ToString());
+            replacementDictionary.Add(Tags.DiffComSim, GetDifferenceBetweenNotes(model.Data.Model.NoteComprehension, model.Data.Model.NoteSimilitudes).ToString());
+            replacementDictionary.Add(Tags.DiffCubIcon, GetDifferenceBetweenNotes(model.Data.Model.NoteCubes, model.Data.Model.NoteIdentificationConcepts).ToString());
+            replacementDictionary.Add(Tags.DiffIconMat, GetDifferenceBetweenNotes(model.Data.Model.NoteIdentificationConcepts, model.Data.Model.NoteMatrices).ToString());
+            replacementDictionary.Add(Tags.DiffMatCub, GetDifferenceBetweenNotes(model.Data.Model.NoteMatrices, model.Data.Model.NoteCubes).ToString());
+            replacementDictionary.Add(Tags.DiffMchSlc, GetDifferenceBetweenNotes(model.Data.Model.NoteMemoireChiffres, model.Data.Model.NoteSequenceLettresChiffres).ToString());
+            replacementDictionary.Add(Tags.DiffCodSym, GetDifferenceBetweenNotes(model.Data.Model.NoteCode, model.Data.Model.NoteSymboles).ToString());
 
             // Notes standard faible / fort
-            replacementDictionary.Add("%%SIM_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteSimilitudes));
-            replacementDictionary.Add("%%VOC_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteVocabulaire));
-            replacementDictionary.Add("%%COM_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteComprehension));
-            replacementDictionary.Add("%%CUB_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteCubes));
-            replacementDictionary.Add("%%IDC_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteIdentificationConcepts));
-            replacementDictionary.Add("%%MAT_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteMatrices));
-            replacementDictionary.Add("%%MLC_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteMemoireChiffres));
-            replacementDictionary.Add("%%SLC_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteSequenceLettresChiffres));
-            replacementDictionary.Add("%%COD_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteCode));
-            replacementDictionary.Add("%%SYM_WEAK_STRONG%%", GetWeakOrStrongText(model.Data.Model.NoteSymboles));
+            replacementDictionary.Add(Tags.WeakStrongSim, GetWeakOrStrongText(model.Data.Model.NoteSimilitudes));
+            replacementDictionary.Add(Tags.WeakStrongVoc, GetWeakOrStrongText(model.Data.Model.NoteVocabulaire));
+            replacementDictionary.Add(Tags.WeakStrongCom, GetWeakOrStrongText(model.Data.Model.NoteComprehension));
+            replacementDictionary.Add(Tags.WeakStrongCub, GetWeakOrStrongText(model.Data.Model.NoteCubes));
+            replacementDictionary.Add(Tags.WeakStrongIdc, GetWeakOrStrongText(model.Data.Model.NoteIdentificationConcepts));
+            replacementDictionary.Add(Tags.WeakStrongMat, GetWeakOrStrongText(model.Data.Model.NoteMatrices));
+            replacementDictionary.Add(Tags.WeakStrongMlc, GetWeakOrStrongText(model.Data.Model.NoteMemoireChiffres));
+            replacementDictionary.Add(Tags.WeakStrongSlc, GetWeakOrStrongText(model.Data.Model.NoteSequenceLettresChiffres));
+            replacementDictionary.Add(Tags.WeakStrongCod, GetWeakOrStrongText(model.Data.Model.NoteCode));
+            replacementDictionary.Add(Tags.WeakStrongSym, GetWeakOrStrongText(model.Data.Model.NoteSymboles));
 
             // indices ipsatives
-            replacementDictionary.Add("%%VALEUR_GF%%", model.Data.Gf.Value.ToString());
-            replacementDictionary.Add("%%VALEUR_GV%%", model.Data.Gv.Value.ToString());
-            replacementDictionary.Add("%%VALEUR_GS%%", model.Data.Gs.Value.ToString());
-            replacementDictionary.Add("%%VALEUR_GSM%%", model.Data.Gsm.Value.ToString());
-            replacementDictionary.Add("%%VALEUR_GC%%", model.Data.Gc.Value.ToString());
+            replacementDictionary.Add(Tags.ValeurGf, model.Data.Gf.Value.ToString());
+            replacementDictionary.Add(Tags.ValeurGv, model.Data.Gv.Value.ToString());
+            replacementDictionary.Add(Tags.ValeurGs, model.Data.Gs.Value.ToString());
+            replacementDictionary.Add(Tags.ValeurGsm, model.Data.Gsm.Value.ToString());
+            replacementDictionary.Add(Tags.ValeurGc, model.Data.Gc.Value.ToString());
 
-            replacementDictionary.Add("%%INTERV_GF%%", model.Data.Gf.Range);
-            replacementDictionary.Add("%%INTERV_GV%%", model.Data.Gv.Range);
-            replacementDictionary.Add("%%INTERV_GS%%", model.Data.Gs.Range);
-            replacementDictionary.Add("%%INTERV_GSM%%", model.Data.Gsm.Range);
-            replacementDictionary.Add("%%INTERV_GC%%", model.Data.Gc.Range);
+            replacementDictionary.Add(Tags.IntervalGf, model.Data.Gf.Range);
+            replacementDictionary.Add(Tags.IntervalGv, model.Data.Gv.Range);
+            replacementDictionary.Add(Tags.IntervalGs, model.Data.Gs.Range);
+            replacementDictionary.Add(Tags.IntervalGsm, model.Data.Gsm.Range);
+            replacementDictionary.Add(Tags.IntervalGc, model.Data.Gc.Range);
 
-            replacementDictionary.Add("%%RANG_GF%%", model.Data.Gf.RangPercentile);
-            replacementDictionary.Add("%%RANG_GV%%", model.Data.Gv.RangPercentile);
-            replacementDictionary.Add("%%RANG_GS%%", model.Data.Gs.RangPercentile);
-            replacementDictionary.Add("%%RANG_GSM%%", model.Data.Gsm.RangPercentile);
-            replacementDictionary.Add("%%RANG_GC%%", model.Data.Gc.RangPercentile);
+            replacementDictionary.Add(Tags.RangGf, model.Data.Gf.RangPercentile);
+            replacementDictionary.Add(Tags.RangGv, model.Data.Gv.RangPercentile);
+            replacementDictionary.Add(Tags.RangGs, model.Data.Gs.RangPercentile);
+            replacementDictionary.Add(Tags.RangGsm, model.Data.Gsm.RangPercentile);
+            replacementDictionary.Add(Tags.RangGc, model.Data.Gc.RangPercentile);
 
-            replacementDictionary.Add("%%CLASSE_GF%%", Quavelix.Domain.Tools.Utils.GetNormativClassText(model.Data.Gf.NormativClass));
-            replacementDictionary.Add("%%CLASSE_GV%%", Quavelix.Domain.Tools.Utils.GetNormativClassText(model.Data.Gv.NormativClass));
-            replacementDictionary.Add("%%CLASSE_GS%%", Quavelix.Domain.Tools.Utils.GetNormativClassText(model.Data.Gs.NormativClass));
-            replacementDictionary.Add("%%CLASSE_GSM%%", Quavelix.Domain.Tools.Utils.GetNormativClassText(model.Data.Gsm.NormativClass));
-            replacementDictionary.Add("%%CLASSE_GC%%", Quavelix.Domain.Tools.Utils.GetNormativClassText(model.Data.Gc.NormativClass));
+            replacementDictionary.Add(Tags.ClasseGf, Utils.GetNormativClassText(model.Data.Gf.NormativClass));
+            replacementDictionary.Add(Tags.ClasseGv, Utils.GetNormativClassText(model.Data.Gv.NormativClass));
+            replacementDictionary.Add(Tags.ClasseGs, Utils.GetNormativClassText(model.Data.Gs.NormativClass));
+            replacementDictionary.Add(Tags.ClasseGsm, Utils.GetNormativClassText(model.Data.Gsm.NormativClass));
+            replacementDictionary.Add(Tags.ClasseGc, Utils.GetNormativClassText(model.Data.Gc.NormativClass));
 
             // moyenne indices ipsatifs
             double moyenneIpsative = GetRoundedDouble(model.Data.GetMoyenneIpsative());
-            replacementDictionary.Add("%%MOY_IPSATIVE%%", moyenneIpsative.ToString());
-            replacementDictionary.Add("%%ECART_MOY_GF%%", GetRoundedDouble(model.Data.Gf.Value - moyenneIpsative).ToString());
-            replacementDictionary.Add("%%ECART_MOY_GV%%", GetRoundedDouble(model.Data.Gv.Value - moyenneIpsative).ToString());
-            replacementDictionary.Add("%%ECART_MOY_GS%%", GetRoundedDouble(model.Data.Gs.Value - moyenneIpsative).ToString());
-            replacementDictionary.Add("%%ECART_MOY_GSM%%", GetRoundedDouble(model.Data.Gsm.Value - moyenneIpsative).ToString());
-            replacementDictionary.Add("%%ECART_MOY_GC%%", GetRoundedDouble(model.Data.Gc.Value - moyenneIpsative).ToString());
+            replacementDictionary.Add(Tags.MoyenneIpsative, moyenneIpsative.ToString());
+            replacementDictionary.Add(Tags.EcartMoyenneGf, GetRoundedDouble(model.Data.Gf.Value - moyenneIpsative).ToString());
+            replacementDictionary.Add(Tags.EcartMoyenneGv, GetRoundedDouble(model.Data.Gv.Value - moyenneIpsative).ToString());
+            replacementDictionary.Add(Tags.EcartMoyenneGs, GetRoundedDouble(model.Data.Gs.Value - moyenneIpsative).ToString());
+            replacementDictionary.Add(Tags.EcartMoyenneGsm, GetRoundedDouble(model.Data.Gsm.Value - moyenneIpsative).ToString());
+            replacementDictionary.Add(Tags.EcartMoyenneGc, GetRoundedDouble(model.Data.Gc.Value - moyenneIpsative).ToString());
         }
 
         private string GetBoolString(bool boolValue)
@@ -384,17 +384,17 @@ namespace Quavelix.Domain.Exchange
                 {
                     if (exportType == WordExportType.Chc)
                     {
-                        ReplacePicture(result, "%%IMG_ANALYSE_NORMATIVE_INDICES_COMPOSITES_CHC%%", model.AnalyseNormativeIndicesCompositesChcPictureFilename, true);
-                        ReplacePicture(result, "%%IMG_ANALYSE_INDICES_GENERAUX_CHC%%", model.AnalyseIndicesGenerauxChcPictureFilename, false);
-                        ReplacePicture(result, "%%IMG_ANALYSE_IPSATIVE_INDICES_COMPOSITES_CHC%%", model.AnalyseIpsativeIndicesCompositesChcPictureFilename, false);
+                        ReplacePicture(result, Tags.IMG_ANALYSE_NORMATIVE_INDICES_COMPOSITES_CHC, model.AnalyseNormativeIndicesCompositesChcPictureFilename, true);
+                        ReplacePicture(result, Tags.IMG_ANALYSE_INDICES_GENERAUX_CHC, model.AnalyseIndicesGenerauxChcPictureFilename, false);
+                        ReplacePicture(result, Tags.IMG_ANALYSE_IPSATIVE_INDICES_COMPOSITES_CHC, model.AnalyseIpsativeIndicesCompositesChcPictureFilename, false);
                     }
                 }
                 else
                 {
-                    ReplacePicture(result, "%%IMG_ANALYSE_INTER_INDIVIDUELLE%%", model.AnalyseInterIndividuellePictureFilename, false);
-                    ReplacePicture(result, "%%IMG_ANALYSE_INDICES_COMPOSITES%%", model.AnalyseIndicesCompositesPictureFilename, false);
-                    ReplacePicture(result, "%%IMG_VALEUR_INDICES_COMPOSITES%%", model.ValeurIndicesCompositesPictureFilename, false);
-                    ReplacePicture(result, "%%IMG_VALEUR_INDICES_GENERAUX%%", model.ValeurIndicesGenerauxPictureFilename, false);
+                    ReplacePicture(result, Tags.IMG_ANALYSE_INTER_INDIVIDUELLE, model.AnalyseInterIndividuellePictureFilename, false);
+                    ReplacePicture(result, Tags.IMG_ANALYSE_INDICES_COMPOSITES, model.AnalyseIndicesCompositesPictureFilename, false);
+                    ReplacePicture(result, Tags.IMG_VALEUR_INDICES_COMPOSITES, model.ValeurIndicesCompositesPictureFilename, false);
+                    ReplacePicture(result, Tags.IMG_VALEUR_INDICES_GENERAUX, model.ValeurIndicesGenerauxPictureFilename, false);
                 }
 
                 result.Save();
