@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using Quavelix.Domain.Enums;
+using Quavelix.Domain.Tools;
 
 namespace Quavelix.Domain.Models
 {
@@ -181,13 +182,13 @@ namespace Quavelix.Domain.Models
                 switch (Type)
                 {
                     case IndiceType.Icv:
-                        return 11.07;
+                        return Consts.TresholdIcv;
                     case IndiceType.Irp:
-                        return 11.44;
+                        return Consts.TresholdIrp;
                     case IndiceType.Imt:
-                        return 11.34;
+                        return Consts.TresholdImt;
                     case IndiceType.Ivt:
-                        return 12.56;
+                        return Consts.TresholdIvt;
                     default:
                         return null;
                 }

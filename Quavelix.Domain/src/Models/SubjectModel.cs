@@ -26,116 +26,116 @@ namespace Quavelix.Domain.Models
             // links each note back to this subject.
             NoteCode = new Note()
                 {
-                    Name = "Code",
-                    Abbrev = "COD",
+                    Name = Consts.CodeName,
+                    Abbrev = Consts.CodeAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteComprehension = new Note()
                 {
-                    Name = "Compréhension",
-                    Abbrev = "COM",
+                    Name = Consts.ComprehensionName,
+                    Abbrev = Consts.ComprehensionAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteCubes = new Note()
                 {
-                    Name = "Cubes",
-                    Abbrev = "CUB",
+                    Name = Consts.CubesName,
+                    Abbrev = Consts.CubesAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteIdentificationConcepts = new Note()
                 {
-                    Name = "Identification concepts",
-                    Abbrev = "IDC",
+                    Name = Consts.IdentificationConceptsName,
+                    Abbrev = Consts.IdentificationConceptsAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteMatrices = new Note()
                 {
-                    Name = "Matrices",
-                    Abbrev = "MAT",
+                    Name = Consts.MatricesName,
+                    Abbrev = Consts.MatricesAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteMemoireChiffres = new Note()
                 {
-                    Name = "Mémoire des chiffres",
-                    Abbrev = "MCD",
+                    Name = Consts.MemoireChiffresName,
+                    Abbrev = Consts.MemoireChiffresAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteSequenceLettresChiffres = new Note()
                 {
-                    Name = "Séquences lettres-chiffres",
-                    Abbrev = "SLC",
+                    Name = Consts.SequenceLettresChiffresName,
+                    Abbrev = Consts.SequenceLettresChiffresAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteSimilitudes = new Note()
                 {
-                    Name = "Similitudes",
-                    Abbrev = "SIM",
+                    Name = Consts.SimilitudesName,
+                    Abbrev = Consts.SimilitudesAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteSymboles = new Note()
                 {
-                    Name = "Symboles",
-                    Abbrev = "SYM",
+                    Name = Consts.SymbolesName,
+                    Abbrev = Consts.SymbolesAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteVocabulaire = new Note()
                 {
-                    Name = "Vocabulaire",
-                    Abbrev = "VOC",
+                    Name = Consts.VocabulaireName,
+                    Abbrev = Consts.VocabulaireAbbrev,
                     IsRequired = true,
                     Owner = this
                 };
 
             NoteCompletionImages = new Note()
                 {
-                    Name = "Complétion d'images",
-                    Abbrev = "CIM",
+                    Name = Consts.CompletionImagesName,
+                    Abbrev = Consts.CompletionImagesAbbrev,
                     Owner = this
                 };
 
             NoteBarrage = new Note()
                 {
-                    Name = "Barrage",
-                    Abbrev = "BAR",
+                    Name = Consts.BarrageName,
+                    Abbrev = Consts.BarrageAbbrev,
                     Owner = this
                 };
 
             NoteInformation = new Note()
                 {
-                    Name = "Information",
-                    Abbrev = "INF",
+                    Name = Consts.InformationName,
+                    Abbrev = Consts.InformationAbbrev,
                     Owner = this
                 };
 
             NoteArithmetiques = new Note()
                 {
-                    Name = "Arithmétiques",
-                    Abbrev = "ARI",
+                    Name = Consts.ArithmetiquesName,
+                    Abbrev = Consts.ArithmetiquesAbbrev,
                     Owner = this
                 };
 
             NoteRaisonnementVerbal = new Note()
                 {
-                    Name = "Raisonnement verbal",
-                    Abbrev = "RVB",
+                    Name = Consts.RaisonnementVerbalName,
+                    Abbrev = Consts.RaisonnementVerbalAbbrev,
                     Owner = this
                 };
         }
@@ -742,25 +742,25 @@ namespace Quavelix.Domain.Models
         public double GetNoteTreshold(Note note)
         {
             if (note == NoteSimilitudes)
-                return 3.7;
+                return Consts.SeuilSimilitudes;
             if (note == NoteVocabulaire)
-                return 3.7;
+                return Consts.SeuilVocabulaire;
             if (note == NoteComprehension)
-                return 4.2;
+                return Consts.SeuilComprehension;
             if (note == NoteCubes)
-                return 3.5;
+                return Consts.SeuilCubes;
             if (note == NoteIdentificationConcepts)
-                return 4.1;
+                return Consts.SeuilIdentificationConcepts;
             if (note == NoteMatrices)
-                return 3.2;
+                return Consts.SeuilMatrices;
             if (note == NoteMemoireChiffres)
-                return 3.2;
+                return Consts.SeuilMemoireChiffres;
             if (note == NoteSequenceLettresChiffres)
-                return 3.6;
+                return Consts.SeuilSequenceLettresChiffres;
             if (note == NoteCode)
-                return 4.3;
+                return Consts.SeuilCode;
             if (note == NoteSymboles)
-                return 3.4;
+                return Consts.SeuilSymboles;
             // The five optional subtests and any unknown note get double.MaxValue instead of a
             // real threshold.
             return double.MaxValue;

@@ -597,12 +597,12 @@ namespace Quavelix.Domain.ViewModels
 		{
 			var returnValue = new List<ChartItem>
 			{
-				new ChartItem {Name = "Intelligence critallisée", Value = limit},
-				new ChartItem {Name = "Rapidité de traitement", Value = limit},
-				new ChartItem {Name = "Intelligence fluide", Value = limit},
-				new ChartItem {Name = "Traitement visuel", Value = limit},
-				new ChartItem {Name = "Mémoire à court terme", Value = limit},
-				new ChartItem {Name = "Connaissance quantitative", Value = limit}
+				new ChartItem {Name = Consts.IntelligenceCritallisee, Value = limit},
+				new ChartItem {Name = Consts.RapiditeTraitement, Value = limit},
+				new ChartItem {Name = Consts.IntelligenceFluide, Value = limit},
+				new ChartItem {Name = Consts.TraitementVisuel, Value = limit},
+				new ChartItem {Name = Consts.MemoireCourtTerme, Value = limit},
+				new ChartItem {Name = Consts.ConnaissanceQuantitative, Value = limit}
 			};
 
 			return returnValue;
