@@ -13,7 +13,7 @@ namespace Quavelix.Domain.Exchange
         /// <summary>
         /// Default capture size is 640 by 440 pixels.
         /// </summary>
-        public ScreenshotItem(ScreenshotType screenshotType, UserControl control, int height = 440, int width = 640, bool needSpecialGeneration = false)
+        public ScreenshotItem(ScreenshotType screenshotType, UserControl control, int height = ScreenshotManager.DEFAULT_HEIGHT, int width = ScreenshotManager.DEFAULT_WIDTH, bool needSpecialGeneration = false)
         {
             this.ScreenshotType = screenshotType;
             this.Control = control;
