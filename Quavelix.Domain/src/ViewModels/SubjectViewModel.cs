@@ -901,11 +901,11 @@ namespace Quavelix.Domain.ViewModels
 					LineThickness = 3.0,
 					PointDataSource = new List<double>
 					{
-						(double) Gf.Value, 
-						(double) Gv.Value, 
-						(double) Gs.Value, 
-						(double) Gsm.Value, 
-						(double) Gc.Value
+						Gf.Value, 
+						Gv.Value, 
+						Gs.Value, 
+						Gsm.Value, 
+						Gc.Value
 					},
 					Name = "Indices"
 				};

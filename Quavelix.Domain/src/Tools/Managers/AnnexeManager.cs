@@ -72,7 +72,7 @@ namespace Quavelix.Domain.Tools.Managers
             }
             // The id attribute must match the enum name from ToString exactly. The child rows of
             // that Annexe are then filtered by their somme attribute.
-            var annexes = (from node in document.Root.Elements("Annexe").Cast<XElement>()
+            var annexes = (from node in document.Root.Elements("Annexe")
                            where ((string)node.Attribute("id")) == indice.Type.ToString()
                            select node).Elements()
                           .Where(element => ((int)element.Attribute("somme")) == somme);
