@@ -40,7 +40,7 @@ namespace Quavelix.Domain.Exchange
             exchangeDataModel.ExchangeSubjects = new List<ExchangeSubject>();
             foreach (var subject in subjects)
             {
-                var exchangeSubject = new Data.Exchange.ExchangeSubject();
+                var exchangeSubject = new ExchangeSubject();
                 exchangeSubject.Id = subject.Model.Id;
                 exchangeSubject.Nom = subject.Model.Nom;
                 exchangeSubject.Prenom = subject.Model.Prenom;
@@ -109,7 +109,7 @@ namespace Quavelix.Domain.Exchange
         /// Rebuilds a SubjectModel from a backup entry; relies on SubjectModel creating its Note
         /// objects in the constructor.
         /// </summary>
-        private SubjectModel GetSubjectModelFromExchangeSubjectModel(Data.Exchange.ExchangeSubject exchangeSubject)
+        private SubjectModel GetSubjectModelFromExchangeSubjectModel(ExchangeSubject exchangeSubject)
         {
             SubjectModel subject = new SubjectModel();
             subject.Id = exchangeSubject.Id;

@@ -399,9 +399,9 @@ namespace Quavelix.Domain.ViewModels
                     string destinationFile = excelFilename;
 
                     // overwrite if existing
-                    if (System.IO.File.Exists(destinationFile))
+                    if (File.Exists(destinationFile))
                     {
-                        System.IO.File.Delete(destinationFile);
+                        File.Delete(destinationFile);
                     }
                     // CreateNew fails if the file exists, hence the delete just above.
                     using (var fileStream = new FileStream(destinationFile, FileMode.CreateNew, FileAccess.Write))
@@ -1178,9 +1178,9 @@ namespace Quavelix.Domain.ViewModels
                 var destinationFilename = exportFilename;
 
                 // overwrite or create
-                if (System.IO.File.Exists(destinationFilename))
+                if (File.Exists(destinationFilename))
                 {
-                    System.IO.File.Delete(destinationFilename);
+                    File.Delete(destinationFilename);
                 }
                 manager.ExportDatabase(destinationFilename, Subjects);
             };

@@ -57,7 +57,7 @@ namespace Quavelix.Domain.Tools.Messages
             /// Envoi du message d'information.
             /// </summary>
             /// <param name="dialogMessage"> </param>
-            public static void Send(GalaSoft.MvvmLight.Messaging.DialogMessage dialogMessage)
+            public static void Send(DialogMessage dialogMessage)
             {
                 // The InfoMessage token keeps these dialogs apart from any DialogMessage sent
                 // without a token.
@@ -69,7 +69,7 @@ namespace Quavelix.Domain.Tools.Messages
             /// </summary>
             /// <param name="recipient"> </param>
             /// <param name="action"> </param>
-            public static void Register(object recipient, Action<GalaSoft.MvvmLight.Messaging.DialogMessage> action)
+            public static void Register(object recipient, Action<DialogMessage> action)
             {
                 Messenger.Default.Register(recipient, MessageTypes.InfoMessage, action);
             }
