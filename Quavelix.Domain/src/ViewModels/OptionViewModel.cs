@@ -239,20 +239,20 @@ namespace Quavelix.Domain.ViewModels
                 List<string> errorList = new List<string>();
                 // Reading the indexer for all three required fields refreshes every cached flag.
                 // The joined text holds one message per line, or is empty when all fields pass.
-                string error = this["Nom"];
-                string error2 = this["Prenom"];
-                string error3 = this["Email"];
-                if (!string.IsNullOrEmpty(error))
+                string nomError = this["Nom"];
+                string prenomError = this["Prenom"];
+                string emailError = this["Email"];
+                if (!string.IsNullOrEmpty(nomError))
                 {
-                    errorList.Add(error);
+                    errorList.Add(nomError);
                 }
-                if (!string.IsNullOrEmpty(error2))
+                if (!string.IsNullOrEmpty(prenomError))
                 {
-                    errorList.Add(error2);
+                    errorList.Add(prenomError);
                 }
-                if (!string.IsNullOrEmpty(error3))
+                if (!string.IsNullOrEmpty(emailError))
                 {
-                    errorList.Add(error3);
+                    errorList.Add(emailError);
                 }
                 var errorText = string.Join(Environment.NewLine, errorList);
                 return errorText;
