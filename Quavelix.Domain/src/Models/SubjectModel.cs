@@ -693,7 +693,7 @@ namespace Quavelix.Domain.Models
         /// </summary>
         public IEnumerable<Note> GetAllNotes()
         {
-            var list = new List<Note>()
+            return new List<Note>()
                 {
                     NoteArithmetiques,
                     NoteBarrage,
@@ -711,7 +711,6 @@ namespace Quavelix.Domain.Models
                     NoteSymboles,
                     NoteVocabulaire
                 };
-            return list;
         }
 
         /// <summary>

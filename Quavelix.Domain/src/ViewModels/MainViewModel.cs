@@ -683,8 +683,7 @@ namespace Quavelix.Domain.ViewModels
                 {
                     // The selection is the current item of the collection view, with no separate
                     // field, so it follows MoveCurrentTo.
-                    var result = SubjectsView.CurrentItem as SubjectViewModel;
-                    return result;
+                    return SubjectsView.CurrentItem as SubjectViewModel;
                 }
 
                 return null;

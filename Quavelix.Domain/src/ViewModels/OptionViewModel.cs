@@ -254,8 +254,7 @@ namespace Quavelix.Domain.ViewModels
                 {
                     errorList.Add(emailError);
                 }
-                var errorText = string.Join(Environment.NewLine, errorList);
-                return errorText;
+                return string.Join(Environment.NewLine, errorList);
             }
         }
 
@@ -289,7 +288,7 @@ namespace Quavelix.Domain.ViewModels
         /// </summary>
         public UserInfos GetUserInfos()
         {
-            var userInfos = new UserInfos()
+            return new UserInfos()
                             {
                                 Nom = Nom,
                                 Prenom = Prenom,
@@ -300,7 +299,6 @@ namespace Quavelix.Domain.ViewModels
                                 Adresse = Adresse,
                                 Telephone = Telephone
                             };
-            return userInfos;
         }
     }
 }
