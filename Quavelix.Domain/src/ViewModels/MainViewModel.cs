@@ -399,9 +399,9 @@ namespace Quavelix.Domain.ViewModels
                     string destinationFile = excelFilename;
 
                     // overwrite if existing
-                    if (System.IO.File.Exists(destinationFile))
+                    if (File.Exists(destinationFile))
                     {
-                        System.IO.File.Delete(destinationFile);
+                        File.Delete(destinationFile);
                     }
                     // CreateNew fails if the file exists, hence the delete just above.
                     using (var fileStream = new FileStream(destinationFile, FileMode.CreateNew, FileAccess.Write))
@@ -683,8 +683,7 @@ namespace Quavelix.Domain.ViewModels
                 {
                     // The selection is the current item of the collection view, with no separate
                     // field, so it follows MoveCurrentTo.
-                    var result = SubjectsView.CurrentItem as SubjectViewModel;
-                    return result;
+                    return SubjectsView.CurrentItem as SubjectViewModel;
                 }
 
                 return null;
@@ -1178,9 +1177,9 @@ namespace Quavelix.Domain.ViewModels
                 var destinationFilename = exportFilename;
 
                 // overwrite or create
-                if (System.IO.File.Exists(destinationFilename))
+                if (File.Exists(destinationFilename))
                 {
-                    System.IO.File.Delete(destinationFilename);
+                    File.Delete(destinationFilename);
                 }
                 manager.ExportDatabase(destinationFilename, Subjects);
             };
