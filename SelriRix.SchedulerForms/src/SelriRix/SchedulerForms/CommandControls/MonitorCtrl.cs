@@ -20,7 +20,7 @@ namespace SelriRix.SchedulerForms.CommandControls {
 
         public MonitorCtrl() {
             InitializeComponent();
-            InitializePowerFunctions();
+            InitializeMonitorFunctions();
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace SelriRix.SchedulerForms.CommandControls {
             get { return _monitor; }
         }
 
-        private void InitializePowerFunctions()
+        private void InitializeMonitorFunctions()
         {
             // This default command gives a selection made before Monitor is set something to write
             // into.
