@@ -38,8 +38,8 @@ namespace SelriRix.SchedulerForms.PowerShell
                 {
                     // The whole Args string is passed as one positional value, not split into
                     // separate arguments.
-                    CommandParameter testParam = new CommandParameter(null, Args);
-                    myCommand.Parameters.Add(testParam);
+                    CommandParameter argsParam = new CommandParameter(null, Args);
+                    myCommand.Parameters.Add(argsParam);
                 }
                 pipeline.Commands.Add(myCommand);
                 // Out-String turns the objects into formatted text, so each result prints as the
