@@ -128,11 +128,11 @@ namespace SelriRix.SchedulerForms {
             newComputer.Dispose();
         }
 
-        private void mnuEdit_Click(object sender, System.EventArgs e) {
+        private void mnuEdit_Click(object sender, EventArgs e) {
             EditComputer();
         }
 
-        private void mnuRemove_Click(object sender, System.EventArgs e) {
+        private void mnuRemove_Click(object sender, EventArgs e) {
             RemoveSelectedComputers();
         }
 

@@ -129,7 +129,7 @@ namespace SelriRix.SchedulerForms.Controls
             logicalDayDuration = TimeSpan.FromMinutes((24 - DateTime.Now.Hour) * 60);
 
             // Re-activates today, so the view follows the date when this runs after midnight.
-            ultraDayView1.CalendarInfo.ActivateDay(System.DateTime.Today);
+            ultraDayView1.CalendarInfo.ActivateDay(DateTime.Today);
             ultraDayView1.CalendarInfo.LogicalDayOffset = logicalDayOffset;
             ultraDayView1.CalendarInfo.LogicalDayDuration = logicalDayDuration;
 

@@ -112,7 +112,7 @@ namespace SelriRix.SchedulerForms.Controls
             {
                 editor.ScriptList = _scriptList;
                 editor.RunScriptInfoList = _runScriptInfoList;
-                if (editor.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (editor.ShowDialog() == DialogResult.OK)
                 {
                     _runScriptInfoList = editor.RunScriptInfoList;
                     LoadRunSciptList();

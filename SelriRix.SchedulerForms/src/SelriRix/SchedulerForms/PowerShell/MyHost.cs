@@ -21,10 +21,10 @@ namespace SelriRix.SchedulerForms.PowerShell
         private WinformHostUserInterface myHostUserInterface;
 
         private CultureInfo originalCultureInfo =
-            System.Threading.Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture;
 
         private CultureInfo originalUICultureInfo =
-            System.Threading.Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture;
 
         public MyHost(RichTextBox rtfOutput)
         {
@@ -37,7 +37,7 @@ namespace SelriRix.SchedulerForms.PowerShell
             set { _exitCode = value; }
         }
 
-        public override System.Globalization.CultureInfo CurrentCulture
+        public override CultureInfo CurrentCulture
         {
             get
             {
@@ -45,7 +45,7 @@ namespace SelriRix.SchedulerForms.PowerShell
             }
         }
 
-        public override System.Globalization.CultureInfo CurrentUICulture
+        public override CultureInfo CurrentUICulture
         {
             get
             {

@@ -33,7 +33,7 @@ namespace SelriRix.SchedulerForms.PowerShell {
         private delegate void AppendMessageDelegate(Color foregroundColor, Color backgroundColor, string message);
         private AppendMessageDelegate _amDelegate;
 
-        private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         public WinformHostUserInterface(RichTextBox rtfOutput)
         {
@@ -76,7 +76,7 @@ namespace SelriRix.SchedulerForms.PowerShell {
             throw new NotSupportedException("The method or operation is not implemented.");
         }
 
-        public override System.Security.SecureString ReadLineAsSecureString()
+        public override SecureString ReadLineAsSecureString()
         {
             throw new NotSupportedException("The method or operation is not implemented.");
         }
