@@ -383,8 +383,7 @@ namespace SelriRix.ApplicationService.Processing
 
         public List<int> GetGroupsForClient(string clientId)
         {
-            List<int> list = ApplicationStatic.GroupsClients.GetGroups(clientId);
-            return list;
+            return ApplicationStatic.GroupsClients.GetGroups(clientId);
         }
 
         public void UpdateGroupMembership(string clientId, List<int> updatedMemberGroups)
@@ -403,16 +402,16 @@ namespace SelriRix.ApplicationService.Processing
 
 
                     // persist changes
-                    foreach (int insertId in deleteClientGroupIdList)
+                    foreach (int deleteId in deleteClientGroupIdList)
                     {
-                        ApplicationStatic.DbAccess.GroupClients_Delete(insertId, clientId);
-                        ApplicationStatic.GroupsClients.Remove(insertId, clientId);
+                        ApplicationStatic.DbAccess.GroupClients_Delete(deleteId, clientId);
+                        ApplicationStatic.GroupsClients.Remove(deleteId, clientId);
                     }
 
-                    foreach (int deleteId in insertClientGroupIdList)
+                    foreach (int insertId in insertClientGroupIdList)
                     {
-                        ApplicationStatic.DbAccess.GroupClients_Insert(deleteId, clientId);
-                        ApplicationStatic.GroupsClients.Add(deleteId, clientId);
+                        ApplicationStatic.DbAccess.GroupClients_Insert(insertId, clientId);
+                        ApplicationStatic.GroupsClients.Add(insertId, clientId);
                     }
 
                     //inform affectedclients

@@ -64,7 +64,7 @@ namespace SelriRix.ApplicationService.Processing
         {
             int packetNumber = 1;
             HeartbeatList hbList = null;
-            List<HeartbeatList> hblist;
+            List<HeartbeatList> hbSets;
             
             HeartbeatBroadcastCommand hbCommand = new HeartbeatBroadcastCommand();
             Message hbMessage = new Message();
@@ -82,19 +82,19 @@ namespace SelriRix.ApplicationService.Processing
 
                             if (hbList.Count > _heartbeatsPerBroadcast)
                             {
-                                hblist = hbList.GetHeartbeatBroadcastSets(_heartbeatsPerBroadcast);
+                                hbSets = hbList.GetHeartbeatBroadcastSets(_heartbeatsPerBroadcast);
                                 packetNumber = 1;
 
-                                foreach (HeartbeatList hblist1 in hblist)
+                                foreach (HeartbeatList hbSet in hbSets)
                                 {
-                                    log.DebugFormat("Sending Heartbeat Broadcast packet: {0}/{1}", packetNumber, hblist.Count);
+                                    log.DebugFormat("Sending Heartbeat Broadcast packet: {0}/{1}", packetNumber, hbSets.Count);
                                     packetNumber++;
-                                    hbCommand.HeartbeatList = hblist1;
+                                    hbCommand.HeartbeatList = hbSet;
                                     hbMessage.Command = hbCommand;
                                     ApplicationStatic.SendMessageToAdminClients(hbMessage);
                                 }
 
-                                hblist.Clear();
+                                hbSets.Clear();
                             }
                             else
                             {
