@@ -128,7 +128,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
         {
             log.DebugFormat("Write EOD stats");
 
-            DataView dv1;
+            DataView groupView;
             var groupIds = _statisticsCache.GetGroupIds();
             var pgid = 0;
             int clientCount, groupClients, totalClientCount;
@@ -145,20 +145,20 @@ namespace SelriRix.ApplicationService.Processing.Statistics
                 groupKwh = groupCost = totalKwh = totalCost = 0.0m;
                 avgClientCount = avgTotalClientCount = 0.0m;
                 var currentGroup = ApplicationStatic.GroupList[gid];
-                dv1 = _statisticsCache.GetGroupIdView(gid);
+                groupView = _statisticsCache.GetGroupIdView(gid);
 
-                for (var group = 0; group < dv1.Count; group++)
+                for (var row = 0; row < groupView.Count; row++)
                 {
-                    pgid = Convert.ToInt32(dv1[group]["ParentGroupID"]);
-                    clientCount += Convert.ToInt32(dv1[group]["ClientCount"]);
-                    totalClientCount += Convert.ToInt32(dv1[group]["TotalClientCount"]);
-                    groupKwh += Convert.ToDecimal(dv1[group]["GroupKwh"]);
-                    groupCost += Convert.ToDecimal(dv1[group]["GroupCost"]);
-                    totalKwh += Convert.ToDecimal(dv1[group]["TotalKwh"]);
-                    totalCost += Convert.ToDecimal(dv1[group]["TotalCost"]);
+                    pgid = Convert.ToInt32(groupView[row]["ParentGroupID"]);
+                    clientCount += Convert.ToInt32(groupView[row]["ClientCount"]);
+                    totalClientCount += Convert.ToInt32(groupView[row]["TotalClientCount"]);
+                    groupKwh += Convert.ToDecimal(groupView[row]["GroupKwh"]);
+                    groupCost += Convert.ToDecimal(groupView[row]["GroupCost"]);
+                    totalKwh += Convert.ToDecimal(groupView[row]["TotalKwh"]);
+                    totalCost += Convert.ToDecimal(groupView[row]["TotalCost"]);
                 }
                 if (clientCount > 0)
-                    avgClientCount = ((decimal)clientCount / (decimal)dv1.Count);
+                    avgClientCount = ((decimal)clientCount / (decimal)groupView.Count);
 
                 groupClients = ApplicationStatic.GroupsClients.Count(gid);
 
@@ -166,7 +166,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
                     active = avgClientCount / groupClients * 100;
                 
                 if(totalClientCount > 0)
-                    avgTotalClientCount = ((decimal)totalClientCount / (decimal)dv1.Count);
+                    avgTotalClientCount = ((decimal)totalClientCount / (decimal)groupView.Count);
 
                 log.DebugFormat("GroupID: {0}, ParentGroupID: {1}, EOD CalcTime: {2}, AvgClientCount: {3}, AvgTotalClientCount: {4}, groupPCCount: {5}, percentActive: {6}, GroupKwh: {7},  GroupCost: {8}, TotalKwh: {9}, TotalCost: {10}, TotalHours:{11}",
                                 gid, pgid, _nextRunTime, avgClientCount, avgTotalClientCount, groupClients, active, groupKwh, groupCost, totalKwh, totalCost, totalClientCount);
@@ -220,12 +220,12 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             try
             {
                 //EOD StartFrom
-                var right_now = _nextRunTime.Date;
+                var fromDate = _nextRunTime.Date;
                 //EOD EndFrom
-                var tom = right_now.AddDays(1);
-                log.DebugFormat("Clearing previous EOD Stats From: {0}, To: {1}", right_now.Date, tom.Date);
+                var toDate = fromDate.AddDays(1);
+                log.DebugFormat("Clearing previous EOD Stats From: {0}, To: {1}", fromDate.Date, toDate.Date);
 
-                ApplicationStatic.DbAccess.StatsEOD_Delete(right_now, tom);
+                ApplicationStatic.DbAccess.StatsEOD_Delete(fromDate, toDate);
             }
             catch (Exception ex)
             {

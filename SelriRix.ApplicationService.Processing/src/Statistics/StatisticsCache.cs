@@ -39,26 +39,19 @@ namespace SelriRix.ApplicationService.Processing.Statistics
         {
             lock (_statCache)
             {
-                try
-                {
-                    var row = _statCache.NewRow();
-                    row["CalcTime"] = calcTime;
-                    row["GroupID"] = groupID;
-                    row["ParentGroupID"] = parentGroupId;
-                    row["ClientCount"] = clientCount;
-                    row["GroupPCCount"] = groupPCCount;
-                    row["PercentActive"] = percentActive;
-                    row["TotalClientCount"] = totalClientCount;
-                    row["GroupKwh"] = groupKwh;
-                    row["GroupCost"] = groupCost;
-                    row["TotalKwh"] = totalKwh;
-                    row["TotalCost"] = totalCost;
-                    _statCache.Rows.Add(row);
-                }
-                finally
-                {
-                    // Ensure that the lock is released.
-                }
+                var row = _statCache.NewRow();
+                row["CalcTime"] = calcTime;
+                row["GroupID"] = groupID;
+                row["ParentGroupID"] = parentGroupId;
+                row["ClientCount"] = clientCount;
+                row["GroupPCCount"] = groupPCCount;
+                row["PercentActive"] = percentActive;
+                row["TotalClientCount"] = totalClientCount;
+                row["GroupKwh"] = groupKwh;
+                row["GroupCost"] = groupCost;
+                row["TotalKwh"] = totalKwh;
+                row["TotalCost"] = totalCost;
+                _statCache.Rows.Add(row);
             }
         }
 
@@ -72,49 +65,42 @@ namespace SelriRix.ApplicationService.Processing.Statistics
         {
             lock (_statCache)
             {
-                try
+                // The running totals start from this group's own values. The children are
+                // added on top of them.
+                int totalClientCount = clientCount;
+                decimal totalGroupKwh = groupKwh;
+                decimal totalGroupCost = groupCost;
+                DataRow row = _statCache.NewRow();
+                // Find any child group rows and add clients/kwh/cost totals to be written generated for them.
+                DataRow[] childGroupRows = this.GetChildGroupRows(groupID, runTime);
+                if (childGroupRows != null)
                 {
-                    // The running totals start from this group's own values. The children are
-                    // added on top of them.
-                    int totalClientCount = clientCount;
-                    decimal totalGroupKwh = groupKwh;
-                    decimal totalGroupCost = groupCost;
-                    DataRow row = _statCache.NewRow();
-                    // Find any child group rows and add clients/kwh/cost totals to be written generated for them.
-                    DataRow[] parentGroupRows = this.GetParentGroupRows(groupID, runTime);
-                    if (parentGroupRows != null)
+                    foreach (DataRow childRow in childGroupRows)
                     {
-                        foreach (DataRow parentRow in parentGroupRows)
-                        {
-                            // Summing the children's totals rather than their own values makes
-                            // TotalClientCount, TotalKwh and TotalCost cover the whole subtree.
-                            totalClientCount += Convert.ToInt32(parentRow["TotalClientCount"]);
-                            totalGroupKwh += Convert.ToDecimal(parentRow["TotalKwh"]);
-                            totalGroupCost += Convert.ToDecimal(parentRow["TotalCost"]);
-                        }
+                        // Summing the children's totals rather than their own values makes
+                        // TotalClientCount, TotalKwh and TotalCost cover the whole subtree.
+                        totalClientCount += Convert.ToInt32(childRow["TotalClientCount"]);
+                        totalGroupKwh += Convert.ToDecimal(childRow["TotalKwh"]);
+                        totalGroupCost += Convert.ToDecimal(childRow["TotalCost"]);
                     }
-                    // if group is a zero count group and there were no children, this row is likely inactive
-                    if (totalClientCount == 0 && groupKwh == 0 && groupCost == 0 && totalGroupKwh == 0 && totalGroupCost == 0)
-                    {
-                        return;
-                    }
-                    row["CalcTime"] = runTime;
-                    row["GroupID"] = groupID;
-                    row["ParentGroupID"] = parentGroupId;
-                    row["ClientCount"] = clientCount;
-                    row["GroupPCCount"] = groupPCCount;
-                    row["PercentActive"] = percentActive;
-                    row["TotalClientCount"] = totalClientCount;
-                    row["GroupKwh"] = groupKwh;
-                    row["GroupCost"] = groupCost;
-                    row["TotalKwh"] = totalGroupKwh;
-                    row["TotalCost"] = totalGroupCost;
-                    _statCache.Rows.Add(row);
                 }
-                finally
+                // if group is a zero count group and there were no children, this row is likely inactive
+                if (totalClientCount == 0 && groupKwh == 0 && groupCost == 0 && totalGroupKwh == 0 && totalGroupCost == 0)
                 {
-                    // Ensure that the lock is released.
+                    return;
                 }
+                row["CalcTime"] = runTime;
+                row["GroupID"] = groupID;
+                row["ParentGroupID"] = parentGroupId;
+                row["ClientCount"] = clientCount;
+                row["GroupPCCount"] = groupPCCount;
+                row["PercentActive"] = percentActive;
+                row["TotalClientCount"] = totalClientCount;
+                row["GroupKwh"] = groupKwh;
+                row["GroupCost"] = groupCost;
+                row["TotalKwh"] = totalGroupKwh;
+                row["TotalCost"] = totalGroupCost;
+                _statCache.Rows.Add(row);
             }
         }
 
@@ -161,8 +147,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             try
             {
                 DataRow[] groupsForBroadCast = GetCalcTimeRows(calcTime);
-                hourlyStats = CollectionHelper.ConvertTo<
-                    SelriRix.ApplicationService.Share.HourlyStatItem>(groupsForBroadCast);
+                hourlyStats = CollectionHelper.ConvertTo<HourlyStatItem>(groupsForBroadCast);
             }
             catch (Exception ex)
             {
@@ -267,7 +252,7 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             _statCache.Columns.Add("TotalCost", typeof(decimal));
         }
 
-        private DataRow[] GetParentGroupRows(int parentGroupId, DateTime calcTime)
+        private DataRow[] GetChildGroupRows(int parentGroupId, DateTime calcTime)
         {
             // The DateTime is formatted with the current culture into the filter string. Lookups
             // only match when the stored CalcTime compares equal under that same text conversion.
@@ -308,10 +293,10 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             string expression = string.Format("MAX(CalcTime)");
             try
             {
-                var minVal = _statCache.Compute(expression, "");
-                if (minVal != null)
+                var maxVal = _statCache.Compute(expression, "");
+                if (maxVal != null)
                 {
-                    DateTime.TryParse(minVal.ToString(), out maxValue);
+                    DateTime.TryParse(maxVal.ToString(), out maxValue);
                 }
             }
             catch (Exception ex)
