@@ -46,7 +46,7 @@ namespace SelriRix.ApplicationService.Processing
 
         private static DAL _dbAccess;
         private static ScheduleCache _scheduleCache;
-        private static SelriRix.ApplicationService.Processing.Statistics.StatisticsManager _statisticsManager;
+        private static StatisticsManager _statisticsManager;
 
         private static SettingManager _settingManager;
         private static HeartbeatBroadcastManager _heartbeatBroadcastManager;
@@ -321,7 +321,7 @@ namespace SelriRix.ApplicationService.Processing
             Setting hbSetting = ApplicationStatic.SettingManager["HeartbeatInterval"];
             // Throws if the setting value is not an integer string. The value is passed unchanged
             // to GetActiveClientNames.
-            int interval = System.Convert.ToInt32(hbSetting.Value);
+            int interval = Convert.ToInt32(hbSetting.Value);
             List<String> clients = ApplicationStatic.Clients.GetActiveClientNames(interval);
             if (clients != null)
             {

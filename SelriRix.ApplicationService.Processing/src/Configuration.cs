@@ -167,7 +167,7 @@ namespace SelriRix.ApplicationService.Processing
 		private void InitaliseApplicationServiceURL()
 		{
 			ApplicationServiceURL = String.Format("net.tcp://{0}:{1}/{2}",
-								System.Environment.MachineName, 
+								Environment.MachineName, 
 								_remotingPort,
 								_applicationServiceName
 				);

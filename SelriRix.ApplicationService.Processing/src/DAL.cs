@@ -181,7 +181,7 @@ namespace SelriRix.ApplicationService.Processing
                         // Enum.Parse accepts that numeric text, so "2" gives PlatformID.Win32NT.
                         var tempPlatformId = reader["PlatformID"];
                         if(tempPlatformId != DBNull.Value)
-                            platformId = (PlatformID)Enum.Parse(typeof (PlatformID), tempPlatformId.ToString()); ;
+                            platformId = (PlatformID)Enum.Parse(typeof (PlatformID), tempPlatformId.ToString());
                         // Version needs at least major.minor text such as "6.1". A lone "6" or
                         // non-numeric text throws and ends the read.
                         var tempOsVersion = reader["Version"];
@@ -213,7 +213,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//while
                 }//conn
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst retrieving Clients: {0}", e.ToString());
             }
@@ -254,7 +254,7 @@ namespace SelriRix.ApplicationService.Processing
                 }
 
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding Client: {0}", e.ToString());
             }
@@ -276,7 +276,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting client: {0}", e.ToString());
             }
@@ -309,7 +309,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst updating client: {0}", e.ToString());
             }
@@ -359,7 +359,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//while
                 }//conn
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst retrieving Groups: {0}", e.ToString());
             }
@@ -386,7 +386,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding Group: {0}", e.ToString());
             }
@@ -406,7 +406,7 @@ namespace SelriRix.ApplicationService.Processing
                     GroupList_Insert(group);                    
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding Group: {0}", e.ToString());
             }
@@ -425,7 +425,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting Group: {0}", e.ToString());
             }
@@ -443,7 +443,7 @@ namespace SelriRix.ApplicationService.Processing
                    GroupList_Delete(group);           
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting Group: {0}", e.ToString());
             }
@@ -487,7 +487,7 @@ namespace SelriRix.ApplicationService.Processing
                 }
 
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst retrieving Computers: {0}", e.ToString());
             }
@@ -511,7 +511,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst inserting computer: {0}", e.ToString());
             }
@@ -530,7 +530,7 @@ namespace SelriRix.ApplicationService.Processing
                     Computers_Insert(computer);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst inserting computerList: {0}", e.ToString());
             }
@@ -551,7 +551,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst updating computer: {0}", e.ToString());
             }
@@ -569,7 +569,7 @@ namespace SelriRix.ApplicationService.Processing
                     Computers_Update(computer);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst updating computerList: {0}", e.ToString());
             }
@@ -591,7 +591,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting computers: {0}", e.ToString());
             }
@@ -610,7 +610,7 @@ namespace SelriRix.ApplicationService.Processing
                    Computers_Delete(computer.ComputerId);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting computerList: {0}", e.ToString());
             }
@@ -648,7 +648,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//while
                 }//conn
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst retrieving scripts: {0}", e.ToString());
             }
@@ -677,7 +677,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst inserting script: {0}", e.ToString());
             }
@@ -695,7 +695,7 @@ namespace SelriRix.ApplicationService.Processing
                     Script_Insert(script);
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst inserting scriptList: {0}", e.ToString());
             }
@@ -721,7 +721,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst inserting script: {0}", e.ToString());
             }
@@ -740,7 +740,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting scriptId: {0}, {1}", scriptId, e.ToString());
             }
@@ -757,7 +757,7 @@ namespace SelriRix.ApplicationService.Processing
                     Script_Delete(script.ScriptID);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting scriptlist: {0}", e.ToString());
             }
@@ -787,7 +787,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//while
                 }//conn
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst retrieving ClientGroups: {0}", e.ToString());                
             }
@@ -810,7 +810,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding Group: {0}", e.ToString());
             }
@@ -832,7 +832,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//foreach
                 }//foreach   
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding Group: {0}", e.ToString());
             }
@@ -852,7 +852,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting GroupClient: {0}", e.ToString());
             }
@@ -871,7 +871,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting GroupClient: {0}", e.ToString());
             }
@@ -890,7 +890,7 @@ namespace SelriRix.ApplicationService.Processing
                     GroupClients_Delete(groupId);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting Group: {0}", e.ToString());
             }
@@ -908,7 +908,7 @@ namespace SelriRix.ApplicationService.Processing
                     GroupClients_Delete(group.GroupID);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting Group: {0}", e.ToString());
             }
@@ -937,7 +937,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//while
                 }//conn
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst retrieving GroupSchedules: {0}", e.ToString());                
             }
@@ -959,7 +959,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding GroupSchedules: {0}", e.ToString());
             }
@@ -981,7 +981,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//foreach
                 }//foreach   
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding GroupSchedules: {0}", e.ToString());
             }
@@ -1001,7 +1001,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting GroupSchedules: {0}", e.ToString());
             }
@@ -1020,7 +1020,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting GroupSchedule: {0}", e.ToString());
             }
@@ -1039,7 +1039,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting GroupSchedule: {0}", e.ToString());
             }
@@ -1069,7 +1069,7 @@ namespace SelriRix.ApplicationService.Processing
                     GroupSchedules_Delete(groupId);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting GroupSchedules: {0}", e.ToString());
             }
@@ -1087,7 +1087,7 @@ namespace SelriRix.ApplicationService.Processing
                     GroupSchedules_Delete(group.GroupID);
                 }//foreach
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting deleting Group: {0}", e.ToString());
             }
@@ -1166,7 +1166,7 @@ namespace SelriRix.ApplicationService.Processing
                     ScheduleData_Insert(data.ScheduleID, data.Name, data.GetScheduleDataXML(), data.Description);
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst retrieving ScheduleData: {0}", e.ToString());
             }
@@ -1194,7 +1194,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding ScheduleData: {0}", e.ToString());
             }
@@ -1213,7 +1213,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst deleting ScheduleData: {0}", e.ToString());
             }
@@ -1237,7 +1237,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst updating ScheduleData: {0}", e.ToString());
             }
@@ -1296,7 +1296,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//while                    
                 }//conn
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception retrieving hourly Statistics : {0}", e.ToString());
             }
@@ -1330,7 +1330,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception writing Hourly Statistics: {0}", e.ToString());
             }
@@ -1354,7 +1354,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception deleting EOD Statistics: {0}", e.ToString());
             }
@@ -1384,7 +1384,7 @@ namespace SelriRix.ApplicationService.Processing
                     return dataSet.Tables["StatisticsEOD"];
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception retrieving EOD Statistics : {0}", e.ToString());
             }
@@ -1419,7 +1419,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception writing EOD Statistics: {0}", e.ToString());
             }
@@ -1442,7 +1442,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception deleting EOD Statistics: {0}", e.ToString());
             }            
@@ -1469,7 +1469,7 @@ namespace SelriRix.ApplicationService.Processing
                     return dataSet.Tables["Summary"];
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception retrieving Group Summary : {0}", e.ToString());                
             }
@@ -1531,7 +1531,7 @@ namespace SelriRix.ApplicationService.Processing
 
                 }//using
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception retreiving Benchmarks : {0}", e.ToString());
             }
@@ -1575,7 +1575,7 @@ namespace SelriRix.ApplicationService.Processing
                     }//while
                 }//conn
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception retrieving SettingManager: {0}", e.ToString());
             }
@@ -1601,7 +1601,7 @@ namespace SelriRix.ApplicationService.Processing
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 log.ErrorFormat("Exception whilst adding Setting: {0}", e.ToString());                
             }

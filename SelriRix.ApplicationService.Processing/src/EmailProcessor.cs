@@ -1,5 +1,4 @@
 using System;
-using SelriRix.ApplicationService.Processing;
 using SelriRix.Messaging;
 using SelriRix.ApplicationService.Share;
 using SelriRix.ApplicationService.Share.Settings;
@@ -391,7 +390,7 @@ namespace SelriRix.ApplicationService.Processing
                 }
 
                 wolCommand.Port = port;
-                wolCommand.ExecutionTargetEnum = SelriRix.Messaging.ExecutionTargetEnum.Auto;
+                wolCommand.ExecutionTargetEnum = ExecutionTargetEnum.Auto;
                 wolCommand.ClientsLoaded = true;
 
                 foreach (string computerName in computerList)

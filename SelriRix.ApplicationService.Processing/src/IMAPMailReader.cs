@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lesnikowski.Client.IMAP;
-using SelriRix.ApplicationService.Processing;
 
 namespace SelriRix.ApplicationService.Processing
 {

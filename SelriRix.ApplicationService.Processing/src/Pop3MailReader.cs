@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lesnikowski.Client;
-using SelriRix.ApplicationService.Processing;
 
 namespace SelriRix.ApplicationService.Processing
 {
