@@ -525,7 +525,7 @@ namespace SelriRix.ApplicationService.Processing
                 }
                 else
                 {
-                    return 9;
+                    return SelriRix.Share.Share.DEFAULT_WOL_PORT;
                 }
             }
             catch (Exception e)
@@ -533,7 +533,7 @@ namespace SelriRix.ApplicationService.Processing
                 log.ErrorFormat("Error parsing Port number: {0}", e.ToString());
             }
 
-            return 9;
+            return SelriRix.Share.Share.DEFAULT_WOL_PORT;
         }
     }
 }

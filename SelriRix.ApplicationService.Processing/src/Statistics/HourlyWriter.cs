@@ -106,8 +106,8 @@ namespace SelriRix.ApplicationService.Processing.Statistics
             // create a min and max window around _nextRunTime (-5secs, +2.5)
             DateTime minTime = _nextRunTime;
             DateTime maxTime = _nextRunTime;
-            minTime = minTime.AddSeconds(-5);
-            maxTime = maxTime.AddSeconds(2.5);
+            minTime = minTime.AddSeconds(SelriRix.Share.Share.TIME_TOLERANCE_FROM);
+            maxTime = maxTime.AddSeconds(SelriRix.Share.Share.TIME_TOLERANCE_TO);
             DateTime now = DateTime.Now;
             if (now >= minTime && now <= maxTime)
             {
