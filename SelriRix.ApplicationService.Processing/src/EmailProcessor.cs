@@ -1,5 +1,4 @@
 using System;
-using SelriRix.ApplicationService.Processing;
 using SelriRix.Messaging;
 using SelriRix.ApplicationService.Share;
 using SelriRix.ApplicationService.Share.Settings;
@@ -391,7 +390,7 @@ namespace SelriRix.ApplicationService.Processing
                 }
 
                 wolCommand.Port = port;
-                wolCommand.ExecutionTargetEnum = SelriRix.Messaging.ExecutionTargetEnum.Auto;
+                wolCommand.ExecutionTargetEnum = ExecutionTargetEnum.Auto;
                 wolCommand.ClientsLoaded = true;
 
                 foreach (string computerName in computerList)
@@ -526,7 +525,7 @@ namespace SelriRix.ApplicationService.Processing
                 }
                 else
                 {
-                    return 9;
+                    return SelriRix.Share.Share.DEFAULT_WOL_PORT;
                 }
             }
             catch (Exception e)
@@ -534,7 +533,7 @@ namespace SelriRix.ApplicationService.Processing
                 log.ErrorFormat("Error parsing Port number: {0}", e.ToString());
             }
 
-            return 9;
+            return SelriRix.Share.Share.DEFAULT_WOL_PORT;
         }
     }
 }
