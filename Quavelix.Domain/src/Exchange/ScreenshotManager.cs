@@ -63,11 +63,11 @@ namespace Quavelix.Domain.Exchange
         /// Two items with the same ScreenshotType make Add throw, after the first file has already
         /// been written to disk.
         /// </summary>
-        public Dictionary<ScreenshotType, string> GenerateScreenshots(IEnumerable<ScreenshotItem> visualDictionary)
+        public Dictionary<ScreenshotType, string> GenerateScreenshots(IEnumerable<ScreenshotItem> screenshotItems)
         {
             Dictionary<ScreenshotType, string> filenameDictionary = new Dictionary<ScreenshotType, string>();
 
-            foreach (ScreenshotItem item in visualDictionary)
+            foreach (ScreenshotItem item in screenshotItems)
             {
                 // The Guid suffix keeps repeated exports of the same chart type from colliding in
                 // the temp folder.
@@ -178,22 +178,22 @@ namespace Quavelix.Domain.Exchange
             MemoryStream memoryStream = new MemoryStream();
 
             VisualBrush visualBrush = new VisualBrush(visual);
-            DrawingVisual dv = new DrawingVisual();
-            using (DrawingContext cc = dv.RenderOpen())
+            DrawingVisual drawingVisual = new DrawingVisual();
+            using (DrawingContext drawingContext = drawingVisual.RenderOpen())
             {
                 // Drawing through a VisualBrush scales the visual to fill exactly width by height
                 // pixels, whatever its own bounds.
-                cc.DrawRectangle(visualBrush, null, new Rect(new Point(0, 0), new Point(width, height)));
+                drawingContext.DrawRectangle(visualBrush, null, new Rect(new Point(0, 0), new Point(width, height)));
             }
 
             // At 96 DPI one WPF unit equals one pixel, so a 640 by 440 request gives a 640 by 440
             // PNG.
             RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
-            renderTargetBitmap.Render(dv);
+            renderTargetBitmap.Render(drawingVisual);
 
-            PngBitmapEncoder e = new PngBitmapEncoder();
-            e.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
-            e.Save(memoryStream);
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
+            encoder.Save(memoryStream);
             // Rewound so callers can read or copy the stream from the start.
             memoryStream.Seek(0, SeekOrigin.Begin);
 
