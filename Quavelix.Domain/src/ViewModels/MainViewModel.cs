@@ -1028,8 +1028,7 @@ namespace Quavelix.Domain.ViewModels
             backgroundWorker.DoWork += (o, ea) =>
             {
                 var manager = new ExchangeManager();
-                var destinationFilename = importFilename;
-                processedSubjects = manager.ImportDatabase(destinationFilename);
+                processedSubjects = manager.ImportDatabase(importFilename);
             };
 
             backgroundWorker.RunWorkerCompleted += (o, ea) =>
