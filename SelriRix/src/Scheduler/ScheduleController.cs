@@ -702,8 +702,8 @@ namespace SelriRix.Scheduler
             
             // Valid window is 5 s early to 2.5 s late. A task at 09:00:00 runs only between
             // 08:59:55 and 09:00:02.5.
-            earlyTime = earlyTime.AddSeconds(-5);
-            lateTime = lateTime.AddSeconds(2.5);
+            earlyTime = earlyTime.AddSeconds(SelriRix.Share.Share.TIME_TOLERANCE_FROM);
+            lateTime = lateTime.AddSeconds(SelriRix.Share.Share.TIME_TOLERANCE_TO);
 
             if (timeNow >= earlyTime && timeNow <= lateTime)
                 return true;
