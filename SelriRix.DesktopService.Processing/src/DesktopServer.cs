@@ -148,20 +148,20 @@ namespace SelriRix.DesktopService.Processing
 
         public Clients GetClientsInGroups(List<int> groupIdList)
         {
-            Clients Clients = null;
+            Clients clients = null;
 
             try
             {
                 log.Debug("Retrieving Clients in group list from application server");
                 ApplicationServiceProxy appSrv = ApplicationServiceProxy.Instance();
-                Clients = appSrv.GetClientsInGroups(groupIdList);
+                clients = appSrv.GetClientsInGroups(groupIdList);
             }
             catch (Exception ex)
             {
                 log.ErrorFormat("Exception retrieving Clients in group list from application server: {0}", ex.ToString());
             }
 
-            return Clients;
+            return clients;
         }
 
         public string GetScript(int scriptID)
@@ -186,20 +186,20 @@ namespace SelriRix.DesktopService.Processing
 
         public GroupList GroupList()
         {
-            GroupList GroupList = null;
+            GroupList groupList = null;
 
             try
             {
                 log.Debug("Retrieving GroupList from application server");
                 ApplicationServiceProxy appSrv = ApplicationServiceProxy.Instance();
-                GroupList = appSrv.GetGroups();
+                groupList = appSrv.GetGroups();
             }
             catch (Exception ex)
             {
                 log.ErrorFormat("Exception retrieving GroupList from application server: {0}", ex.ToString());
             }
 
-            return GroupList;
+            return groupList;
         }
 
 

@@ -302,15 +302,15 @@ namespace SelriRix.DesktopService.Processing
         private void WarnClient(Task task)
         {
             // Client is running warn the user
-            WarningCommand warningClient = new WarningCommand(task.ID
+            WarningCommand warningCommand = new WarningCommand(task.ID
                                                              , task.Warning.WarningMessage
                                                              , task.Warning.WarnPeriod
                                                              , task.Warning.VocalWarning);
 
-            warningClient.Description = task.Command.ToString();
+            warningCommand.Description = task.Command.ToString();
 
-            log.DebugFormat("Warn client before executing: {0}", warningClient.ToString());
-            DesktopStatic.SendMessageToClient(warningClient);
+            log.DebugFormat("Warn client before executing: {0}", warningCommand.ToString());
+            DesktopStatic.SendMessageToClient(warningCommand);
 
             UpdateTaskState(task.ID, TaskState.WarningSentToClient);
 
