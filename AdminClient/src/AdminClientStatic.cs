@@ -94,14 +94,14 @@ namespace AdminClient
                 // saved settings again.
                 if (_benchmarkFrom == DateTime.MinValue)
                 {
-                    _benchmarkFrom = AdminClient.Properties.Settings.Default.BenchmarkFrom;
+                    _benchmarkFrom = Properties.Settings.Default.BenchmarkFrom;
                     if (_benchmarkFrom == DateTime.MinValue)
                     {
                         // With no saved value, the range starts today, and that default is written
                         // back so later sessions reuse it.
                         _benchmarkFrom = DateTime.Today;
-                        AdminClient.Properties.Settings.Default.BenchmarkFrom = _benchmarkFrom;
-                        AdminClient.Properties.Settings.Default.Save();
+                        Properties.Settings.Default.BenchmarkFrom = _benchmarkFrom;
+                        Properties.Settings.Default.Save();
                     }
                 } 
                 return _benchmarkFrom; 
@@ -110,8 +110,8 @@ namespace AdminClient
             { 
                 // Every assignment writes settings to disk, even when the value is unchanged.
                 _benchmarkFrom = value;
-                AdminClient.Properties.Settings.Default.BenchmarkFrom = _benchmarkFrom;
-                AdminClient.Properties.Settings.Default.Save();
+                Properties.Settings.Default.BenchmarkFrom = _benchmarkFrom;
+                Properties.Settings.Default.Save();
             }
         }
 
@@ -121,14 +121,14 @@ namespace AdminClient
             {
                 if (_benchmarkTo == DateTime.MinValue)
                 {
-                    _benchmarkTo = AdminClient.Properties.Settings.Default.BechmarkTo;
+                    _benchmarkTo = Properties.Settings.Default.BechmarkTo;
                     if (_benchmarkTo == DateTime.MinValue)
                     {
                         // The default end is tomorrow at midnight, so the default range covers
                         // exactly one day, from today 00:00 to tomorrow 00:00.
                         _benchmarkTo = DateTime.Today.AddDays(1);
-                        AdminClient.Properties.Settings.Default.BechmarkTo = _benchmarkTo;
-                        AdminClient.Properties.Settings.Default.Save();
+                        Properties.Settings.Default.BechmarkTo = _benchmarkTo;
+                        Properties.Settings.Default.Save();
                     }
                 } 
                 return _benchmarkTo; 
@@ -136,8 +136,8 @@ namespace AdminClient
             set 
             { 
                 _benchmarkTo = value;
-                AdminClient.Properties.Settings.Default.BechmarkTo = _benchmarkTo;
-                AdminClient.Properties.Settings.Default.Save();
+                Properties.Settings.Default.BechmarkTo = _benchmarkTo;
+                Properties.Settings.Default.Save();
             }
         }
 
@@ -147,14 +147,14 @@ namespace AdminClient
             {
                 if (_plotYearSavings == 0)
                 {
-                    _plotYearSavings = AdminClient.Properties.Settings.Default.PlotYearSavings;
+                    _plotYearSavings = Properties.Settings.Default.PlotYearSavings;
                     if (_plotYearSavings == 0)
                     {
                         // A saved 0 means no year was chosen, so the current year becomes the
                         // default and is saved.
                         _plotYearSavings = DateTime.Now.Year;
-                        AdminClient.Properties.Settings.Default.PlotYearSavings = _plotYearSavings;
-                        AdminClient.Properties.Settings.Default.Save();
+                        Properties.Settings.Default.PlotYearSavings = _plotYearSavings;
+                        Properties.Settings.Default.Save();
                     }
                 }
                 return _plotYearSavings;
@@ -162,8 +162,8 @@ namespace AdminClient
             set
             {
                 _plotYearSavings = value;
-                AdminClient.Properties.Settings.Default.PlotYearSavings = _plotYearSavings;
-                AdminClient.Properties.Settings.Default.Save();
+                Properties.Settings.Default.PlotYearSavings = _plotYearSavings;
+                Properties.Settings.Default.Save();
             }
         }
 
@@ -175,15 +175,15 @@ namespace AdminClient
                 // holds -1, the field stays -1 and every read goes back to settings.
                 if (_benchmarkGroupID == -1)
                 {
-                    _benchmarkGroupID = AdminClient.Properties.Settings.Default.BenchmarkGroupId;
+                    _benchmarkGroupID = Properties.Settings.Default.BenchmarkGroupId;
                 }
                 return _benchmarkGroupID;
             }
             set
             {
                 _benchmarkGroupID = value;
-                AdminClient.Properties.Settings.Default.BenchmarkGroupId = _benchmarkGroupID;
-                AdminClient.Properties.Settings.Default.Save();
+                Properties.Settings.Default.BenchmarkGroupId = _benchmarkGroupID;
+                Properties.Settings.Default.Save();
             }
         }
 
