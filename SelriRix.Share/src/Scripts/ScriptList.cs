@@ -226,11 +226,11 @@ namespace SelriRix.Share.Scripts
         // Clone
         public ScriptList Clone()
         {
-            byte[] myobj = Copy.ConvertToByteArray(this);
+            byte[] serializedBytes = Copy.ConvertToByteArray(this);
             ScriptList clonedObject = new ScriptList(); // create an instance of this type
             // FromByteArray takes the target by ref, so the returned object is whatever it leaves
             // there.
-            Copy.FromByteArray(myobj, ref clonedObject);
+            Copy.FromByteArray(serializedBytes, ref clonedObject);
             return clonedObject;
         }
 
