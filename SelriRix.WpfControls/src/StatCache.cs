@@ -144,7 +144,7 @@ namespace SelriRix.WpfControls
         /// <param name="groupId">The group id.</param>
         public DataView GetParentGroupStatsOverview(int groupId)
         {
-            DataView frpView = null;
+            DataView parentGroupStats = null;
             try
             {
                 // Works lazily: a parent is rolled up only the first time its overview is asked
@@ -153,10 +153,10 @@ namespace SelriRix.WpfControls
                 {
                     CalculateParent(groupId);
                 }
-                frpView = GetParentGroupStats(groupId);
+                parentGroupStats = GetParentGroupStats(groupId);
                 // A group with no children falls back to its parent, climbing until a level has
                 // rows; -1 ends the climb with null.
-                if (groupId != -1 && (frpView == null || frpView.Count == 0))
+                if (groupId != -1 && (parentGroupStats == null || parentGroupStats.Count == 0))
                 {
                     int parentGroupId = _groupList[groupId].ParentGroupID;
                     return GetParentGroupStatsOverview(parentGroupId);
@@ -172,7 +172,7 @@ namespace SelriRix.WpfControls
                 log.ErrorFormat("Returning Overview group stats for groupId: {0}", groupId);
                 
             }
-            return frpView;
+            return parentGroupStats;
         }
 
         /// <summary>
