@@ -743,10 +743,10 @@ namespace SelriRix.ApplicationService.Processing
                     // perform updated inserts
                     foreach (Group group in updatedGroupsToInsert)
                     {
-                        GroupSchedules gc = groupSchedules[group.GroupID];
+                        GroupSchedules gs = groupSchedules[group.GroupID];
 
-                        ApplicationStatic.DbAccess.GroupSchedules_Insert(gc);
-                        ApplicationStatic.GroupSchedules.Add(gc);
+                        ApplicationStatic.DbAccess.GroupSchedules_Insert(gs);
+                        ApplicationStatic.GroupSchedules.Add(gs);
                     }
 
 
@@ -898,7 +898,7 @@ namespace SelriRix.ApplicationService.Processing
                 messageProperties[System.ServiceModel.Channels.RemoteEndpointMessageProperty.Name] as System.ServiceModel.Channels.RemoteEndpointMessageProperty;
 
             if (endpointProp == null) // Mono's net.tcp sets no remote endpoint: take the first IPv4 address the client sent
-                return clientNICList.Cast<NIC>().Select(n => n.IPAddress).FirstOrDefault(a => a != null && a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+                return clientNICList.Select(n => n.IPAddress).FirstOrDefault(a => a != null && a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
 
             clientIPString = endpointProp.Address; //get IP e.g address = "192.168.0.203"
             int iPort = endpointProp.Port;
