@@ -20,9 +20,9 @@ namespace SelriRix.ApplicationService.Processing
                 ID = uid,
                 Subject = email.Subject,
                 From = JoinAddresses(email.From),
-                FromAddress = GetFromAddress(email.From),
+                FromAddress = GetFirstAddress(email.From),
                 To = JoinAddresses(email.To),
-                ToAddress = GetFromAddress(email.To),
+                ToAddress = GetFirstAddress(email.To),
                 Cc = JoinAddresses(email.Cc),
                 Bcc = JoinAddresses(email.Bcc),
                 Text = email.TextDataString
@@ -34,7 +34,7 @@ namespace SelriRix.ApplicationService.Processing
             return string.Join(",", addresses.ConvertAll<string>(m => string.Format("{0} <{1}>", m.Name, m.Address)).ToArray());
         }
 
-        private static string GetFromAddress(IMailBoxList addresses)
+        private static string GetFirstAddress(IMailBoxList addresses)
         {
             if (addresses != null && addresses.Count > 0 && addresses[0] != null)
             {
@@ -44,7 +44,7 @@ namespace SelriRix.ApplicationService.Processing
             return string.Empty;
         }
 
-        private static string GetFromName(IMailBoxList addresses)
+        private static string GetFirstName(IMailBoxList addresses)
         {
             if (addresses != null)
             {
