@@ -517,11 +517,11 @@ namespace SelriRix.ApplicationService.Processing
         {
             try
             {
-                Match m1 = Regex.Match(subject, "PORT *([0-9]+)", RegexOptions.IgnoreCase);
+                Match match = Regex.Match(subject, "PORT *([0-9]+)", RegexOptions.IgnoreCase);
 
-                if (m1.Success)
+                if (match.Success)
                 {
-                    return Convert.ToInt32(m1.Groups[1].Value);
+                    return Convert.ToInt32(match.Groups[1].Value);
                 }
                 else
                 {
