@@ -340,10 +340,10 @@ namespace SelriRix.ApplicationService.Processing
                         string Description = reader["Description"].ToString();
                         bool doStats;
 
-                        var tmpReading = reader["GenerateStatistics"];
-                        if (tmpReading != DBNull.Value)
+                        var tempGenerateStatistics = reader["GenerateStatistics"];
+                        if (tempGenerateStatistics != DBNull.Value)
                         {
-                            doStats = Convert.ToBoolean(tmpReading);
+                            doStats = Convert.ToBoolean(tempGenerateStatistics);
                         }
                         else {
                             doStats = false;
